@@ -1,0 +1,17 @@
+using System;
+
+using Android.Runtime;
+
+using PrileFen.App.Android.Common.Application;
+
+namespace PrileFen.App.Android.FilmfriendGermany;
+
+public class MainApplication : AndroidApplication
+{
+    /// <summary>
+    /// Android runtime calls this constructor to wrap the existing native application object.
+    /// </summary>
+    public MainApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace PrileFen.App.Android.Common.ViewModels.Authentication
+{
+    public class SelectTenantRootViewModel : BaseViewModel
+    {
+        public SelectTenantRootViewModel(AndroidX.Lifecycle.SavedStateHandle savedStateHandle)
+            : base(savedStateHandle) { }
+
+        public string? ListenerInstanceId
+        {
+            // Persisted so the id survives recreation of the process.
+            get => GetValue<string>(nameof(ListenerInstanceId));
+            set => SetValue(nameof(ListenerInstanceId), value);
+        }
+    }
+}

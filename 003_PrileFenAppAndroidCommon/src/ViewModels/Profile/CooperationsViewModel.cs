@@ -1,0 +1,30 @@
+using PrileFen.App.Common.Services.Vod;
+
+namespace PrileFen.App.Android.Common.ViewModels.Profile
+{
+    public class CooperationsViewModel : BaseViewModel
+    {
+        #region Constructors
+
+        public CooperationsViewModel(AndroidX.Lifecycle.SavedStateHandle savedStateHandle)
+            : base(savedStateHandle)
+        {
+        }
+
+        #endregion
+
+        #region Properties
+
+        public bool IsInitialized { get; set; }
+
+        public Tenant? Tenant { get; set; }
+
+        /// <summary>
+        /// Starts as an empty list rather than null, so enumerating it before assignment yields
+        /// nothing.
+        /// </summary>
+        public IEnumerable<Cooperation> Cooperations { get; set; } = new List<Cooperation>();
+
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+namespace PrileFen.App.Common.Services.Vod.Models.Tenant.Persons
+{
+    /// <summary>
+    /// Undefined is first so an unset value defaults to it.
+    /// </summary>
+    enum ParticipationKind
+    {
+        Undefined,
+        Movie,
+        Series
+    }
+}

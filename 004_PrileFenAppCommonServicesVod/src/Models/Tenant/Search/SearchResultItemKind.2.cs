@@ -1,0 +1,15 @@
+namespace PrileFen.App.Common.Services.Vod.Models.Tenant.Search
+{
+    /// <summary>
+    /// Kinds of items a search can return.
+    /// </summary>
+    enum SearchResultItemKind
+    {
+        Movie,
+        Episode,
+        Series,
+        Collection,
+        Season,
+        Person
+    }
+}
