@@ -1,7 +1,5 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
-using MSC = PrileFen.App.Common.Services.Vod.Models.Tenant.Subscriptions;
-using User = PrileFen.App.Common.Services.Vod.Models.Tenant.Users.User;
 
 namespace PrileFen.App.Common.Services.Vod.Authentication
 {

@@ -1,5 +1,3 @@
-using PrileFen.App.Common.Services.Vod.Models.Tenant.Accounts;
-
 namespace PrileFen.App.Common.Services.Vod.Authentication
 {
     /// <summary>

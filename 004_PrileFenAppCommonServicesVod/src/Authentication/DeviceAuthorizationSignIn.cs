@@ -1,5 +1,4 @@
 using System;
-using PrileFen.App.Common.Services.Vod.Models.Tenant.Accounts;
 
 namespace PrileFen.App.Common.Services.Vod.Authentication
 {

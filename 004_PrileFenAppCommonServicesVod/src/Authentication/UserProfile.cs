@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PrileFen.App.Common.Services.Vod.Geography;
-using PrileFen.App.Common.Services.Vod.Models.Tenant.Accounts;
 
 namespace PrileFen.App.Common.Services.Vod.Authentication
 {

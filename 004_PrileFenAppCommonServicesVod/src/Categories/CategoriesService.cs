@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks.Dataflow;
 using MC = PrileFen.App.Common.Services.Vod.Models.Tenant.Categories;
-using MSC = PrileFen.App.Common.Services.Vod.Models.Tenant.Subscriptions;
 
 namespace PrileFen.App.Common.Services.Vod.Categories
 {

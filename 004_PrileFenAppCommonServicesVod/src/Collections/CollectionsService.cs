@@ -8,7 +8,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using MV = PrileFen.App.Common.Services.Vod.Models.Tenant.Collections;
-using MSC = PrileFen.App.Common.Services.Vod.Models.Tenant.Subscriptions;
 using MSG = PrileFen.App.Common.Services.Vod.Models.Tenant.Suggestions;
 
 namespace PrileFen.App.Common.Services.Vod.Collections

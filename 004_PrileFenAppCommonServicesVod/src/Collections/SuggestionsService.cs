@@ -1,9 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using User = PrileFen.App.Common.Services.Vod.Models.Tenant.Users.User;
 using MSV = PrileFen.App.Common.Services.Vod.Models.Tenant.Suggestions;
-using MSC = PrileFen.App.Common.Services.Vod.Models.Tenant.Subscriptions;
 
 namespace PrileFen.App.Common.Services.Vod.Collections
 {
