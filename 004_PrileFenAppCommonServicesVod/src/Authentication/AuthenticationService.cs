@@ -638,7 +638,7 @@ namespace PrileFen.App.Common.Services.Vod.Authentication
                         };
                     }
                 }
-                else if (vodService.Options.ClientKind == ClientKind.WebApp)
+                else if (vodService.Options.ClientKind == ClientKind.MobileApp)
                 {
                     return new SignIn
                     {
@@ -647,7 +647,7 @@ namespace PrileFen.App.Common.Services.Vod.Authentication
                     };
                 }
 
-                // Client kinds other than TV and web get null, not an empty SignIn.
+                // Client kinds other than TV and mobile get null, not an empty SignIn.
                 return null;
             }
             catch (Exception exception)

@@ -24,7 +24,7 @@ namespace PrileFen.App.Common.Services.Vod.ContinueWatching
         /// </summary>
         internal IContentItem GetContinueWatchingItem(ContinueWatchingItem continueWatchingItem, bool canChangeWatchlistState)
         {
-            var contentItem = continueWatchingItem switch
+            IContentItem contentItem = continueWatchingItem switch
             {
                 MovieContinueWatchingItem movieContinueWatchingItem => vodService.Videos.GetMovie(movieContinueWatchingItem.Movie),
                 SeriesContinueWatchingItem seriesContinueWatchingItem => vodService.Videos.GetEpisode(seriesContinueWatchingItem.Episode),

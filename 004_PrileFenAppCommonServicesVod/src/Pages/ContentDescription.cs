@@ -1,4 +1,3 @@
-using PrileFen.App.Common.Services.Vod.Models.Tenant;
 using PrileFen.App.Common.Services.Vod.Models.Tenant.Search;
 
 namespace PrileFen.App.Common.Services.Vod.Pages

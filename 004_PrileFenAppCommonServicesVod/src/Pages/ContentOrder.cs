@@ -8,6 +8,7 @@ namespace PrileFen.App.Common.Services.Vod.Pages
         New,
         Trending,
         Ascending,
-        Descending
+        Descending,
+        Good
     }
 }

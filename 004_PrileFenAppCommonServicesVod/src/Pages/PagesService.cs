@@ -10,7 +10,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
-using SortDirection = PrileFen.App.Common.Services.Vod.Models.Tenant.SortDirection;
+using SortDirection = PrileFen.App.Common.Services.Vod.Models.Tenant.Search.SortDirection;
 
 namespace PrileFen.App.Common.Services.Vod.Pages
 {

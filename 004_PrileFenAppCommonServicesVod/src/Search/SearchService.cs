@@ -1,4 +1,3 @@
-using PrileFen.App.Common.HttpContent.Serialization;
 using PrileFen.App.Common.Services.Vod.Categories;
 using PrileFen.App.Common.Services.Vod.Collections;
 using PrileFen.App.Common.Services.Vod.Genres;
@@ -183,7 +182,7 @@ namespace PrileFen.App.Common.Services.Vod.Search {
                     filter.AvailableAgeRecommendations = searchResults.Facets.AgeRecommendations != null ? searchResults.Facets.AgeRecommendations.Select(a => new AgeRecommendationRange { Minimum = a.Minimum, Maximum = a.Maximum }).ToList() : new List<Pages.AgeRecommendationRange>();
                     // The age rating is a single range rather than a list, so a missing facet
                     // gives null instead of an empty value.
-                    filter.AvailableAgeRating = searchResults.Facets.AgeRating != null ? new AgeRatingRange { Minimum = searchResults.Facets.AgeRating.Minimum, Maximum = searchResults.Facets.AgeRating.Maximum } : null;
+                    filter.AvailableAgeRating = searchResults.Facets.AgeRating != null ? new Pages.AgeRatingRange { Minimum = searchResults.Facets.AgeRating.Minimum, Maximum = searchResults.Facets.AgeRating.Maximum } : null;
 
                     filter.AvailableProductionCountries = searchResults.Facets.ProductionCountries != null ? searchResults.Facets.ProductionCountries.Select(c => this.vodService.Geography.GetCountry(c)).ToList() as List<Country> : new List<Country>();
                     // The title is built from the two years. For example, StartYear 1990 and
@@ -448,7 +447,7 @@ namespace PrileFen.App.Common.Services.Vod.Search {
                                 filter.AvailableClosedCaptionLanguages = initialSearchResults.Facets.ClosedCaptionLanguages != null ? initialSearchResults.Facets.ClosedCaptionLanguages.Select(l => this.vodService.Geography.GetLanguage(l)).ToList() as List<Language> : new List<Language>();
 
                                 filter.AvailableAgeRecommendations = initialSearchResults.Facets.AgeRecommendations != null ? initialSearchResults.Facets.AgeRecommendations.Select(a => new AgeRecommendationRange { Minimum = a.Minimum, Maximum = a.Maximum }).ToList() : new List<Pages.AgeRecommendationRange>();
-                                filter.AvailableAgeRating = initialSearchResults.Facets.AgeRating != null ? new AgeRatingRange { Minimum = initialSearchResults.Facets.AgeRating.Minimum, Maximum = initialSearchResults.Facets.AgeRating.Maximum } : null;
+                                filter.AvailableAgeRating = initialSearchResults.Facets.AgeRating != null ? new Pages.AgeRatingRange { Minimum = initialSearchResults.Facets.AgeRating.Minimum, Maximum = initialSearchResults.Facets.AgeRating.Maximum } : null;
 
                                 filter.AvailableProductionCountries = initialSearchResults.Facets.ProductionCountries != null ? initialSearchResults.Facets.ProductionCountries.Select(c => this.vodService.Geography.GetCountry(c)).ToList() as List<Country> : new List<Country>();
                                 filter.AvailableDates = initialSearchResults.Facets.Dates != null ? initialSearchResults.Facets.Dates.Select(d => new DateRange { StartYear = d.StartYear, EndYear = d.EndYear, Title = $"{d.StartYear} - {d.EndYear}" }).ToList() : new List<DateRange>();
@@ -470,7 +469,7 @@ namespace PrileFen.App.Common.Services.Vod.Search {
                         try {
                             // Trending means the 12 items with the highest impression score, in
                             // descending order.
-                            var requestMessage = new HttpRequestMessage(HttpMethod.Get, $"{this.vodService.Configuration.TenantApiUri}/{tenant.Id}/search?kinds={SearchResultItemKind.Movie}&take={12}&orderBy={SearchResultOrderField.ImpressionScore}&sortDirection={SortDirection.Descending}");
+                            var requestMessage = new HttpRequestMessage(HttpMethod.Get, $"{this.vodService.Configuration.TenantApiUri}/{tenant.Id}/search?kinds={SearchResultItemKind.Movie}&take={12}&orderBy={SearchResultProperty.ImpressionScore}&sortDirection={SortDirection.Descending}");
 
                             requestMessage.Headers.Authorization = new AuthenticationHeaderValue(await this.vodService.Storage.GetValueAsync<string>("TokenType"), accessToken);
                             requestMessage.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(this.vodService.Configuration.CurrentLanguage.ToLowerInvariant()));
@@ -500,7 +499,7 @@ namespace PrileFen.App.Common.Services.Vod.Search {
                 if (tenant.Content.Contains(ContentKind.Series)) {
                     tasks.Add(Task.Run(async delegate () {
                         try {
-                            var requestMessage = new HttpRequestMessage(HttpMethod.Get, $"{this.vodService.Configuration.TenantApiUri}/{tenant.Id}/search?kinds={SearchResultItemKind.Series}&take={12}&orderBy={SearchResultOrderField.ImpressionScore}&sortDirection={SortDirection.Descending}");
+                            var requestMessage = new HttpRequestMessage(HttpMethod.Get, $"{this.vodService.Configuration.TenantApiUri}/{tenant.Id}/search?kinds={SearchResultItemKind.Series}&take={12}&orderBy={SearchResultProperty.ImpressionScore}&sortDirection={SortDirection.Descending}");
 
                             requestMessage.Headers.Authorization = new AuthenticationHeaderValue(await this.vodService.Storage.GetValueAsync<string>("TokenType"), accessToken);
                             requestMessage.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(this.vodService.Configuration.CurrentLanguage.ToLowerInvariant()));

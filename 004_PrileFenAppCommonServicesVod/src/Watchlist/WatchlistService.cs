@@ -86,7 +86,7 @@ namespace PrileFen.App.Common.Services.Vod.Watchlist
 				// The load callback reads loadItems when it is called, not when the list is built,
 				// so it uses the block assigned just below. A request made before that assignment
 				// would find it null.
-				var watchlist = new LazyList<IContentItem>(response.TotalCount.Value, index => loadItems.Post(index), response.Results.Select(w => GetWatchlistItem(w, vodService.Configuration.Tenant.Features.Contains(Feature.Watchlist), true)));
+				var watchlist = new LazyList<IContentItem>(response.TotalCount.Value, index => loadItems.Post(index), response.Results.Select(w => GetWatchlistItem(w, tenant.Features.Contains(Feature.Watchlist), true)));
 
 				loadItems = new ActionBlock<int>(async index =>
 				{
@@ -111,7 +111,7 @@ namespace PrileFen.App.Common.Services.Vod.Watchlist
 						var pageResponse = JsonConvert.DeserializeObject<WatchlistResults>(await pageResponseMessage.Content.ReadAsStringAsync());
 
 						// The page is written at its own offset, so pages may arrive in any order.
-						watchlist.SetRange(skip, pageResponse.Results.Select(w => GetWatchlistItem(w, vodService.Configuration.Tenant.Features.Contains(Feature.Watchlist), true)));
+						watchlist.SetRange(skip, pageResponse.Results.Select(w => GetWatchlistItem(w, tenant.Features.Contains(Feature.Watchlist), true)));
 					}
 					catch
 					{
@@ -138,7 +138,7 @@ namespace PrileFen.App.Common.Services.Vod.Watchlist
 						// of the list loads lazily again. For example, a total of 60 with 24
 						// results adds 36 nulls. Reloaded items get a null watchlist state, while
 						// the initial load passes true.
-						watchlist.SetRange(0, reloadResponse.Results.Select(w => GetWatchlistItem(w, vodService.Configuration.Tenant.Features.Contains(Feature.Watchlist), null)).Concat(Enumerable.Range(0, reloadResponse.TotalCount.Value - reloadResponse.Results.Count()).Select(_ => (IContentItem)null)).ToList());
+						watchlist.SetRange(0, reloadResponse.Results.Select(w => GetWatchlistItem(w, tenant.Features.Contains(Feature.Watchlist), null)).Concat(Enumerable.Range(0, reloadResponse.TotalCount.Value - reloadResponse.Results.Count()).Select(_ => (IContentItem)null)).ToList());
 					}
 					catch
 					{

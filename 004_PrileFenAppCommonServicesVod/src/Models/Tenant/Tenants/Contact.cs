@@ -9,6 +9,6 @@ namespace PrileFen.App.Common.Services.Vod.Models.Tenant.Tenants
     {
         public string Information { get; set; }
 
-        public TenantGroup TenantGroup { get; set; }
+        public TenantGroups.TenantGroup TenantGroup { get; set; }
     }
 }

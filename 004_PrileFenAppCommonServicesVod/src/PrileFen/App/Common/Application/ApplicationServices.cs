@@ -53,8 +53,8 @@ namespace PrileFen.App.Common.Application
 
             var serviceCollection = new ServiceCollection();
 
-            serviceCollection.AddSingleton<JsonConfiguration>(AssemblyExtensions.CreateJsonConfiguration(typeof(ApplicationServices).Assembly, "Configuration"));
-            serviceCollection.AddSingleton<JsonLocalization>(AssemblyExtensions.CreateJsonLocalization(typeof(ApplicationServices).Assembly, "Localization"));
+            serviceCollection.AddSingleton<JsonConfiguration>(Resources.AssemblyExtensions.CreateJsonConfiguration(typeof(ApplicationServices).Assembly, "Configuration"));
+            serviceCollection.AddSingleton<JsonLocalization>(Resources.AssemblyExtensions.CreateJsonLocalization(typeof(ApplicationServices).Assembly, "Localization"));
 
             var httpClient = new HttpClient
             {
