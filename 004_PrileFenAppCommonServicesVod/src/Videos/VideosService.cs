@@ -1,19 +1,28 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using PrileFen.App.Common.Services.Vod.AgeRatings;
 using PrileFen.App.Common.Services.Vod.BonusVideos;
 using PrileFen.App.Common.Services.Vod.Persons;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using System.Threading.Tasks.Dataflow;
 using MA = PrileFen.App.Common.Services.Vod.Models.Tenant.Artworks;
 using MB = PrileFen.App.Common.Services.Vod.Models.Tenant.BonusVideos;
 using MR = PrileFen.App.Common.Services.Vod.Models.Tenant.AgeRatings;
 using MT = PrileFen.App.Common.Services.Vod.Models.Tenant.Trailers;
+using MSG = PrileFen.App.Common.Services.Vod.Models.Tenant.Suggestions;
 using MV = PrileFen.App.Common.Services.Vod.Models.Tenant.Videos;
 
 namespace PrileFen.App.Common.Services.Vod.Videos
 {
     /// <summary>
-    /// Maps movie and episode payloads to videos.
+    /// Maps movie and episode payloads to videos, loads a movie or an episode with its details and
+    /// asks for the stream addresses of videos, trailers and bonus videos.
     /// </summary>
     public class VideosService
     {
@@ -279,6 +288,309 @@ namespace PrileFen.App.Common.Services.Vod.Videos
 
             return result;
         }
+
+        internal SucceededVideoUriResult GetSucceededVideoUriResult(MV::VideoUri videoUri)
+        {
+            // The skip markers are sent in seconds.
+            return new SucceededVideoUriResult
+            {
+                MpegDashUri = videoUri.MpegDash,
+                HlsUri = videoUri.Hls,
+                ThumbnailsUri = videoUri.Thumbnails,
+                PlaybackProgress = videoUri.PlaybackProgress,
+                IntroStart = videoUri.IntroStart != null ? TimeSpan.FromSeconds(videoUri.IntroStart.Value) : null,
+                IntroEnd = videoUri.IntroEnd != null ? TimeSpan.FromSeconds(videoUri.IntroEnd.Value) : null,
+                CreditsStart = videoUri.CreditsStart != null ? TimeSpan.FromSeconds(videoUri.CreditsStart.Value) : null,
+                WidevineLicenseServerUri = videoUri.WidevineLicenseServerUri,
+                PlayReadyLicenseServerUri = videoUri.PlayReadyLicenseServerUri,
+                FairPlayLicenseServerUri = videoUri.FairPlayLicenseServerUri,
+                FairPlayCertificateUri = videoUri.FairPlayCertificateUri,
+                ExpirationDateTime = videoUri.ExpirationDateTime,
+                VideoSessionId = videoUri.VideoSessionId,
+            };
+        }
+
+        /// <summary>
+        /// Trailers and bonus videos carry only their streams: no DRM, progress or session.
+        /// </summary>
+        internal SucceededVideoUriResult GetSucceededVideoUriResult(MT::TrailerUri trailerUri)
+        {
+            return new SucceededVideoUriResult
+            {
+                MpegDashUri = trailerUri.MpegDash,
+                HlsUri = trailerUri.Hls,
+                ThumbnailsUri = trailerUri.Thumbnails,
+            };
+        }
+
+        internal SucceededVideoUriResult GetSucceededVideoUriResult(MB::BonusVideoUri bonusVideoUri)
+        {
+            return new SucceededVideoUriResult
+            {
+                MpegDashUri = bonusVideoUri.MpegDash,
+                HlsUri = bonusVideoUri.Hls,
+                ThumbnailsUri = bonusVideoUri.Thumbnails,
+            };
+        }
+
+        #endregion
+
+        #region Details
+
+        /// <summary>
+        /// Titled links to IMDb, TMDB and filmportal, then the further links, in that order.
+        /// </summary>
+        private async Task<IEnumerable<Link>> GetFurtherLinksAsync(string imdbUrl, string tmdbUrl, string filmportalUrl, IEnumerable<Models.Tenant.FurtherLink> furtherLinks)
+        {
+            var result = new List<Link>();
+
+            if (imdbUrl != null)
+                result.Add(new Link { Title = vodService.Localization.Get("Services:Vod:ImdbTitle"), Target = await vodService.GetTargetAsync(imdbUrl).ConfigureAwait(false) });
+            if (tmdbUrl != null)
+                result.Add(new Link { Title = vodService.Localization.Get("Services:Vod:TmdbTitle"), Target = await vodService.GetTargetAsync(tmdbUrl).ConfigureAwait(false) });
+            if (filmportalUrl != null)
+                result.Add(new Link { Title = vodService.Localization.Get("Services:Vod:FilmportalTitle"), Target = await vodService.GetTargetAsync(filmportalUrl).ConfigureAwait(false) });
+
+            foreach (var furtherLink in furtherLinks ?? Enumerable.Empty<Models.Tenant.FurtherLink>())
+                result.Add(new Link { Title = furtherLink.Title, Target = await vodService.GetTargetAsync(furtherLink.Url).ConfigureAwait(false) });
+
+            return result;
+        }
+
+        /// <summary>
+        /// Loads the suggestions of a movie or an episode lazily, the same way as those of a
+        /// collection: six slots, filled by one request when any of them is asked for.
+        /// </summary>
+        private LazyList<IContentItem> GetSuggestions(Tenant tenant, string path)
+        {
+            var loadItems = default(ActionBlock<int>);
+            var suggestions = new LazyList<IContentItem>(6, (index) => loadItems.Post(index), new List<IContentItem>());
+
+            loadItems = new ActionBlock<int>(async (index) =>
+            {
+                if (index < 0 || index >= suggestions.Count || suggestions[index] != null)
+                    return;
+
+                try
+                {
+                    var accessToken = await vodService.Authentication.GetAccessTokenAsync().ConfigureAwait(false);
+
+                    var requestMessage = new HttpRequestMessage(HttpMethod.Get, vodService.Configuration.TenantApiUri + "/" + tenant.Id + path + "/suggestions" + "?take=6");
+                    requestMessage.Headers.Authorization = new AuthenticationHeaderValue(await vodService.Storage.GetValueAsync<string>("TokenType").ConfigureAwait(false), accessToken);
+                    requestMessage.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(vodService.Configuration.CurrentLanguage.ToLowerInvariant()));
+
+                    var responseMessage = await vodService.HttpClient.SendAsync(requestMessage).ConfigureAwait(false);
+                    responseMessage.EnsureSuccessStatusCode();
+
+                    var responseContent = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var responseModel = JsonConvert.DeserializeObject<List<MSG::Suggestion>>(responseContent);
+
+                    suggestions.SetCount(responseModel.Count());
+                    suggestions.SetRange(0, responseModel.Select(s => vodService.Suggestions.GetSuggestion(s, tenant.Features.Contains(Feature.Watchlist))));
+                }
+                catch
+                {
+                    // Any failure empties the list rather than surfacing an error.
+                    suggestions.SetCount(0);
+                }
+            });
+
+            return suggestions;
+        }
+
+        /// <summary>
+        /// Sends one GET to the tenant API. Returns null for 204 No Content, and throws a
+        /// ServiceException for any other status that is not a success.
+        /// </summary>
+        internal async Task<string> GetAsync(Tenant tenant, string path)
+        {
+            var accessToken = await vodService.Authentication.GetAccessTokenAsync().ConfigureAwait(false);
+
+            var requestMessage = new HttpRequestMessage(HttpMethod.Get, vodService.Configuration.TenantApiUri + "/" + tenant.Id + path);
+            requestMessage.Headers.Authorization = new AuthenticationHeaderValue(await vodService.Storage.GetValueAsync<string>("TokenType").ConfigureAwait(false), accessToken);
+            requestMessage.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(vodService.Configuration.CurrentLanguage.ToLowerInvariant()));
+
+            var responseMessage = await vodService.HttpClient.SendAsync(requestMessage).ConfigureAwait(false);
+
+            if (!responseMessage.IsSuccessStatusCode)
+                throw new ServiceException(responseMessage.StatusCode);
+
+            if (responseMessage.StatusCode == HttpStatusCode.NoContent)
+                return null;
+
+            return await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Loads a movie with its watchlist state, web address, links and, when the tenant has
+        /// them, its suggestions.
+        /// </summary>
+        public async Task<Movie> GetMovieAsync(string idOrUriId)
+        {
+            var tenant = await vodService.GetTenantAsync().ConfigureAwait(false);
+
+            try
+            {
+                var responseModel = JsonConvert.DeserializeObject<MV::Movie>(await GetAsync(tenant, "/movies/" + idOrUriId).ConfigureAwait(false));
+
+                var result = GetMovie(responseModel);
+
+                if (tenant.Features.Contains(Feature.Watchlist))
+                {
+                    result.CanChangeWatchlistState = true;
+                    result.IsOnWatchlist = responseModel.IsOnWatchlist;
+                    result.IsChangingState = false;
+                }
+                else
+                    result.CanChangeWatchlistState = false;
+
+                result.WebClientUri = "https://" + (tenant.ParentDomain ?? tenant.Domain) + "/movies/" + (!string.IsNullOrWhiteSpace(responseModel.UriId) ? responseModel.UriId : responseModel.Id);
+                result.FurtherLinks = await GetFurtherLinksAsync(responseModel.ImdbUrl, responseModel.TmdbUrl, responseModel.FilmportalUrl, responseModel.FurtherLinks).ConfigureAwait(false);
+
+                if (tenant.Features.Contains(Feature.Suggestions))
+                    result.Suggestions = GetSuggestions(tenant, "/movies/" + result.Id);
+
+                return result;
+            }
+            catch (Exception e)
+            {
+                throw new ServiceException(e);
+            }
+        }
+
+        /// <summary>
+        /// Loads an episode from the given path with its details. The watchlist state is that of
+        /// the series, which is what the watchlist holds. Null when the server has no episode.
+        /// </summary>
+        private async Task<Episode> GetEpisodeAsync(Tenant tenant, string path)
+        {
+            try
+            {
+                var responseContent = await GetAsync(tenant, path).ConfigureAwait(false);
+
+                if (responseContent == null)
+                    return null;
+
+                var responseModel = JsonConvert.DeserializeObject<MV::Episode>(responseContent);
+                var series = responseModel.Season?.Series;
+
+                var result = GetEpisode(responseModel);
+
+                foreach (var contentItem in new IContentItem[] { result, result.Season?.Series }.Where(c => c != null))
+                {
+                    if (tenant.Features.Contains(Feature.Watchlist))
+                    {
+                        contentItem.CanChangeWatchlistState = true;
+                        contentItem.IsOnWatchlist = series?.IsOnWatchlist;
+                        contentItem.IsChangingState = false;
+                    }
+                    else
+                        contentItem.CanChangeWatchlistState = false;
+                }
+
+                result.WebClientUri = "https://" + (tenant.ParentDomain ?? tenant.Domain) + "/episodes/" + (!string.IsNullOrWhiteSpace(responseModel.UriId) ? responseModel.UriId : responseModel.Id);
+                result.FurtherLinks = await GetFurtherLinksAsync(responseModel.ImdbUrl ?? series?.ImdbUrl, series?.TmdbUrl, null, series?.FurtherLinks).ConfigureAwait(false);
+
+                if (tenant.Features.Contains(Feature.Suggestions))
+                    result.Suggestions = GetSuggestions(tenant, "/episodes/" + result.Id);
+
+                return result;
+            }
+            catch (Exception e)
+            {
+                throw new ServiceException(e);
+            }
+        }
+
+        public async Task<Episode> GetEpisodeAsync(string idOrUriId)
+        {
+            var tenant = await vodService.GetTenantAsync().ConfigureAwait(false);
+
+            return await GetEpisodeAsync(tenant, "/episodes/" + idOrUriId).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The first episode of the season that was not watched to the end, else its first one.
+        /// </summary>
+        public async Task<Episode> GetCurrentEpisodeBySeasonAsync(string seasonIdOrUriId)
+        {
+            var tenant = await vodService.GetTenantAsync().ConfigureAwait(false);
+
+            return await GetEpisodeAsync(tenant, "/seasons/" + seasonIdOrUriId + "/current-episode").ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The episode of the series to go on with: the one started last, else the one after the
+        /// last finished one, else the first one.
+        /// </summary>
+        public async Task<Episode> GetCurrentEpisodeBySeriesAsync(string seriesIdOrUriId)
+        {
+            var tenant = await vodService.GetTenantAsync().ConfigureAwait(false);
+
+            return await GetEpisodeAsync(tenant, "/series/" + seriesIdOrUriId + "/current-episode").ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The episode after the given one, also across seasons; null after the last episode.
+        /// </summary>
+        public async Task<Episode> GetNextEpisodeBySeriesAsync(string seriesId, string episodeId)
+        {
+            var tenant = await vodService.GetTenantAsync().ConfigureAwait(false);
+
+            return await GetEpisodeAsync(tenant, "/series/" + seriesId + "/episodes/" + episodeId + "/next").ConfigureAwait(false);
+        }
+
+        #endregion
+
+        #region Video URIs
+
+        /// <summary>
+        /// Asks for the stream addresses at the given path, with the PIN when one is given. A 403
+        /// names its reason in the body, which becomes a FailedVideoUriResult; any other failure
+        /// throws a ServiceException.
+        /// </summary>
+        internal async Task<VideoUriResult> GetVideoUriResultAsync<T>(string path, string pin, Func<T, SucceededVideoUriResult> getSucceededVideoUriResult)
+        {
+            var tenant = await vodService.GetTenantAsync().ConfigureAwait(false);
+            var accessToken = await vodService.Authentication.GetAccessTokenAsync().ConfigureAwait(false);
+
+            var requestMessage = new HttpRequestMessage(HttpMethod.Get, vodService.Configuration.TenantApiUri + "/" + tenant.Id + path + (!string.IsNullOrEmpty(pin) ? "?pin=" + Uri.EscapeDataString(pin) : string.Empty));
+            requestMessage.Headers.Authorization = new AuthenticationHeaderValue(await vodService.Storage.GetValueAsync<string>("TokenType").ConfigureAwait(false), accessToken);
+            requestMessage.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(vodService.Configuration.CurrentLanguage.ToLowerInvariant()));
+
+            try
+            {
+                var responseMessage = await vodService.HttpClient.SendAsync(requestMessage).ConfigureAwait(false);
+                var responseContent = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
+
+                if (responseMessage.StatusCode == HttpStatusCode.Forbidden
+                    && Enum.TryParse(JsonConvert.DeserializeObject<JObject>(responseContent)?.Value<string>("reason"), out FailedVideoUriResultReason reason))
+                {
+                    return new FailedVideoUriResult { Reason = reason };
+                }
+
+                if (!responseMessage.IsSuccessStatusCode)
+                    throw new ServiceException(responseMessage.StatusCode);
+
+                return getSucceededVideoUriResult(JsonConvert.DeserializeObject<T>(responseContent));
+            }
+            catch (Exception e)
+            {
+                throw new ServiceException(e);
+            }
+        }
+
+        public Task<VideoUriResult> GetMovieUriAsync(string movieId, string pin) =>
+            GetVideoUriResultAsync<MV::VideoUri>("/movies/" + movieId + "/video-uri", pin, GetSucceededVideoUriResult);
+
+        public Task<VideoUriResult> GetMovieTrailerUriAsync(string movieId, string pin) =>
+            GetVideoUriResultAsync<MT::TrailerUri>("/movies/" + movieId + "/trailer-uri", pin, GetSucceededVideoUriResult);
+
+        public Task<VideoUriResult> GetMovieBonusVideoUriAsync(string movieId, string bonusVideoId, string pin) =>
+            GetVideoUriResultAsync<MB::BonusVideoUri>("/movies/" + movieId + "/bonus-videos/" + bonusVideoId + "/video-uri", pin, GetSucceededVideoUriResult);
+
+        public Task<VideoUriResult> GetEpisodeUriAsync(string episodeId, string pin) =>
+            GetVideoUriResultAsync<MV::VideoUri>("/episodes/" + episodeId + "/video-uri", pin, GetSucceededVideoUriResult);
 
         #endregion
     }
