@@ -154,7 +154,8 @@ namespace PrileFen.App.Common.Services.Vod.Videos
             result.AudioDescriptionLanguages = video.AudioDescriptionLanguages?.Select(l => l.Name).ToList();
             result.ClosedCaptionLanguages = video.ClosedCaptionLanguages?.Select(l => l.Name).ToList();
 
-            // Directors come first and actors second; a kind without people stays null.
+            // Directors are the primary participants and actors the secondary ones; a kind without
+            // people stays null.
             result.Participants = participants;
             result.PrimaryParticipantsKind = directors.Any() ? ParticipantKind.Director : null;
             result.PrimaryParticipants = directors.Any() ? directors : null;
