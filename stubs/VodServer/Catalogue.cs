@@ -482,11 +482,12 @@ public static class Catalogue
     /// <summary>Movies, series and collections that share genres with the given items, most shared genres first.</summary>
     public static object Suggestions(Ctx c, IEnumerable<Item> basis, IEnumerable<Item> exclude)
     {
-        var genres = basis.SelectMany(i => Own(i, x => x.Genres)).ToHashSet();
+        // A collection has the genres of its items, and of the items of the collections in it.
+        IEnumerable<string> Genres(Item i, int depth = 0) => i.Kind != "Collection" ? Own(i, x => x.Genres)
+            : depth > 1 ? Enumerable.Empty<string>() : i.Items.Select(id => c.Seed.Items.GetValueOrDefault(id)).Where(x => x != null).SelectMany(x => Genres(x, depth + 1));
+        var genres = basis.SelectMany(i => Genres(i)).ToHashSet();
         var excluded = exclude.Select(i => i.Id).ToHashSet();
-        int Shared(Item i) => i.Kind == "Collection"
-            ? i.Items.Select(id => c.Seed.Items.GetValueOrDefault(id)).Where(x => x != null).SelectMany(x => Own(x, y => y.Genres)).Distinct().Count(genres.Contains)
-            : Own(i, x => x.Genres).Count(genres.Contains);
+        int Shared(Item i) => Genres(i).Distinct().Count(genres.Contains);
 
         return c.Seed.Movies.Concat(c.Seed.Series).Concat(c.Seed.Collections)
             .Where(i => !excluded.Contains(i.Id) && Available(c, i) && Shared(i) > 0)

@@ -417,6 +417,7 @@ public static class Endpoints
     {
         var page = c.Seed.Pages.FirstOrDefault(p => ((string)p["id"] == c.R("id") || (string)p["uriId"] == c.R("id")) && ForTenant(p)) ?? throw new Fail(404);
         var result = (JsonObject)c.Out(page);
+        result.Remove("uriId");
         result["parts"] = c.Out(new JsonArray(page["parts"].AsArray().Where(ForTenant).Select(p => p.DeepClone()).ToArray()));
         return result;
 

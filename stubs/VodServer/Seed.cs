@@ -267,6 +267,9 @@ public sealed class User
     [JsonIgnore] public string PublicWatchlistId;
     [JsonIgnore] public Dictionary<string, int> EventCounts = new();
 
+    /// <summary>Set at the first sign-in; only a later sign-in counts as signing in again (which clears ReauthenticationRequired).</summary>
+    [JsonIgnore] public bool HasSignedIn;
+
     internal void Load()
     {
         var now = DateTime.UtcNow;
