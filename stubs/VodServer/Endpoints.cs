@@ -101,14 +101,30 @@ public static class Endpoints
             return Suggestions(c, Members(c, collection), Members(c, collection).Append(collection));
         });
         Get("/movies/{id}", c => Wire(c, Find(c, "Movie")));
-        Get("/movies/{id}/suggestions", c => Suggestions(c, new[] { Feature(c, "Suggestions", Find(c, "Movie")) }, new[] { Find(c, "Movie") }));
+        Get("/movies/{id}/suggestions", c =>
+        {
+            var movie = Feature(c, "Suggestions", Find(c, "Movie"));
+            return Suggestions(c, new[] { movie }, new[] { movie });
+        });
         Get("/episodes/{id}", c => Wire(c, Find(c, "Episode")));
-        Get("/episodes/{id}/suggestions", c => Suggestions(c, new[] { Feature(c, "Suggestions", Find(c, "Episode")) }, new[] { Find(c, "Episode").SeriesItem }));
+        Get("/episodes/{id}/suggestions", c =>
+        {
+            var episode = Feature(c, "Suggestions", Find(c, "Episode"));
+            return Suggestions(c, new[] { episode }, new[] { episode.SeriesItem });
+        });
         Get("/seasons/{id}", c => Wire(c, Find(c, "Season")));
         Get("/seasons/{id}/episodes", c => Find(c, "Season").AllEpisodes.Select(e => Wire(c, e)).ToList());
         Get("/series/{id}/seasons", c => Find(c, "Series").Seasons.OrderBy(s => s.Number).Select(s => Wire(c, s)).ToList());
-        Get("/seasons/{id}/current-episode", c => Wire(c, Find(c, "Season").AllEpisodes.FirstOrDefault(e => !IsFinished(c, e)) ?? Find(c, "Season").AllEpisodes.First()));
-        Get("/series/{id}/current-episode", c => Wire(c, Resume(c, Find(c, "Series")) ?? Find(c, "Series").AllEpisodes.First()));
+        Get("/seasons/{id}/current-episode", c =>
+        {
+            var episodes = Find(c, "Season").AllEpisodes.ToList();
+            return Wire(c, episodes.FirstOrDefault(e => !IsFinished(c, e)) ?? episodes.First());
+        });
+        Get("/series/{id}/current-episode", c =>
+        {
+            var series = Find(c, "Series");
+            return Wire(c, Resume(c, series) ?? series.AllEpisodes.First());
+        });
         Get("/series/{id}/episodes/{episodeId}/next", c =>
         {
             var episode = c.Seed.Find(c.R("episodeId"), "Episode");
@@ -144,7 +160,7 @@ public static class Endpoints
 
         On("POST", "/watchlist/publishing-state", async c =>
         {
-            Feature(c, "Watchlist", c.User);
+            Require(c, "Watchlist");
             var update = await c.Body<PublishingBody>();
             c.User.PublicWatchlistId = update.IsPublic ? c.User.PublicWatchlistId ?? VodState.NewId(9) : null;
             return new { publicId = c.User.PublicWatchlistId };
@@ -239,8 +255,20 @@ public static class Endpoints
         return first.Length == 2 ? first : "en";
     }
 
-    /// <summary>The value, or 404 when the tenant does not have the feature.</summary>
-    private static T Feature<T>(Ctx c, string feature, T value) => c.Tenant.Has(feature) ? value : throw new Fail(404);
+    /// <summary>404 when the tenant does not have the feature.</summary>
+    private static void Require(Ctx c, string feature)
+    {
+        if (!c.Tenant.Has(feature))
+        {
+            throw new Fail(404);
+        }
+    }
+
+    private static T Feature<T>(Ctx c, string feature, T value)
+    {
+        Require(c, feature);
+        return value;
+    }
 
     /// <summary>The item of the route's {id} (id or URI id) of that kind, or 404 when the tenant does not offer it.</summary>
     private static Item Find(Ctx c, string kind) =>
@@ -510,7 +538,7 @@ public static class Endpoints
 
     private static object Watchlist(Ctx c)
     {
-        Feature(c, "Watchlist", c.User);
+        Require(c, "Watchlist");
         var entries = c.User.Watchlist.Select(w => (Entry: w, Item: c.Seed.Items.GetValueOrDefault(w.Id))).Where(w => w.Item != null && c.Available(w.Item));
         var ordered = c.Enum("sortOrder", "Title", "RecentlyAdded") == "Title"
             ? entries.OrderBy(w => c.L(w.Item.Title))
@@ -521,7 +549,8 @@ public static class Endpoints
     /// <summary>Adds (200; 400 when already there) or removes (200; 404 when not there) an item; 404 for an unknown item.</summary>
     private static object ChangeWatchlist(Ctx c, string kind, bool add)
     {
-        var item = Find(c, Feature(c, "Watchlist", kind));
+        Require(c, "Watchlist");
+        var item = Find(c, kind);
         var entry = c.User.Watchlist.FirstOrDefault(w => w.Id == item.Id);
         if (add)
         {
@@ -543,7 +572,7 @@ public static class Endpoints
     /// <summary>Movies in progress and, per series, the episode to go on with; most recently watched first.</summary>
     private static object ContinueWatching(Ctx c)
     {
-        Feature(c, "PlaybackProgress", c.User);
+        Require(c, "PlaybackProgress");
         Progress Of(Item v) => c.User.Progress.GetValueOrDefault(v.Id);
         var movies = c.Seed.Movies.Where(m => c.Available(m) && Of(m) is { InContinueWatching: true, Value: < Finished })
             .Select(m => (Of(m).Updated, Item: (object)Wrap(c, m)));
@@ -556,7 +585,7 @@ public static class Endpoints
 
     private static object RemoveFromContinueWatching(Ctx c, IEnumerable<Item> videos)
     {
-        Feature(c, "PlaybackProgress", c.User);
+        Require(c, "PlaybackProgress");
         var progress = videos.Select(v => c.User.Progress.GetValueOrDefault(v.Id)).Where(p => p is { InContinueWatching: true }).ToList();
         if (progress.Count == 0)
         {
@@ -569,7 +598,7 @@ public static class Endpoints
 
     private static object Rentals(Ctx c)
     {
-        Feature(c, "Rentals", c.User);
+        Require(c, "Rentals");
         var includeExpired = c.Bool("includeExpiredRentals");
         var rentals = c.User.Rentals.Where(r => includeExpired || !r.IsExpired)
             .Select(r => (Rental: r, Video: c.Seed.Items.GetValueOrDefault(r.Video))).Where(r => r.Video != null && c.Available(r.Video));
@@ -581,7 +610,7 @@ public static class Endpoints
 
     private static object Purchases(Ctx c)
     {
-        Feature(c, "Purchases", c.User);
+        Require(c, "Purchases");
         var purchases = c.User.Purchases.Select(p => (Purchase: p, Video: c.Seed.Items.GetValueOrDefault(p.Video))).Where(p => p.Video != null && c.Available(p.Video));
         var ordered = c.Enum("sortOrder", "Title", "PurchaseDate") == "Title"
             ? purchases.OrderBy(p => c.L(p.Video.Title))
