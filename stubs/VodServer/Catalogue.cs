@@ -167,52 +167,10 @@ public static class Catalogue
             state = new { kind = "Active", isPinRequired = IsPinRequired(c, item) },
         }).ToList();
 
-    private static Dictionary<string, object> Video(Ctx c, Item v)
+    /// <summary>The object with the given entries added, leaving out those whose value is null.</summary>
+    private static Dictionary<string, object> With(Dictionary<string, object> result, params (string Key, object Value)[] pairs)
     {
-        var result = Obj(
-            ("kind", v.Kind),
-            ("id", v.Id),
-            ("uriId", v.UriId),
-            ("runtime", v.Runtime ?? 0),
-            ("aspectRatio", new { x = 16, y = 9 }),
-            ("resolution", v.Resolution ?? "HighDefinition"),
-            ("colorTechnology", v.ColorTechnology ?? "Color"),
-            ("audioLanguages", Languages(c, v.AudioLanguages)),
-            ("subtitleLanguages", Languages(c, v.SubtitleLanguages)),
-            ("audioDescriptionLanguages", Languages(c, v.AudioDescriptionLanguages)),
-            ("closedCaptionLanguages", Languages(c, v.ClosedCaptionLanguages)),
-            ("participants", (v.Participants ?? new()).Select(p => Obj(("person", Person(c, c.Seed.Find(p.Person, "Person"))), ("kind", p.Kind), ("description", c.L(p.Description)))).ToList()),
-            ("artworkUris", Artworks(c, v.Id)),
-            ("state", VideoState(c, v)),
-            ("playbackProgress", c.User.Progress.GetValueOrDefault(v.Id)?.Value));
-        return result;
-    }
-
-    private static Dictionary<string, object> Movie(Ctx c, Item m)
-    {
-        var result = Video(c, m);
-        foreach (var pair in Obj(
-            ("title", c.L(m.Title)),
-            ("originalTitle", m.OriginalTitle),
-            ("synopsis", c.L(m.Synopsis)),
-            ("teaser", c.L(m.Teaser)),
-            ("releaseDate", m.ReleaseDate),
-            ("ageRatings", AgeRatings(c, m)),
-            ("ageRecommendation", m.AgeRecommendation),
-            ("trailerState", TrailerState(c, m)),
-            ("bonusVideos", BonusVideos(c, m)),
-            ("imdbUrl", m.ImdbUrl),
-            ("tmdbUrl", m.TmdbUrl),
-            ("filmportalUrl", m.FilmportalUrl),
-            ("furtherTitles", m.FurtherTitles),
-            ("awards", m.Awards),
-            ("furtherLinks", m.FurtherLinks?.Select(l => new { title = c.L(l.Title), url = l.Url }).ToList()),
-            ("ratings", m.Ratings),
-            ("originalLanguages", Languages(c, m.OriginalLanguages)),
-            ("genres", Genres(c, m.Genres)),
-            ("categories", Named(c, m.Categories, c.Seed.Categories)),
-            ("productionCountries", Countries(c, m.ProductionCountries)),
-            ("isOnWatchlist", IsOnWatchlist(c, m))))
+        foreach (var pair in Obj(pairs))
         {
             result[pair.Key] = pair.Value;
         }
@@ -220,21 +178,55 @@ public static class Catalogue
         return result;
     }
 
-    private static Dictionary<string, object> Episode(Ctx c, Item e)
-    {
-        var result = Video(c, e);
-        result["title"] = c.L(e.Title);
-        result["synopsis"] = c.L(e.Synopsis);
-        result["episodeNumber"] = e.Number ?? 0;
-        result["season"] = Season(c, e.Parent);
-        result["productionCountries"] = Countries(c, e.ProductionCountries);
-        if (e.ImdbUrl != null)
-        {
-            result["imdbUrl"] = e.ImdbUrl;
-        }
+    private static Dictionary<string, object> Video(Ctx c, Item v) => Obj(
+        ("kind", v.Kind),
+        ("id", v.Id),
+        ("uriId", v.UriId),
+        ("runtime", v.Runtime ?? 0),
+        ("aspectRatio", new { x = 16, y = 9 }),
+        ("resolution", v.Resolution ?? "HighDefinition"),
+        ("colorTechnology", v.ColorTechnology ?? "Color"),
+        ("audioLanguages", Languages(c, v.AudioLanguages)),
+        ("subtitleLanguages", Languages(c, v.SubtitleLanguages)),
+        ("audioDescriptionLanguages", Languages(c, v.AudioDescriptionLanguages)),
+        ("closedCaptionLanguages", Languages(c, v.ClosedCaptionLanguages)),
+        ("participants", (v.Participants ?? new()).Select(p => Obj(("person", Person(c, c.Seed.Find(p.Person, "Person"))), ("kind", p.Kind), ("description", c.L(p.Description)))).ToList()),
+        ("artworkUris", Artworks(c, v.Id)),
+        ("state", VideoState(c, v)),
+        ("playbackProgress", c.User.Progress.GetValueOrDefault(v.Id)?.Value));
 
-        return result;
-    }
+    private static Dictionary<string, object> Movie(Ctx c, Item m) => With(
+        Video(c, m),
+        ("title", c.L(m.Title)),
+        ("originalTitle", m.OriginalTitle),
+        ("synopsis", c.L(m.Synopsis)),
+        ("teaser", c.L(m.Teaser)),
+        ("releaseDate", m.ReleaseDate),
+        ("ageRatings", AgeRatings(c, m)),
+        ("ageRecommendation", m.AgeRecommendation),
+        ("trailerState", TrailerState(c, m)),
+        ("bonusVideos", BonusVideos(c, m)),
+        ("imdbUrl", m.ImdbUrl),
+        ("tmdbUrl", m.TmdbUrl),
+        ("filmportalUrl", m.FilmportalUrl),
+        ("furtherTitles", m.FurtherTitles),
+        ("awards", m.Awards),
+        ("furtherLinks", m.FurtherLinks?.Select(l => new { title = c.L(l.Title), url = l.Url }).ToList()),
+        ("ratings", m.Ratings),
+        ("originalLanguages", Languages(c, m.OriginalLanguages)),
+        ("genres", Genres(c, m.Genres)),
+        ("categories", Named(c, m.Categories, c.Seed.Categories)),
+        ("productionCountries", Countries(c, m.ProductionCountries)),
+        ("isOnWatchlist", IsOnWatchlist(c, m)));
+
+    private static Dictionary<string, object> Episode(Ctx c, Item e) => With(
+        Video(c, e),
+        ("title", c.L(e.Title)),
+        ("synopsis", c.L(e.Synopsis)),
+        ("episodeNumber", e.Number ?? 0),
+        ("imdbUrl", e.ImdbUrl),
+        ("season", Season(c, e.Parent)),
+        ("productionCountries", Countries(c, e.ProductionCountries)));
 
     private static Dictionary<string, object> Season(Ctx c, Item s) => Obj(
         ("id", s.Id),
@@ -363,8 +355,8 @@ public static class Catalogue
             .Where(f => c.Q("channelId") == null)
             .Where(f => minimumRecommendation == null || f.AgeRecommendation >= minimumRecommendation)
             .Where(f => maximumRecommendation == null || f.AgeRecommendation <= maximumRecommendation)
-            .Where(f => minimumRating == null || (f.MinimumAge ?? 0) >= minimumRating)
-            .Where(f => maximumRating == null || (f.MinimumAge ?? 0) <= maximumRating)
+            .Where(f => minimumRating == null || f.MinimumAge >= minimumRating)
+            .Where(f => maximumRating == null || f.MinimumAge <= maximumRating)
             .Where(f => (startYear == null || f.Date?.Year >= startYear) && (endYear == null || f.Date?.Year <= endYear))
             .Where(f => Has(f.Audio, c.Q("audioLanguageId")) && Has(f.AudioDescription, c.Q("audioDescriptionLanguageId")))
             .Where(f => Has(f.Subtitles, c.Q("subtitleLanguageId")) && Has(f.ClosedCaptions, c.Q("closedCaptionLanguageId")))

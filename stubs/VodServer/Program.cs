@@ -16,7 +16,9 @@ for (var i = 0; i < args.Length; i++)
     }
 }
 
-VodServerApp.Build(url, null, args).Run();
+var app = VodServerApp.Build(url, null, args);
+app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("VOD backend stand-in listening on " + string.Join(", ", app.Urls)));
+app.Run();
 
 namespace VodServer
 {
