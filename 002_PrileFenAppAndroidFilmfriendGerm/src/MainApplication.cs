@@ -1,11 +1,13 @@
 using System;
 
+using Android.App;
 using Android.Runtime;
 
 using PrileFen.App.Android.Common.Application;
 
 namespace PrileFen.App.Android.FilmfriendGermany;
 
+[Application]
 public class MainApplication : AndroidApplication
 {
     /// <summary>

@@ -505,9 +505,11 @@ public static class Endpoints
         var session = VodState.NewId(12);
         c.S.VideoSessions[session] = new VideoSession(c.Tenant, c.User, video);
         var runtime = video.Runtime ?? 0;
+        // The media's length rides along in the stream address: the player stand-in reads it from there,
+        // as a real player would from the manifest.
         return Obj(
-            ("mpegDash", c.Base + "/streams/" + video.Id + "/manifest.mpd"),
-            ("hls", c.Base + "/streams/" + video.Id + "/master.m3u8"),
+            ("mpegDash", c.Base + "/streams/" + video.Id + "/manifest.mpd?duration=" + runtime),
+            ("hls", c.Base + "/streams/" + video.Id + "/master.m3u8?duration=" + runtime),
             ("thumbnails", c.Base + "/streams/" + video.Id + "/thumbnails.vtt"),
             ("playbackProgress", c.User.Progress.GetValueOrDefault(video.Id)?.Value),
             ("introStart", video.Kind == "Episode" ? 30.0 : null),

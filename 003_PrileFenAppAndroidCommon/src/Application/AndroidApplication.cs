@@ -31,7 +31,7 @@ public class AndroidApplication : global::Android.App.Application
         this.Services = ApplicationServices.Build(serviceCollection => {
             serviceCollection.AddSingleton(this.GetType().Assembly.CreateJsonConfiguration("Configuration"));
             serviceCollection.AddSingleton(new VodServiceOptions {
-                ClientKind = ClientKind.Android
+                ClientKind = ClientKind.MobileApp
             });
 
             serviceCollection.AddSingleton(this.ApplicationContext!);

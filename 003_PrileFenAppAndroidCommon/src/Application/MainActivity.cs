@@ -1,3 +1,4 @@
+using Android.App;
 using Android.Runtime;
 using AndroidX.AppCompat.App;
 using PrileFen.App.Android.Common.Services.Playback;
@@ -5,6 +6,7 @@ using PrileFen.App.Android.Common.Services.Playback;
 namespace PrileFen.App.Android.Common.Application
 {
     [Register("PrileFen.App.Android.Common.Application.MainActivity")]
+    [Activity(MainLauncher = true, Exported = true, Theme = "@style/AppTheme")]
     public class MainActivity : AppCompatActivity
     {
         protected override void OnCreate(global::Android.OS.Bundle savedInstanceState)

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.OS;
 using AndroidX.Activity.Result;
 using AndroidX.Activity.Result.Contract;
-using AndroidX.Core.Content;
 using Java.Lang;
 using Object = Java.Lang.Object;
 

@@ -4,7 +4,6 @@ using Android.Content;
 using Com.Google.Android.Exoplayer2.Offline;
 using Com.Google.Android.Exoplayer2.Scheduler;
 using PrileFen.App.Android.Common.Application;
-using PrileFen.App.Android.Common.Services.Downloads;
 using Java.Interop;
 
 namespace PrileFen.App.Android.Common.Offline

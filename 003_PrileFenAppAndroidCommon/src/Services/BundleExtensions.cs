@@ -68,6 +68,20 @@ namespace PrileFen.App.Android.Common.Services
             return value;
         }
 
+        /// <summary>
+        /// Writes the value in the form GetValue reads it back: strings, ints, doubles, bools and
+        /// enums natively, anything else as a JSON string of Data.
+        /// </summary>
+        public static void SetValue<T>(this Bundle bundle, string key, T value)
+        {
+            if (typeof(T) == typeof(string)) bundle.PutString(key, (string)(object)value);
+            else if (typeof(T) == typeof(int)) bundle.PutInt(key, (int)(object)value);
+            else if (typeof(T) == typeof(double)) bundle.PutDouble(key, (double)(object)value);
+            else if (typeof(T) == typeof(bool)) bundle.PutBoolean(key, (bool)(object)value);
+            else if (typeof(T).IsEnum) bundle.PutInt(key, Convert.ToInt32(value));
+            else bundle.PutString(key, Newtonsoft.Json.JsonConvert.SerializeObject(new Data<T> { Value = value }, JsonSerializerSettings));
+        }
+
         #endregion
     }
 }

@@ -2,6 +2,7 @@ using AndroidX.Lifecycle;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace PrileFen.App.Android.Common.ViewModels
 {
@@ -17,9 +18,17 @@ namespace PrileFen.App.Android.Common.ViewModels
         #endregion
         #region Functions
 
-        protected T GetValue<T>(string key)
+        /// <summary>
+        /// Without a key, the calling property's name is the key.
+        /// </summary>
+        protected T GetValue<T>([CallerMemberName] string key = "")
         {
             return GetValue(key, default(T));
+        }
+
+        protected T GetValue<T>(T defaultValue, [CallerMemberName] string key = "")
+        {
+            return GetValue(key, defaultValue);
         }
 
         protected T GetValue<T>(string key, T defaultValue)
@@ -56,6 +65,51 @@ namespace PrileFen.App.Android.Common.ViewModels
             // Data<T> envelope under "Value", so the stored text must have that shape.
             return JsonConvert.DeserializeObject<Data<T>>(result.ToString(), JsonSerializerSettings).Value;
         }
+
+        /// <summary>
+        /// Saves the value in the form GetValue reads it back: strings, numbers, bools and enums as
+        /// Java values, anything else as JSON wrapped in a Data envelope.
+        /// </summary>
+        protected void SetValue<T>(string key, T value)
+        {
+            StoreValue(key, value);
+        }
+
+        private void StoreValue<T>(string key, T value)
+        {
+            if (value is null)
+                savedStateHandle.Set(key, null);
+            else if (typeof(T) == typeof(string))
+                savedStateHandle.Set(key, new Java.Lang.String((string)(object)value));
+            else if (typeof(T) == typeof(int))
+                savedStateHandle.Set(key, new Java.Lang.Integer((int)(object)value));
+            else if (typeof(T) == typeof(double))
+                savedStateHandle.Set(key, new Java.Lang.Double((double)(object)value));
+            else if (typeof(T) == typeof(bool))
+                savedStateHandle.Set(key, new Java.Lang.Boolean((bool)(object)value));
+            else if (typeof(T).IsEnum)
+                savedStateHandle.Set(key, new Java.Lang.Integer(Convert.ToInt32(value)));
+            else
+                savedStateHandle.Set(key, new Java.Lang.String(JsonConvert.SerializeObject(new Data<T> { Value = value }, JsonSerializerSettings)));
+        }
+
+        /// <summary>
+        /// Keeps a string under a key; being non-generic, it is the one a key and a string value
+        /// call, not the key-less overload.
+        /// </summary>
+        protected void SetValue(string key, string value)
+        {
+            StoreValue(key, value);
+        }
+
+        /// <summary>
+        /// Without a key, the calling property's name is the key.
+        /// </summary>
+        protected void SetValue<T>(T value, [CallerMemberName] string key = "")
+        {
+            StoreValue(key, value);
+        }
+
         public void LoadBundle(global::Android.OS.Bundle bundle)
         {
             if (bundle is null)

@@ -20,6 +20,7 @@ using PrileFen.App.Common.Services;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Storage;
 using PrileFen.App.Common.Services.Vod;
+using Navigation = AndroidX.Navigation.Navigation;
 
 namespace PrileFen.App.Android.Common.Fragments.Authentication;
 

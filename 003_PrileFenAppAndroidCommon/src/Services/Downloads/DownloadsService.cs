@@ -29,6 +29,7 @@ using System.Text;
 using System.Threading.Tasks.Dataflow;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using PrileFen.App.Android.Common.Offline;
 using Task = System.Threading.Tasks.Task;
 

@@ -42,7 +42,7 @@ public class NavigationService {
             Collection => Resource.Id.action_any_to_collection,
             Movie => Resource.Id.action_any_to_movie,
             Episode or Season or Series => Resource.Id.action_any_to_episode,
-            _ => throw new ServiceException(ServiceExceptionKind.Other, "Content item not supported.")
+            _ => throw new ServiceException(ServiceExceptionKind.UnknownError, "Content item not supported.")
         };
     }
 
@@ -72,7 +72,7 @@ public class NavigationService {
                 bundle.SetValue("SeriesIdOrUriId", series.Id);
                 break;
             default:
-                throw new ServiceException(ServiceExceptionKind.Other, "Content item not supported.");
+                throw new ServiceException(ServiceExceptionKind.UnknownError, "Content item not supported.");
         }
         return bundle;
     }
@@ -116,7 +116,7 @@ public class NavigationService {
                 bundle.SetValue("SeriesIdOrUriId", series.Id);
                 break;
             default:
-                throw new ServiceException(ServiceExceptionKind.Other, "Content item not supported.");
+                throw new ServiceException(ServiceExceptionKind.UnknownError, "Content item not supported.");
         }
         return bundle;
     }
@@ -131,7 +131,7 @@ public class NavigationService {
             CollectionTarget => Resource.Id.action_any_to_collection,
             PersonTarget => Resource.Id.action_any_to_person,
             PageTarget => Resource.Id.action_any_to_page_root,
-            _ => throw new ServiceException(ServiceExceptionKind.Other, "Target not supported.")
+            _ => throw new ServiceException(ServiceExceptionKind.UnknownError, "Target not supported.")
         };
     }
 
@@ -164,7 +164,7 @@ public class NavigationService {
                 bundle.SetValue("IdOrUriId", pageTarget.IdOrUriId);
                 break;
             default:
-                throw new ServiceException(ServiceExceptionKind.Other, "Target not supported.");
+                throw new ServiceException(ServiceExceptionKind.UnknownError, "Target not supported.");
         }
         return bundle;
     }
@@ -260,7 +260,7 @@ public class NavigationService {
                                     return;
                                 }
                                 rootView.Post(() => {
-                                    _ = AndroidX.Navigation.Navigation
+                                    AndroidX.Navigation.Navigation
                                         .FindNavController(fragment.Activity!, Resource.Id.nav_host_fragment_root)
                                         .TryNavigate(Resource.Id.action_any_to_welcome);
                                 });
@@ -295,7 +295,7 @@ public class NavigationService {
                                         return;
                                     }
                                     rootView.Post(() => {
-                                        _ = AndroidX.Navigation.Navigation
+                                        AndroidX.Navigation.Navigation
                                             .FindNavController(fragment.Activity!, Resource.Id.nav_host_fragment_root)
                                             .TryNavigate(Resource.Id.action_any_to_main);
                                     });
@@ -305,7 +305,7 @@ public class NavigationService {
                                         return;
                                     }
                                     rootView.Post(() => {
-                                        _ = AndroidX.Navigation.Navigation
+                                        AndroidX.Navigation.Navigation
                                             .FindNavController(fragment.Activity!, Resource.Id.nav_host_fragment_root)
                                             .TryNavigate(Resource.Id.action_any_to_welcome);
                                     });
@@ -319,7 +319,7 @@ public class NavigationService {
                     ((TextView)notFoundDialog.GetButton((int)DialogButtonType.Positive)).SetTextColor(buttonColor.ToColor());
                 }
                 return notFoundDialog;
-            case ServiceExceptionKind.Unknown:
+            case ServiceExceptionKind.UnknownError:
                 AlertDialog unknownDialog = new MaterialAlertDialogBuilder(fragment.Activity!)
                     .SetTitle(this.localizationService.Get("Views:Dialog:UnknownError:Title"))
                     .SetMessage(this.localizationService.Get("Views:Dialog:UnknownError:Message"))

@@ -17,7 +17,6 @@ using PrileFen.App.Android.Common.Services.Imaging;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.Events;
-using PrileFen.App.Common.Services.Vod.Images;
 using PrileFen.App.Common.Services.Vod.Videos;
 using Google.Android.Material.Dialog;
 using Org.Json;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Android.Content;
-using Android.Preferences;
 using PrileFen.App.Common.Services;
 using PrileFen.App.Common.Services.Storage;
 using Newtonsoft.Json;
@@ -34,7 +33,7 @@ namespace PrileFen.App.Android.Common.Services.Storage
         public Task<T> GetValueAsync<T>(string key)
         {
             if (!sharedPreferences.Contains(key))
-                throw new ServiceException(ServiceExceptionKind.NotAvailable);
+                throw new ServiceException(ServiceExceptionKind.NotFound);
 
             if (typeof(T) == typeof(string))
                 return Task.FromResult((T)Convert.ChangeType(sharedPreferences.GetString(key, null), typeof(T)));
@@ -57,6 +56,30 @@ namespace PrileFen.App.Android.Common.Services.Storage
                 return Task.FromResult<T>(default);
 
             return Task.FromResult(JsonConvert.DeserializeObject<Data<T>>(json).Value);
+        }
+
+        /// <summary>
+        /// Stores the value in the form GetValueAsync reads it back: strings, ints, doubles (as a
+        /// float) and bools natively, anything else as JSON wrapped in a Data object.
+        /// </summary>
+        public Task SetValueAsync<T>(string key, T value)
+        {
+            var editor = sharedPreferences.Edit();
+
+            if (typeof(T) == typeof(string))
+                editor.PutString(key, (string)(object)value);
+            else if (typeof(T) == typeof(int))
+                editor.PutInt(key, (int)(object)value);
+            else if (typeof(T) == typeof(double))
+                editor.PutFloat(key, (float)(double)(object)value);
+            else if (typeof(T) == typeof(bool))
+                editor.PutBoolean(key, (bool)(object)value);
+            else
+                editor.PutString(key, JsonConvert.SerializeObject(new Data<T> { Value = value }));
+
+            editor.Commit();
+
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -86,7 +109,7 @@ namespace PrileFen.App.Android.Common.Services.Storage
         public Task<string> GetCredentialsAsync(string key)
         {
             if (!sharedPreferences.Contains(key))
-                throw new ServiceException(ServiceExceptionKind.NotAvailable);
+                throw new ServiceException(ServiceExceptionKind.NotFound);
 
             return Task.FromResult(sharedPreferences.GetString(key, null));
         }

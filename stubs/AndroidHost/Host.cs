@@ -1,0 +1,358 @@
+// The start (stand-in for the device): creates the brand's MainApplication and runs it, launches its
+// launcher activity, pumps the UI queue, shows the screen as text and performs what a user does
+// (tap, long tap, type, pick a list item, a menu item, back). Used by Program and by the tests.
+using System.Reflection;
+using System.Text;
+using Android.App;
+using Android.StandIn;
+using Android.Views;
+using Android.Widget;
+
+namespace AndroidHost
+{
+    public sealed class Host
+    {
+        public static readonly IReadOnlyDictionary<string, Type> Brands = new Dictionary<string, Type>
+        {
+            { "001", typeof(PrileFen.App.Android.ObriRo.MainApplication) },
+            { "002", typeof(PrileFen.App.Android.FilmfriendGermany.MainApplication) }
+        };
+
+        private readonly ScreenPrinter printer = new ScreenPrinter();
+
+        private string brand;
+
+        /// <summary>A new device (empty storage under the folder) whose UI thread is the calling thread.</summary>
+        public Host(string folder = null)
+        {
+            this.Device = Device.Reset(folder ?? Path.Combine(Path.GetTempPath(), "android-device-" + Guid.NewGuid().ToString("N")));
+            this.Device.Loop.Attach();
+        }
+
+        public Device Device { get; }
+
+        public Application Application { get; private set; }
+
+        /// <summary>Starts the brand's app: its application object, then its launcher activity.</summary>
+        public void Start(string brand)
+        {
+            if (!Brands.TryGetValue(brand, out var applicationType))
+            {
+                throw new ArgumentException("Unknown brand " + brand + "; the brands are " + string.Join(", ", Brands.Keys));
+            }
+            this.brand = brand;
+            this.Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+            this.Device.Application = this.Application;
+            this.Application.OnCreate();
+            var launcher = AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(Types)
+                .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true && typeof(Activity).IsAssignableFrom(t));
+            this.Device.Launch((Activity)Activator.CreateInstance(launcher));
+            this.Device.Loop.RunPending();
+        }
+
+        /// <summary>The app's process ends and starts again on the same device (storage is kept).</summary>
+        public void Restart()
+        {
+            foreach (var activity in this.Device.Windows.OfType<Activity>().Reverse().ToList())
+            {
+                this.Device.FinishActivity(activity);
+            }
+            this.Device.Windows.Clear();
+            this.Start(this.brand);
+        }
+
+        /// <summary>Runs the UI queue until nothing happened for the quiet time.</summary>
+        public void Settle(int quietMilliseconds = 400, int timeoutMilliseconds = 15000) =>
+            this.Device.Loop.PumpUntilQuiet(TimeSpan.FromMilliseconds(quietMilliseconds), TimeSpan.FromMilliseconds(timeoutMilliseconds));
+
+        /// <summary>Runs the UI queue until the condition holds; false when the time ran out.</summary>
+        public bool WaitFor(Func<bool> condition, int timeoutMilliseconds = 15000) =>
+            this.Device.Loop.PumpUntil(condition, TimeSpan.FromMilliseconds(timeoutMilliseconds));
+
+        /// <summary>Waits until a visible view with that id is on screen and returns it.</summary>
+        public View WaitForView(string id, int timeoutMilliseconds = 15000)
+        {
+            View view = null;
+            return this.WaitFor(() => (view = this.Find(id)) != null, timeoutMilliseconds) ? view : throw new TimeoutException("No view " + id + " on screen:\n" + this.Screen());
+        }
+
+        /// <summary>Waits until the screen text contains the text.</summary>
+        public void WaitForText(string text, int timeoutMilliseconds = 15000)
+        {
+            if (!this.WaitFor(() => this.printer.Print(this.Device, false).Contains(text), timeoutMilliseconds))
+            {
+                throw new TimeoutException("No \"" + text + "\" on screen:\n" + this.Screen());
+            }
+        }
+
+        /// <summary>The windows on screen, topmost first: dialogs over the top activity.</summary>
+        public IEnumerable<View> WindowRoots
+        {
+            get
+            {
+                var top = this.Device.TopActivity;
+                var windows = this.Device.Windows.ToList();
+                var start = top == null ? 0 : windows.IndexOf(top);
+                return windows.Skip(start).OfType<IWindowContent>().Select(w => w.ContentView).Reverse().ToList();
+            }
+        }
+
+        /// <summary>The visible view with that id (a project id or a platform one like button1), topmost window first.</summary>
+        public View Find(string id)
+        {
+            foreach (var root in this.WindowRoots)
+            {
+                var found = FindVisible(root, id);
+                if (found != null)
+                {
+                    return found;
+                }
+                if (root.Visibility == ViewStates.Visible && IsModal(root))
+                {
+                    return null;
+                }
+            }
+            return null;
+        }
+
+        private static bool IsModal(View root) => root.RootView != null && !(root.Context is Activity activity && (activity as IWindowContent).ContentView == root);
+
+        private static View FindVisible(View view, string id)
+        {
+            if (view.Visibility != ViewStates.Visible || view.Alpha <= 0f)
+            {
+                return null;
+            }
+            if (ScreenPrinter.IdName(view.Id) == id)
+            {
+                return view;
+            }
+            if (view is ViewGroup group)
+            {
+                foreach (var child in group.Children)
+                {
+                    var found = FindVisible(child, id);
+                    if (found != null)
+                    {
+                        return found;
+                    }
+                }
+            }
+            return null;
+        }
+
+        private View Require(string id) => this.Find(id) ?? throw new ArgumentException("No view \"" + id + "\" on screen");
+
+        public void Tap(string id)
+        {
+            var view = this.Require(id);
+            if (view is AndroidX.AppCompat.Widget.Toolbar toolbar)
+            {
+                toolbar.PerformNavigationClick();
+            }
+            else if (!view.PerformClick() && !view.Enabled)
+            {
+                throw new InvalidOperationException(id + " is disabled");
+            }
+        }
+
+        public void LongTap(string id) => this.Require(id).PerformLongClick();
+
+        public void Type(string id, string text)
+        {
+            switch (this.Require(id))
+            {
+                case AndroidX.AppCompat.Widget.SearchView searchView:
+                    searchView.SetQuery(text, false);
+                    break;
+                case TextView textView:
+                    textView.RequestFocus();
+                    textView.Text = text;
+                    break;
+                default:
+                    throw new ArgumentException(id + " takes no text");
+            }
+        }
+
+        /// <summary>The keyboard's action key (search, go) on a text field.</summary>
+        public void Submit(string id)
+        {
+            switch (this.Require(id))
+            {
+                case AndroidX.AppCompat.Widget.SearchView searchView:
+                    searchView.Submit();
+                    break;
+                case TextView textView:
+                    textView.OnEditorAction(textView.ImeOptions != Android.Views.InputMethods.ImeAction.ImeNull ? textView.ImeOptions : Android.Views.InputMethods.ImeAction.Go);
+                    break;
+                default:
+                    throw new ArgumentException(id + " takes no text");
+            }
+        }
+
+        public void Item(string listId, int position, bool longPress = false)
+        {
+            switch (this.Require(listId))
+            {
+                case AndroidX.RecyclerView.Widget.RecyclerView list:
+                    var holder = list.FindViewHolderForAdapterPosition(position) ?? throw new ArgumentException(listId + " has no item " + position);
+                    if (longPress)
+                    {
+                        holder.ItemView.PerformLongClick();
+                    }
+                    else
+                    {
+                        holder.ItemView.PerformClick();
+                    }
+                    break;
+                case ListView listView:
+                    listView.PerformItemClick(position);
+                    break;
+                case Google.Android.Material.Tabs.TabLayout tabs:
+                    (tabs.GetTabAt(position) ?? throw new ArgumentException(listId + " has no tab " + position)).Select();
+                    break;
+                default:
+                    throw new ArgumentException(listId + " is not a list");
+            }
+        }
+
+        /// <summary>Selects a menu item shown on screen (toolbar, bottom navigation, options menu).</summary>
+        public void Menu(string itemId)
+        {
+            foreach (var menu in this.VisibleMenus())
+            {
+                var item = menu.Items.FirstOrDefault(i => ScreenPrinter.IdName(i.ItemId) == itemId && i.IsVisible);
+                if (item != null)
+                {
+                    if (!item.Perform() && !item.IsEnabled)
+                    {
+                        throw new InvalidOperationException(itemId + " is disabled");
+                    }
+                    return;
+                }
+            }
+            throw new ArgumentException("No menu item \"" + itemId + "\" on screen");
+        }
+
+        private IEnumerable<Android.Views.Menu> VisibleMenus()
+        {
+            foreach (var root in this.WindowRoots)
+            {
+                foreach (var view in ScreenPrinter.VisibleViews(root))
+                {
+                    switch (view)
+                    {
+                        case AndroidX.AppCompat.Widget.Toolbar toolbar:
+                            yield return (Android.Views.Menu)toolbar.Menu;
+                            break;
+                        case Google.Android.Material.Navigation.NavigationBarView navigation:
+                            yield return (Android.Views.Menu)navigation.Menu;
+                            break;
+                    }
+                }
+            }
+            if (this.Device.TopActivity?.OptionsMenu is Android.Views.Menu options)
+            {
+                yield return options;
+            }
+        }
+
+        /// <summary>Pull to refresh on a swipe-refresh layout.</summary>
+        public void Refresh(string id)
+        {
+            var view = this.Require(id);
+            for (var current = view; current != null; current = current.Parent as View)
+            {
+                if (current is AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout layout)
+                {
+                    layout.PerformRefresh();
+                    return;
+                }
+            }
+            throw new ArgumentException(id + " cannot be pulled to refresh");
+        }
+
+        /// <summary>The back key: the topmost dialog gets it first, else the activity.</summary>
+        public void Back()
+        {
+            var top = this.Device.Windows.LastOrDefault();
+            if (top is Dialog dialog)
+            {
+                dialog.OnBackPressed();
+            }
+            else
+            {
+                this.Device.TopActivity?.OnBackPressed();
+            }
+        }
+
+        /// <summary>The screen as text (windows, visible views, lists), with the messages shown since the last look.</summary>
+        public string Screen() => this.printer.Print(this.Device, true);
+
+        /// <summary>Runs one typed command; returns what to print.</summary>
+        public string Execute(string line)
+        {
+            var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return string.Empty;
+            }
+            string Argument(int index) => words.Length > index ? words[index] : throw new ArgumentException(words[0] + " needs more arguments");
+            switch (words[0])
+            {
+                case "tap":
+                    this.Tap(Argument(1));
+                    break;
+                case "longtap":
+                    this.LongTap(Argument(1));
+                    break;
+                case "type":
+                    this.Type(Argument(1), words.Length > 2 ? words[2] : string.Empty);
+                    break;
+                case "submit":
+                    this.Submit(Argument(1));
+                    break;
+                case "item":
+                    this.Item(Argument(1), int.Parse(Argument(2)));
+                    break;
+                case "itemlong":
+                    this.Item(Argument(1), int.Parse(Argument(2)), true);
+                    break;
+                case "menu":
+                    this.Menu(Argument(1));
+                    break;
+                case "refresh":
+                    this.Refresh(Argument(1));
+                    break;
+                case "back":
+                    this.Back();
+                    break;
+                case "wait":
+                    this.WaitFor(() => false, (int)(double.Parse(Argument(1), System.Globalization.CultureInfo.InvariantCulture) * 1000));
+                    break;
+                case "restart":
+                    this.Restart();
+                    break;
+                case "show":
+                    break;
+                default:
+                    throw new ArgumentException("Unknown command " + words[0]);
+            }
+            this.Settle();
+            return this.Screen();
+        }
+
+        private static IEnumerable<Type> Types(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException exception)
+            {
+                return exception.Types.Where(t => t != null);
+            }
+        }
+    }
+}
