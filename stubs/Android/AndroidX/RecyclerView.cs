@@ -574,6 +574,11 @@ namespace AndroidX.Core.Widget
         {
         }
     }
+
+    public static class ImageViewCompat
+    {
+        public static void SetImageTintList(Android.Widget.ImageView view, Android.Content.Res.ColorStateList tintList) => view.SetImageTintList(tintList);
+    }
 }
 
 namespace AndroidX.CoordinatorLayout.Widget

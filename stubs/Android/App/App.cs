@@ -487,6 +487,14 @@ namespace Android.Content
         void OnCancel(IDialogInterface dialog);
     }
 
+    public enum DialogFragmentStyle
+    {
+        Normal = 0,
+        NoTitle = 1,
+        NoFrame = 2,
+        NoInput = 3
+    }
+
     public enum DialogButtonType
     {
         Positive = -1,

@@ -18,6 +18,7 @@ namespace Android.Views
 
     public interface IViewParent : Android.Runtime.IJavaObject
     {
+        IViewParent Parent { get; }
     }
 
     public class View : Java.Lang.Object
