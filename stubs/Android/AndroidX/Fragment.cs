@@ -450,7 +450,10 @@ namespace AndroidX.Fragment.App
 
         public Fragment PrimaryNavigationFragment { get; private set; }
 
-        public int BackStackEntryCount => this.backStack.Count;
+        public int BackStackEntryCount => this.backStack.Count + this.NavigatorEntryCount;
+
+        /// <summary>In a NavHostFragment's manager: the fragment destinations its NavController put on the back stack (all but the first).</summary>
+        internal int NavigatorEntryCount { get; set; }
 
         public bool IsDestroyed => this.HostState == FragmentState.Destroyed;
 

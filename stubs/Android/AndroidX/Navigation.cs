@@ -419,6 +419,7 @@ namespace AndroidX.Navigation
 
         private void Changed()
         {
+            this.host.ChildFragmentManager.NavigatorEntryCount = Math.Max(0, this.backStack.Count(e => e.Destination.NavigatorName == "fragment") - 1);
             if (this.BackCallback != null)
             {
                 this.BackCallback.Enabled = this.backStack.Count > 1;

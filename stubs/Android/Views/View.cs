@@ -494,6 +494,7 @@ namespace Android.Views
             var visibility = attributes.Get("visibility");
             this.Visibility = visibility == "gone" ? ViewStates.Gone : visibility == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
             this.Enabled = attributes.Get("enabled") != "false";
+            this.Alpha = attributes.Get("alpha") is string alpha ? float.Parse(alpha, System.Globalization.CultureInfo.InvariantCulture) : 1f;
             this.Clickable = attributes.Get("clickable") == "true";
             this.LongClickable = attributes.Get("longClickable") == "true";
             this.Focusable = attributes.Get("focusable") == "true";
