@@ -142,7 +142,10 @@ namespace AndroidHost
             return null;
         }
 
-        private View Require(string id) => this.Find(id) ?? throw new ArgumentException("No view \"" + id + "\" on screen");
+        /// <summary>The view on screen, or the action view (a search field) of a toolbar menu item with that id.</summary>
+        private View Require(string id) => this.Find(id)
+            ?? this.VisibleMenus().SelectMany(m => m.Items).FirstOrDefault(i => ScreenPrinter.IdName(i.ItemId) == id && i.IsVisible)?.ActionView
+            ?? throw new ArgumentException("No view \"" + id + "\" on screen");
 
         public void Tap(string id)
         {
@@ -201,9 +204,10 @@ namespace AndroidHost
                     {
                         holder.ItemView.PerformLongClick();
                     }
-                    else
+                    else if (!holder.ItemView.PerformClick())
                     {
-                        holder.ItemView.PerformClick();
+                        // The tap lands on the clickable view the item holds (a button filling the item).
+                        ScreenPrinter.VisibleViews(holder.ItemView).FirstOrDefault(v => v != holder.ItemView && v.HasOnClickListeners)?.PerformClick();
                     }
                     break;
                 case ListView listView:
