@@ -20,6 +20,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Range = PrileFen.App.Common.Services.Range;
+using Navigation = AndroidX.Navigation.Navigation;
 
 namespace PrileFen.App.Android.Common.Fragments.Authentication
 {

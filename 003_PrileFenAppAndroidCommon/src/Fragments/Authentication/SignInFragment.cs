@@ -13,7 +13,6 @@ using AndroidX.Fragment.App;
 using AndroidX.Navigation;
 using AndroidX.Navigation.Fragment;
 using AndroidX.RecyclerView.Widget;
-using Com.Bumptech.Glide;
 using PrileFen.App.Android.Common.Application;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Services;
@@ -34,6 +33,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Navigation = AndroidX.Navigation.Navigation;
 
 namespace PrileFen.App.Android.Common.Fragments.Authentication
 {
@@ -127,7 +127,7 @@ namespace PrileFen.App.Android.Common.Fragments.Authentication
                 var maxWidth = Resources!.DisplayMetrics!.DpToPx(300d);
                 var maxHeight = Resources!.DisplayMetrics!.DpToPx(100d);
 
-                imagingService!.LoadImage(logo!, maxWidth, maxHeight, this, logoImageView!, loadAsync: true);
+                imagingService!.LoadImage(logo!, maxWidth, maxHeight, this, logoImageView!, transition: true);
             }
         }
 
@@ -859,7 +859,7 @@ namespace PrileFen.App.Android.Common.Fragments.Authentication
                             }
                         );
                     }
-                    else if (result == BrowserBasedSignInResult.Interrupted)
+                    else if (result == BrowserBasedSignInResult.Aborted)
                     {
                         View?.Post
                         (
