@@ -48,7 +48,7 @@ namespace PrileFen.Tests
             var host = OpenSignInForm();
 
             SignIn(host, "anna@north.library.example", "wrong");
-            host.WaitForText("The user name or password is wrong.");
+            host.WaitForText("Signing in did not work.");
             host.Tap("button1");
             Assert.True(host.Find("button_sign_in").Enabled);
 
