@@ -316,6 +316,8 @@ namespace AndroidX.AppCompat.Widget
 
         public void SetTitleTextColor(Color color) => this.TitleTextColor = color;
 
+        public void SetTitleTextColor(int color) => this.TitleTextColor = new Color(color);
+
         public void SetSubtitleTextColor(Color color)
         {
         }

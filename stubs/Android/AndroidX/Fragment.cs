@@ -77,6 +77,10 @@ namespace AndroidX.Fragment.App
             this.ContentLayoutId = contentLayoutId;
         }
 
+        protected Fragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
         internal int ContentLayoutId { get; }
 
         /// <summary>The container view a layout placed the fragment in.</summary>

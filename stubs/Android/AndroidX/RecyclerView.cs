@@ -574,6 +574,25 @@ namespace AndroidX.Core.Widget
         {
         }
     }
+
+    public static class ImageViewCompat
+    {
+        public static void SetImageTintList(Android.Widget.ImageView view, Android.Content.Res.ColorStateList tintList) => view.SetImageTintList(tintList);
+    }
+}
+
+namespace AndroidX.Core.View
+{
+    public static class MenuItemCompat
+    {
+        public static void SetIconTintList(Android.Views.IMenuItem item, Android.Content.Res.ColorStateList tintList)
+        {
+            if (item is Android.Views.MenuItem menuItem)
+            {
+                menuItem.IconTintList = tintList;
+            }
+        }
+    }
 }
 
 namespace AndroidX.CoordinatorLayout.Widget

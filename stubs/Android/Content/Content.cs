@@ -88,6 +88,7 @@ namespace Android.Content
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ExtraText = "android.intent.extra.TEXT";
+        public const string ExtraTitle = "android.intent.extra.TITLE";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string CategoryDefault = "android.intent.category.DEFAULT";

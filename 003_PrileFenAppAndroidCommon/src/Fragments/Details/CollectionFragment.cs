@@ -104,7 +104,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             // The full item count is passed again along with the single changed row. The title at
             // list index i is adapter position i + 1 because the header sits at position 0.
             adapter.NotifyChanged(
-              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.ComboSeries) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
+              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.Suggestions) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
               new PrileFen.App.Common.Services.Range(1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem), 1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem))
             );
           } else if (viewModel.Collection.Suggestions.Contains(contentItem)) {
@@ -121,7 +121,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           }
           if (viewModel.Collection.ContentItems.Contains(contentItem)) {
             adapter.NotifyChanged(
-              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.ComboSeries) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
+              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.Suggestions) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
               new PrileFen.App.Common.Services.Range(1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem), 1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem))
             );
           } else if (viewModel.Collection.Suggestions.Contains(contentItem)) {
@@ -160,7 +160,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           }
           if (viewModel.Collection.ContentItems.Contains(contentItem)) {
             adapter.NotifyChanged(
-              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.ComboSeries) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
+              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.Suggestions) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
               new PrileFen.App.Common.Services.Range(1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem), 1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem))
             );
           } else if (viewModel.Collection.Suggestions.Contains(contentItem)) {
@@ -175,7 +175,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           }
           if (viewModel.Collection.ContentItems.Contains(contentItem)) {
             adapter.NotifyChanged(
-              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.ComboSeries) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
+              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.Suggestions) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
               new PrileFen.App.Common.Services.Range(1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem), 1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem))
             );
           } else if (viewModel.Collection.Suggestions.Contains(contentItem)) {
@@ -263,7 +263,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
       // Rebinds only the header (position 0), so the button is disabled and its spinner shows
       // before the request starts.
       adapter.NotifyChanged(
-        1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.ComboSeries)) ? 1 : 0),
+        1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.Suggestions)) ? 1 : 0),
         new PrileFen.App.Common.Services.Range(0, 0)
       );
       Task.Run(async () => await ToggleWatchlistAsync());
@@ -937,7 +937,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             // stays busy.
             contentItem.IsChangingState = true;
             adapter.NotifyChanged(
-              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.ComboSeries) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
+              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.Suggestions) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
               new PrileFen.App.Common.Services.Range(1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem), 1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem))
             );
             Task.Run(async () => await AddToWatchlistAsync(contentItem));
@@ -951,7 +951,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             dialog.Dismiss();
             contentItem.IsChangingState = true;
             adapter.NotifyChanged(
-              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.ComboSeries) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
+              1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.Suggestions) && viewModel.Collection.Suggestions.Any()) ? 1 : 0),
               new PrileFen.App.Common.Services.Range(1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem), 1 + viewModel.Collection.ContentItems.ToList().IndexOf(contentItem))
             );
             Task.Run(async () => await RemoveFromWatchlistAsync(contentItem));
@@ -1092,7 +1092,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           toolbar.Title = viewModel.Collection.Title;
           darkToolbar.Title = viewModel.Collection.Title;
           int itemCount = viewModel.Collection.ContentItems.Count() + 1;
-          if (viewModel.Tenant.Features.Contains(Feature.ComboSeries)) {
+          if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
             itemCount += 1;
           }
           adapter.NotifyChanged(itemCount);
@@ -1103,7 +1103,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
       } catch (ServiceException e) {
         // A collection that is not found empties the list and shows the refresh panel. Other
         // service errors show an alert whose retry runs the whole load again.
-        if (e.Kind == ServiceExceptionKind.EntityNotFound) {
+        if (e.Kind == ServiceExceptionKind.NotFound) {
           viewModel.SavedInnerLayoutManagerState = null;
           View?.Post(() => {
             if (!IsResumed) {
@@ -1145,7 +1145,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             return;
           }
           adapter.NotifyChanged(
-            1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.ComboSeries)) ? 1 : 0),
+            1 + viewModel.Collection.ContentItems.Count() + ((viewModel.Tenant.Features.Contains(Feature.Suggestions)) ? 1 : 0),
             new PrileFen.App.Common.Services.Range(0, 0)
           );
         });
@@ -1156,7 +1156,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             return;
           }
           int itemCount = viewModel.Collection.ContentItems.Count() + 1;
-          if (viewModel.Tenant.Features.Contains(Feature.ComboSeries)) {
+          if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
             itemCount += 1;
           }
           adapter.NotifyChanged(
@@ -1289,7 +1289,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           // (N+1), and that last row exists only when the ComboSeries feature is on. Example: 5
           // titles with ComboSeries give 7 rows, and the suggestions row is at position 6.
           int itemCount = viewModel.Collection.ContentItems.Count() + 1;
-          if (viewModel.Tenant.Features.Contains(Feature.ComboSeries)) {
+          if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
             itemCount += 1;
             if (position == itemCount - 1) {
               return 2;
@@ -1309,7 +1309,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
       int initialItemCount = 0;
       if (viewModel.IsInitialized) {
         initialItemCount = viewModel.Collection.ContentItems.Count() + 1;
-        if (viewModel.Tenant.Features.Contains(Feature.ComboSeries)) {
+        if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
           initialItemCount += 1;
         }
       }
@@ -1346,7 +1346,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             return 0;
           }
           int itemCount = viewModel.Collection.ContentItems.Count() + 1;
-          if (viewModel.Tenant.Features.Contains(Feature.ComboSeries)) {
+          if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
             itemCount += 1;
             if (position == itemCount - 1) {
               return 0;
@@ -1362,7 +1362,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             return verticalRowPadding;
           }
           int itemCount = viewModel.Collection.ContentItems.Count() + 1;
-          if (viewModel.Tenant.Features.Contains(Feature.ComboSeries)) {
+          if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
             itemCount += 1;
             if (position == itemCount - 1) {
               return 0;

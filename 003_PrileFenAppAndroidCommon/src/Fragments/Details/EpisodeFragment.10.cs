@@ -7,36 +7,25 @@ using Android.OS;
 using Android.Runtime;
 using Android.Text;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Widget;
 using AndroidX.AppCompat.App;
-using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using PrileFen.App.Android.Common;
 using PrileFen.App.Android.Common.Services;
-using PrileFen.App.Android.Common.Services.Analytics;
-using PrileFen.App.Android.Common.Services.Analytics.Events;
-using PrileFen.App.Android.Common.Services.Authentication;
 using PrileFen.App.Android.Common.Services.Downloads;
 using PrileFen.App.Android.Common.Services.Navigation;
 using PrileFen.App.Android.Common.Services.Playback;
 using PrileFen.App.Android.Common.Services.Vod;
 using PrileFen.App.Android.Common.ViewModels.Details;
 using PrileFen.App.Android.Common.Views;
-using PrileFen.App.Android.Common.Views.Details;
-using PrileFen.App.Android.Common.Views.Shares;
-using PrileFen.App.Android.Common.Views.Video;
 using PrileFen.App.Common.Services;
-using PrileFen.App.Common.Services.Authentication;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Vod;
-using PrileFen.App.Common.Services.Vod.Episodes;
 using PrileFen.App.Common.Services.Vod.Seasons;
 using PrileFen.App.Common.Services.Vod.Series;
-using PrileFen.App.Common.Services.Vod.Users;
 using PrileFen.App.Common.Services.Vod.Videos;
 using Google.Android.Material.Dialog;
 using Microsoft.Extensions.DependencyInjection;
@@ -73,7 +62,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 switch (result)
                 {
                     case FailedVideoUriResult failedVideoUriResult:
-                        if (failedVideoUriResult.Reason == FailedVideoUriResultReason.Pin)
+                        if (failedVideoUriResult.Reason == FailedVideoUriResultReason.PinInvalid)
                         {
                             // The in-progress flag is cleared before posting, so the refreshed
                             // header no longer reads it as busy and a new tap can start another
@@ -109,7 +98,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                                     .SetTextColor(viewModel.Tenant.HighlightColor.ToColor());
                             });
                         }
-                        else if (failedVideoUriResult.Reason == FailedVideoUriResultReason.Reauthenticate)
+                        else if (failedVideoUriResult.Reason == FailedVideoUriResultReason.ReauthenticationNeeded)
                         {
                             isStartingDownload = false;
 
@@ -181,7 +170,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         break;
                 }
             }
-            catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.NoConnection)
+            catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.ServiceUnavailable)
             {
                 isStartingDownload = false;
 
@@ -228,10 +217,10 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
         /// <summary>
         /// This works like the download path, but a success opens the player, passing the start
-        /// position and whether to resume from the last position. The PIN and re-login cases only
-        /// refresh the header here, and the re-login case then opens the re-login screen.
+        /// position and whether to resume from the last position. The PIN case shows the
+        /// invalid-PIN dialog, and the re-login case asks to sign in again.
         /// </summary>
-        private async Task StartEpisodeAsync(long? initialPlaybackPosition, bool? fromLastPosition)
+        private async Task StartEpisodeAsync(long? initialPlaybackPosition = null, bool? fromLastPosition = null)
         {
             try
             {
@@ -240,33 +229,14 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 switch (result)
                 {
                     case FailedVideoUriResult failedVideoUriResult:
-                        if (failedVideoUriResult.Reason == FailedVideoUriResultReason.Pin)
-                            View?.Post(() =>
-                            {
-                                if (!IsResumed)
-                                    return;
-
-                                adapter.NotifyChanged(
-                                    items.Count(),
-                                    new Range(items.ToList().IndexOf(Item.Header),
-                                        items.ToList().IndexOf(Item.Header)));
-                            });
-                        else if (failedVideoUriResult.Reason == FailedVideoUriResultReason.Reauthenticate)
-                            View?.Post(() =>
-                            {
-                                if (!IsResumed)
-                                    return;
-
-                                adapter.NotifyChanged(
-                                    items.Count(),
-                                    new Range(items.ToList().IndexOf(Item.Header),
-                                        items.ToList().IndexOf(Item.Header)));
-                                navigationService.ShowReauthenticate(this);
-                            });
-
-                        // This is cleared for every failed result, including reasons that post
-                        // nothing.
+                        // This is cleared for every failed result before the header is redrawn,
+                        // so the header no longer shows the episode as starting.
                         isStartingEpisode = false;
+
+                        if (failedVideoUriResult.Reason == FailedVideoUriResultReason.PinInvalid)
+                            View?.Post(ShowPinInvalid);
+                        else if (failedVideoUriResult.Reason == FailedVideoUriResultReason.ReauthenticationNeeded)
+                            View?.Post(ShowReauthenticateDialog);
                         break;
                     case SucceededVideoUriResult succeededVideoUriResult:
                         if (viewModel.HasRentalStarted == false)
@@ -284,16 +254,13 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                                 items.Count(),
                                 new Range(items.ToList().IndexOf(Item.Header),
                                     items.ToList().IndexOf(Item.Header)));
-                            navigationService.ShowPlayback(this, viewModel.Tenant.HighlightColor,
-                                PlayerActivity.StartBehavior.StartVideo(succeededVideoUriResult,
-                                    initialPlaybackPosition, fromLastPosition,
-                                    analyticsService.EpisodePlayerScreen));
+                            StartEpisodePlayback(succeededVideoUriResult, initialPlaybackPosition, fromLastPosition);
                         });
 
                         break;
                 }
             }
-            catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.NoConnection)
+            catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.ServiceUnavailable)
             {
                 isStartingEpisode = false;
 
@@ -352,19 +319,11 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 switch (result)
                 {
                     case FailedVideoUriResult failedVideoUriResult:
-                        if (failedVideoUriResult.Reason == FailedVideoUriResultReason.Pin)
+                        if (failedVideoUriResult.Reason == FailedVideoUriResultReason.PinInvalid)
                         {
                             isStartingTrailer = false;
 
-                            View?.Post(() =>
-                            {
-                                if (!IsResumed)
-                                    return;
-                                adapter.NotifyChanged(
-                                    items.Count(),
-                                    new Range(items.ToList().IndexOf(Item.Header),
-                                        items.ToList().IndexOf(Item.Header)));
-                            });
+                            View?.Post(ShowPinInvalid);
                         }
 
                         break;
@@ -378,15 +337,22 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                                 items.Count(),
                                 new Range(items.ToList().IndexOf(Item.Header),
                                     items.ToList().IndexOf(Item.Header)));
-                            navigationService.ShowPlayback(this, viewModel.Tenant.HighlightColor,
-                                PlayerActivity.StartBehavior.StartTrailer(succeededVideoUriResult,
-                                    initialPlaybackPosition));
+                            // The trailer is recorded as the active playback, so the player's
+                            // result restarts the trailer and not the episode.
+                            viewModel.HasStartedEpisodePlayback = false;
+                            viewModel.HasStartedTrailerPlayback = true;
+                            viewModel.StartedBonusVideoPlaybackId = null;
+
+                            if (initialPlaybackPosition.HasValue)
+                                videoPlaybackService.StartPlayback(this, activityResultLauncher, viewModel.Episode.Season, succeededVideoUriResult, initialPlaybackPosition.Value);
+                            else
+                                videoPlaybackService.StartPlayback(this, activityResultLauncher, viewModel.Episode.Season, succeededVideoUriResult);
                         });
 
                         break;
                 }
             }
-            catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.NoConnection)
+            catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.ServiceUnavailable)
             {
                 isStartingTrailer = false;
 
@@ -454,12 +420,6 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     if (!IsResumed)
                         return;
 
-                    // The link text must be updated before the header row is redrawn, or the row
-                    // would show the old label.
-                    headerView.BonusLinkText = localizationService.Get(viewModel.IsOnWatchlist
-                        ? "Views:Series:RemoveFromWatchlist"
-                        : "Views:Series:AddToWatchlist");
-
                     adapter.NotifyChanged(items.Count(),
                         new Range(items.ToList().IndexOf(Item.Header), items.ToList().IndexOf(Item.Header)));
                 });
@@ -477,6 +437,50 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 });
             }
         }
+        #endregion
+
+        #region Private methods
+
+        /// <summary>
+        /// Opens the player for the episode: at the given position, from the saved progress, or from
+        /// the start. With saved progress and no choice made yet, the viewer is asked first. The
+        /// episode is recorded as the active playback, and the next episode is looked up once its
+        /// credits start.
+        /// </summary>
+        private void StartEpisodePlayback(SucceededVideoUriResult result, long? initialPlaybackPosition, bool? fromLastPosition)
+        {
+            void Start(bool fromProgress)
+            {
+                viewModel.HasStartedEpisodePlayback = true;
+                viewModel.HasStartedTrailerPlayback = false;
+                viewModel.StartedBonusVideoPlaybackId = null;
+                videoPlaybackService.HasStartedCredits -= HasStartedCredits;
+                videoPlaybackService.HasStartedCredits += HasStartedCredits;
+
+                if (initialPlaybackPosition.HasValue)
+                    videoPlaybackService.StartPlayback(this, activityResultLauncher, viewModel.Episode, result, initialPlaybackPosition.Value);
+                else if (fromProgress)
+                    videoPlaybackService.StartPlayback(this, activityResultLauncher, viewModel.Episode, result, result.PlaybackProgress);
+                else
+                    videoPlaybackService.StartPlayback(this, activityResultLauncher, viewModel.Episode, result);
+            }
+
+            if (!initialPlaybackPosition.HasValue && result.PlaybackProgress < 1d && !fromLastPosition.HasValue)
+            {
+                new MaterialAlertDialogBuilder(Activity)
+                    .SetTitle(localizationService.Get("Views:Dialog:PlaybackPosition:Title"))
+                    .SetItems(new[]
+                    {
+                        localizationService.Get("Views:Dialog:PlaybackPosition:FromLastPositionButton"),
+                        localizationService.Get("Views:Dialog:PlaybackPosition:FromStartButton")
+                    }, (s, e) => Start(e.Which == 0))
+                    .Show();
+                return;
+            }
+
+            Start(fromLastPosition == true && result.PlaybackProgress < 1d);
+        }
+
         #endregion
         #region Types
 

@@ -8,9 +8,7 @@ using AndroidX.Core.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
 using AndroidX.RecyclerView.Widget;
-using PrileFen.App.Android.Common.Activities;
 using PrileFen.App.Android.Common.Application;
-using PrileFen.App.Android.Common.Persistence;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Services;
 using PrileFen.App.Android.Common.Services.Downloads;
@@ -39,7 +37,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 			Item item = items.ElementAt(position);
 
 			// Bind the item
-			if (item == Item.MainSummary)
+			if (item == Item.Header)
 			{
 				// Determine the image size
 				int imageWidth = recyclerView.Width;
@@ -210,7 +208,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 				// The thumbnail is used when there is no background image. The focal point, when
 				// present, is passed on so the cropped image stays centred on it; a null image or
 				// null focal point passes nulls through.
-				imagingService.LoadImage(backgroundImage, imageWidth, imageHeight, this, backgroundImageView, backgroundImage?.FocalPoint?.X, backgroundImage?.FocalPoint?.Y, crop: true);
+				imagingService.LoadImage(backgroundImage, imageWidth, imageHeight, this, backgroundImageView, backgroundImage?.FocalPoint?.X, backgroundImage?.FocalPoint?.Y, true);
 			}
 			else if (item == Item.Episodes)
 			{
@@ -246,7 +244,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 				// A new adapter is created on every bind, and it is recorded in innerAdapters
 				// under the outer position so that later updates can reach the adapter for this
 				// row. A null episode list yields zero items.
-				var innerAdapter = new RecyclerViewAdapter(itemCount: viewModel.EpisodesOfSelectedSeason == null ? 0 : viewModel.EpisodesOfSelectedSeason.Count()) {
+				var innerAdapter = new RecyclerViewAdapter(viewModel.EpisodesOfSelectedSeason == null ? 0 : viewModel.EpisodesOfSelectedSeason.Count()) {
 					ViewResourceProvider =
 						(int subPosition) => {
 							return Resource.Layout.view_bottom_summary_box;
@@ -327,7 +325,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 				// The count is the number of bonus videos plus one for the trailer slot when the
 				// trailer is shown. For example, three bonus videos with a trailer give four
 				// items.
-				var innerAdapter = new RecyclerViewAdapter(itemCount: viewModel.SelectedSeason.BonusVideos.Count() + (viewModel.Episode.Season.HasTrailer.Value && viewModel.SelectedSeason.IsTrailerActive.Value ? 1 : 0)) {
+				var innerAdapter = new RecyclerViewAdapter(viewModel.SelectedSeason.BonusVideos.Count() + (viewModel.Episode.Season.HasTrailer.Value && viewModel.SelectedSeason.IsTrailerActive.Value ? 1 : 0)) {
 					ViewResourceProvider =
 						(int subPosition) => {
 							return Resource.Layout.view_thumbnail;
@@ -390,7 +388,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 				RecyclerLinearLayoutManager layoutManager = recyclerView.GetLayoutManager() as RecyclerLinearLayoutManager;
 				// The awards adapter sets no UnbindingProvider, unlike the episode and thumbnail
 				// rows.
-				var innerAdapter = new RecyclerViewAdapter(itemCount: viewModel.Episode.Season.Series.Awards.Count()) {
+				var innerAdapter = new RecyclerViewAdapter(viewModel.Episode.Season.Series.Awards.Count()) {
 					ViewResourceProvider =
 						(int subPosition) => {
 							return Resource.Layout.view_award;
@@ -440,7 +438,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 				RecyclerLinearLayoutManager layoutManager = recyclerView.GetLayoutManager() as RecyclerLinearLayoutManager;
 				// Count is read as a property here, while the other lists use Count(). Suggestions
 				// load in ranges; the handler subscribed below reacts as further ranges arrive.
-				var innerAdapter = new RecyclerViewAdapter(itemCount: viewModel.Episode.Suggestions.Count) {
+				var innerAdapter = new RecyclerViewAdapter(viewModel.Episode.Suggestions.Count) {
 					ViewResourceProvider =
 						(int subPosition) => {
 							return Resource.Layout.view_thumbnail;
@@ -501,7 +499,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 				RecyclerView recyclerView = viewHolder.GetView<RecyclerView>(Resource.Id.recycler_view);
 				recyclerView.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, GetAvatarItemHeight());
 				RecyclerLinearLayoutManager layoutManager = recyclerView.GetLayoutManager() as RecyclerLinearLayoutManager;
-				var innerAdapter = new RecyclerViewAdapter(itemCount: viewModel.Episode.Participants.Count()) {
+				var innerAdapter = new RecyclerViewAdapter(viewModel.Episode.Participants.Count()) {
 					ViewResourceProvider =
 						(int subPosition) => {
 							return Resource.Layout.view_avatar;
@@ -685,7 +683,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 					TextView linkTitleTextView = viewHolder.GetView<TextView>(Resource.Id.text_view_further_links_title);
 					linkTitleTextView.Text = localizationService.Get("Views:Video:FurtherLinksLabel");
 					RecyclerView furtherLinksRecyclerView = viewHolder.GetView<RecyclerView>(Resource.Id.recycler_view_further_links);
-					var innerAdapter = new RecyclerViewAdapter(itemCount: viewModel.Episode.FurtherLinks.Count()) {
+					var innerAdapter = new RecyclerViewAdapter(viewModel.Episode.FurtherLinks.Count()) {
 						ViewResourceProvider =
 							(int subPosition) => {
 								return Resource.Layout.view_vertical_further_link;

@@ -7,23 +7,19 @@ using Android.Views;
 using AndroidX.AppCompat.App;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.RecyclerView.Widget;
 using Android.Widget;
-using PrileFen.App.Android.Common.Activities;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Services;
 using PrileFen.App.Android.Common.Services.Imaging;
 using PrileFen.App.Android.Common.Services.Navigation;
-using PrileFen.App.Android.Common.Services.ViewModels;
 using PrileFen.App.Android.Common.Services.Vod;
-using PrileFen.App.Android.Common.Services.Vod.Serialization;
 using PrileFen.App.Android.Common.Views;
 using PrileFen.App.Common.Services;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.BonusVideos;
-using PrileFen.App.Common.Services.Vod.Exceptions;
-using PrileFen.App.Common.Services.Vod.Interfaces;
 using PrileFen.App.Common.Services.Vod.Videos;
 using Google.Android.Material.Button;
 using Google.Android.Material.Dialog;
@@ -385,7 +381,7 @@ public partial class EpisodeFragment : Fragment, IFragmentResultListener
                             // 0 is refreshed so the spinner appears at once.
                             innerAdapters[items.ToList().IndexOf(Item.BonusVideos)]
                                 .NotifyChanged(viewModel.SelectedSeason!.BonusVideos!.Count() + 1, new PrileFen.App.Common.Services.Range(0, 0)); // the trailer is the first video, so update it immediately
-                            Task.Run(async () => await PlayBonusVideosAsync());
+                            Task.Run(async () => await StartTrailerAsync(null));
                         })
                         .SetNegativeButton(localizationService.Get("Views:Dialog:PinRequired:CancelButton"), (s, e) => { })
                         .Show();
@@ -403,7 +399,7 @@ public partial class EpisodeFragment : Fragment, IFragmentResultListener
                     isStartingTrailer = true;
                     innerAdapters[items.ToList().IndexOf(Item.BonusVideos)]
                         .NotifyChanged(viewModel.SelectedSeason.BonusVideos!.Count() + 1, new PrileFen.App.Common.Services.Range(0, 0)); // the trailer is the first video, so update it immediately
-                    Task.Run(async () => await PlayBonusVideosAsync());
+                    Task.Run(async () => await StartTrailerAsync(null));
                 }
                 return;
             }
@@ -439,7 +435,7 @@ public partial class EpisodeFragment : Fragment, IFragmentResultListener
                     startingBonusVideoId = bonusVideo.Id;
                     innerAdapters[items.ToList().IndexOf(Item.BonusVideos)]
                         .NotifyChanged(viewModel.SelectedSeason!.BonusVideos!.Count() + ((viewModel.Episode!.Season!.HasTrailer!.Value && viewModel.SelectedSeason!.IsTrailerActive!.Value) ? 1 : 0), new PrileFen.App.Common.Services.Range(position, position)); // only update the current bonus video instead of updating all bonus videos
-                    Task.Run(async () => await PlayBonusVideosAsync());
+                    Task.Run(async () => await StartBonusVideoAsync(bonusVideo));
                 })
                 .SetNegativeButton(localizationService.Get("Views:Dialog:PinRequired:CancelButton"), (s, e) => { })
                 .Show();
@@ -453,7 +449,7 @@ public partial class EpisodeFragment : Fragment, IFragmentResultListener
             startingBonusVideoId = bonusVideo.Id;
             innerAdapters[items.ToList().IndexOf(Item.BonusVideos)]
                 .NotifyChanged(viewModel.SelectedSeason!.BonusVideos!.Count() + ((viewModel.Episode.Season.HasTrailer!.Value && viewModel.SelectedSeason!.IsTrailerActive!.Value) ? 1 : 0), new PrileFen.App.Common.Services.Range(position, position)); // only update the current bonus video instead of updating all bonus videos
-            Task.Run(async () => await PlayBonusVideosAsync());
+            Task.Run(async () => await StartBonusVideoAsync(bonusVideo));
         }
     }
 

@@ -12,6 +12,7 @@ using AndroidX.Browser.CustomTabs;
 using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.BottomSheet;
 using Google.Android.Material.Dialog;
@@ -26,7 +27,6 @@ using PrileFen.App.Android.Common.Services.Playback;
 using PrileFen.App.Android.Common.Services.Vod;
 using PrileFen.App.Android.Common.ViewModels.Details;
 using PrileFen.App.Android.Common.Views;
-using PrileFen.App.Common.Extensions;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.Seasons;
@@ -161,10 +161,10 @@ public partial class EpisodeFragment : AndroidX.Fragment.App.Fragment, IFragment
                     innerAdapters[items.ToList().IndexOf(Item.Suggestions)].NotifyChanged(((Episode)viewModel.Episode).Suggestions.Count, new PrileFen.App.Common.Services.Range(suggestionIndex, suggestionIndex));
 
                     // The watchlist request runs off the UI thread; its outcome is handled inside
-                    // AddToWatchlistAsync, not here.
+                    // AddToWatchlist, not here.
                     Task.Run(async () =>
                     {
-                        await AddToWatchlistAsync(suggestion);
+                        await AddToWatchlist(suggestion);
                     });
                 };
 
@@ -193,7 +193,7 @@ public partial class EpisodeFragment : AndroidX.Fragment.App.Fragment, IFragment
 
                     Task.Run(async () =>
                     {
-                        await RemoveFromWatchlistAsync(suggestion);
+                        await RemoveFromWatchlist(suggestion);
                     });
                 };
 
@@ -350,7 +350,7 @@ public partial class EpisodeFragment : AndroidX.Fragment.App.Fragment, IFragment
         {
             var navController = Navigation.FindNavController(Activity, Resource.Id.nav_host_fragment_root);
 
-            navController.TryNavigate(navigationService.GetActionId(furtherLink.Target), navigationService.GetBundle(furtherLink.Target));
+            navController.TryNavigate(navigationService.GetActionId(furtherLink.Target), navigationService.GetBundle(furtherLink.Target, null));
         }
     }
 
@@ -470,207 +470,6 @@ public partial class EpisodeFragment : AndroidX.Fragment.App.Fragment, IFragment
         this.items = items;
     }
 
-    /// <summary>
-    /// Three paths. With series, season and episode ids all set, the whole series is loaded and the
-    /// episode is found within its season. Otherwise the episode is fetched on its own whenever any
-    /// required load is missing or unfinished. If everything is already loaded, only the download
-    /// state is refreshed.
-    /// </summary>
-    private async Task LoadEpisodeDetailsAsync()
-    {
-        if (viewModel.SeriesIdOrUriId != null && viewModel.SeasonIdOrUriId != null && viewModel.EpisodeIdOrUriId != null)
-        {
-            // Seasons must load first, since LoadEpisodesOfSelectedSeasonAsync reads
-            // SelectedSeason, which LoadSeasonsAsync sets.
-            await LoadSeasonsAsync();
-
-            await LoadEpisodesOfSelectedSeasonAsync();
-
-            // IsInitialized is set before LoadItems, which otherwise returns an empty list.
-            viewModel.IsInitialized = true;
-
-            LoadItems();
-
-            View?.Post(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-
-                // An empty item list keeps the loading view on.
-                loadingView.SetIsLoading(items.Count() == 0);
-
-                adapter.NotifyChanged(items.Count());
-            });
-        }
-        else if (viewModel.Episode == null || !viewModel.Episode.Season.LoadEpisodesTask.IsCompleted || !viewModel.Episode.LoadParticipantsTask.IsCompleted || !viewModel.Episode.LoadSuggestionsTask.IsCompleted || (viewModel.Tenant.Features.Contains(Feature.Watchlist) && !viewModel.Episode.LoadWatchlistStateTask.IsCompleted) || (viewModel.Tenant.Features.Contains(Feature.Download) && !viewModel.Episode.LoadDownloadStateTask.IsCompleted) || (viewModel.Episode.Season.Series.Awards.Any() && !viewModel.Episode.Season.Series.LoadAwardsTask.IsCompleted))
-        {
-            viewModel.Episode = await vodService.Videos.GetEpisodeAsync(viewModel.EpisodeIdOrUriId);
-
-            viewModel.Episode.LoadParticipantsTask.RunSynchronously();
-            viewModel.Episode.LoadSuggestionsTask.RunSynchronously();
-
-            if (viewModel.Tenant.Features.Contains(Feature.Watchlist))
-            {
-                // The value shown so far is kept across the state load and written back
-                // afterwards, so a refresh does not overwrite what the viewer sees.
-                viewModel.IsOnWatchlist = viewModel.Episode.IsOnWatchlist.Value;
-
-                viewModel.Episode.LoadWatchlistStateTask.RunSynchronously();
-
-                viewModel.Episode.IsOnWatchlist = viewModel.IsOnWatchlist;
-            }
-
-            if (viewModel.Tenant.Features.Contains(Feature.Download))
-            {
-                var download = downloadsService.Downloads.FirstOrDefault(d => d.ContentItemId == viewModel.Episode.Id);
-
-                // A local download record takes priority; the remote download state is loaded only
-                // when there is none.
-                if (download != null)
-                {
-                    viewModel.Download = download;
-                }
-                else
-                {
-                    viewModel.Episode.LoadDownloadStateTask.RunSynchronously();
-                }
-            }
-
-            // Awards are awaited only when the series has any, matching the condition that adds
-            // the awards row.
-            if (viewModel.Episode.Season.Series.Awards.Any())
-            {
-                await viewModel.Episode.Season.Series.LoadAwardsTask;
-            }
-
-            viewModel.Episode.Season.LoadEpisodesTask.RunSynchronously();
-
-            // Any downloaded episode across all seasons whose id matches the current episode
-            // becomes the current download.
-            foreach (var season in viewModel.Seasons)
-            {
-                foreach (var episode in season.Episodes)
-                {
-                    var download = downloadsService.Downloads.FirstOrDefault(d => d.ContentItemId == episode.Id);
-
-                    if (download != null && episode.Id == viewModel.Episode.Id)
-                    {
-                        viewModel.Download = download;
-                    }
-                }
-            }
-
-            // The episode list is awaited before items are built, since the episodes row reads
-            // from it.
-            await viewModel.Episode.Season.LoadEpisodesTask;
-
-            viewModel.IsInitialized = true;
-
-            LoadItems();
-
-            View?.Post(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-
-                loadingView.SetIsLoading(items.Count() == 0);
-
-                adapter.NotifyChanged(items.Count());
-            });
-        }
-        else if (viewModel.Tenant.Features.Contains(Feature.Download))
-        {
-            var download = downloadsService.Downloads.FirstOrDefault(d => d.ContentItemId == viewModel.Episode.Id);
-
-            if (download != null)
-            {
-                viewModel.Download = download;
-            }
-            else
-            {
-                viewModel.Episode.LoadDownloadStateTask.RunSynchronously();
-            }
-        }
-    }
-
-    private async Task LoadSeasonsAsync()
-    {
-        viewModel.Series = await vodService.Series.GetSeriesAsync(viewModel.SeriesIdOrUriId);
-        viewModel.Seasons = await viewModel.Series.GetSeasonsAsync();
-
-        // SelectedSeason is null when no season has the requested id; later steps read it without
-        // a check.
-        viewModel.SelectedSeason = viewModel.Seasons.FirstOrDefault(s => s.Id == viewModel.SeasonIdOrUriId);
-
-        if (viewModel.Tenant.Features.Contains(Feature.Watchlist))
-        {
-            // Keeps the shown watchlist value across the series state load, as in the episode
-            // path.
-            viewModel.IsOnWatchlist = viewModel.Series.IsOnWatchlist.Value;
-
-            await viewModel.Series.LoadWatchlistStateTask;
-
-            viewModel.Series.IsOnWatchlist = viewModel.IsOnWatchlist;
-        }
-    }
-
-    private async Task LoadEpisodesOfSelectedSeasonAsync()
-    {
-        await viewModel.SelectedSeason.LoadEpisodesTask;
-
-        viewModel.Episode = viewModel.SelectedSeason.Episodes.FirstOrDefault(e => e.Id == viewModel.EpisodeIdOrUriId);
-
-        if (viewModel.Tenant.Features.Contains(Feature.Download))
-        {
-            var download = downloadsService.Downloads.FirstOrDefault(d => d.ContentItemId == viewModel.Episode.Id);
-    
-            // If the episode is already downloaded, the method stops here, so participants,
-            // suggestions and watchlist state are not loaded on this path.
-            if (download != null)
-            {
-                viewModel.Download = download;
-
-                return;
-            }
-        }
-
-        viewModel.Episode.LoadParticipantsTask.RunSynchronously();
-        viewModel.Episode.LoadSuggestionsTask.RunSynchronously();
-
-        if (viewModel.Tenant.Features.Contains(Feature.Watchlist))
-        {
-            viewModel.Episode.LoadWatchlistStateTask.RunSynchronously();
-        }
-
-        if (viewModel.Tenant.Features.Contains(Feature.Download))
-        {
-            viewModel.Episode.LoadDownloadStateTask.RunSynchronously();
-        }
-    }
-
-    private async Task ToggleWatchlistAsync()
-    {
-        // The busy flag is set first so the header shows the change in progress before the request
-        // goes out.
-        viewModel.Episode.IsChangingState = true;
-
-        switch (viewModel.IsOnWatchlist)
-        {
-            case true:
-                await RemoveFromWatchlistAsync(viewModel.Episode);
-
-                break;
-            case false:
-                await AddToWatchlistAsync(viewModel.Episode);
-
-                break;
-        }
-    }
-
     private void StartEpisode(bool? fromLastPosition)
     {
         // Ignores repeated taps while a start is pending; the flag is cleared only when
@@ -711,7 +510,7 @@ public partial class EpisodeFragment : AndroidX.Fragment.App.Fragment, IFragment
 
                     Task.Run(async () =>
                     {
-                        await StartEpisodeAsync(viewModel.Episode.ActivePlaybackPosition, fromLastPosition);
+                        await StartEpisodeAsync(fromLastPosition: fromLastPosition);
                     });
 
                     return;
@@ -755,224 +554,8 @@ public partial class EpisodeFragment : AndroidX.Fragment.App.Fragment, IFragment
 
         Task.Run(async () =>
         {
-            await StartEpisodeAsync(viewModel.Episode.ActivePlaybackPosition, fromLastPosition);
+            await StartEpisodeAsync(fromLastPosition: fromLastPosition);
         });
-    }
-
-    private async Task StartEpisodeAsync(long? initialPlaybackPosition, bool? fromLastPosition)
-    {
-        var result = await videoPlaybackService.StartEpisodeAsync(viewModel.Episode, initialPlaybackPosition, fromLastPosition, viewModel.Pin);
-
-        // A failed start shows an error dialog, and the flag is cleared only when it is dismissed,
-        // so no new start can begin while the error is on screen. Any other non-success result
-        // resets the state right away.
-        if (result != Result.Success)
-        {
-            if (result == Result.Failed)
-            {
-                new MaterialAlertDialogBuilder(Context)
-                    .SetTitle(localizationService.Get("Generic:FailedDialog:Title"))
-                    .SetMessage(localizationService.Get("Generic:Dialog:Message"))
-                    .SetPositiveButton(localizationService.Get("Generic:Dialog:OkButton"), (s, e) =>
-                    {
-                        isStartingEpisode = false;
-
-                        View?.Post(() =>
-                        {
-                            if (!IsResumed)
-                            {
-                                return;
-                            }
-
-                            var headerIndex = items.ToList().IndexOf(Item.Header);
-
-                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-                        });
-
-                        return;
-                    })
-                    .Show();
-
-                return;
-            }
-
-            isStartingEpisode = false;
-
-            View?.Post(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-
-                var headerIndex = items.ToList().IndexOf(Item.Header);
-
-                adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-            });
-
-            return;
-        }
-
-        isStartingEpisode = false;
-
-        View?.Post(() =>
-        {
-            if (!IsResumed)
-            {
-                return;
-            }
-
-            var headerIndex = items.ToList().IndexOf(Item.Header);
-
-            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-        });
-    }
-
-    private async Task StartTrailerAsync(long? initialPlaybackPosition)
-    {
-        // Marks the season so the header shows the trailer as starting until a result comes back.
-        viewModel.Season.IsStartingTrailer = true;
-
-        var trailerPlaybackService = new TrailerPlaybackService(videoPlaybackService);
-
-        var result = await trailerPlaybackService.StartTrailerAsync(viewModel.Season, initialPlaybackPosition);
-
-        if (result != Result.Success)
-        {
-            if (result == Result.Failed)
-            {
-                new MaterialAlertDialogBuilder(Context)
-                    .SetTitle(localizationService.Get("Generic:FailedDialog:Title"))
-                    .SetMessage(localizationService.Get("Generic:Dialog:Message"))
-                    .SetPositiveButton(localizationService.Get("Generic:Dialog:OkButton"), (s, e) =>
-                    {
-                        viewModel.Season.IsStartingTrailer = false;
-
-                        View?.Post(() =>
-                        {
-                            if (!IsResumed)
-                            {
-                                return;
-                            }
-
-                            var headerIndex = items.ToList().IndexOf(Item.Header);
-
-                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-                        });
-
-                        return;
-                    })
-                    .Show();
-
-                return;
-            }
-
-            viewModel.Season.IsStartingTrailer = false;
-
-            View?.Post(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-
-                var headerIndex = items.ToList().IndexOf(Item.Header);
-
-                adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-            });
-
-            return;
-        }
-
-        viewModel.Season.IsStartingTrailer = false;
-
-        View?.Post(() =>
-        {
-            if (!IsResumed)
-            {
-                return;
-            }
-
-            var headerIndex = items.ToList().IndexOf(Item.Header);
-
-            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-        });
-    }
-
-    private async Task StartBonusVideoAsync(long? initialPlaybackPosition)
-    {
-        viewModel.Episode.IsStartingBonusVideo = true;
-
-        // Only the first bonus video is played; the episode is expected to have at least one.
-        var result = await videoPlaybackService.StartBonusVideoAsync(viewModel.Episode.BonusVideos.First(), initialPlaybackPosition);
-
-        if (result != Result.Success)
-        {
-            if (result == Result.Failed)
-            {
-                new MaterialAlertDialogBuilder(Context)
-                    .SetTitle(localizationService.Get("Generic:FailedDialog:Title"))
-                    .SetMessage(localizationService.Get("Generic:Dialog:Message"))
-                    .SetPositiveButton(localizationService.Get("Generic:Dialog:OkButton"), (s, e) =>
-                    {
-                        viewModel.Episode.IsStartingBonusVideo = false;
-
-                        View?.Post(() =>
-                        {
-                            if (!IsResumed)
-                            {
-                                return;
-                            }
-
-                            var headerIndex = items.ToList().IndexOf(Item.Header);
-
-                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-                        });
-
-                        return;
-                    })
-                    .Show();
-
-                return;
-            }
-
-            viewModel.Episode.IsStartingBonusVideo = false;
-
-            View?.Post(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-
-                var headerIndex = items.ToList().IndexOf(Item.Header);
-
-                adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-            });
-
-            return;
-        }
-
-        viewModel.Episode.IsStartingBonusVideo = false;
-
-        View?.Post(() =>
-        {
-            if (!IsResumed)
-            {
-                return;
-            }
-
-            var headerIndex = items.ToList().IndexOf(Item.Header);
-
-            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(headerIndex, headerIndex));
-        });
-    }
-
-    private async Task StartDownloadAsync()
-    {
-        // The download task is not awaited, so progress comes back through the downloads service
-        // events, not through this method.
-        var task = downloadsService.DownloadVideoAsync(viewModel.Episode);
     }
 
     public override void OnCreate(Bundle savedInstanceState)

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Gms.Cast.Framework;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -20,15 +21,12 @@ using PrileFen.App.Android.Common.Services.Downloads;
 using PrileFen.App.Android.Common.Services.Navigation;
 using PrileFen.App.Android.Common.Services.Playback;
 using PrileFen.App.Android.Common.Services.Vod;
-using PrileFen.App.Android.Common.Services.Webhook;
 using PrileFen.App.Android.Common.ViewModels.Details;
 using PrileFen.App.Android.Common.Views;
 using PrileFen.App.Common.Services;
-using PrileFen.App.Common.Services.PrileFenApi;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.BonusVideos;
-using PrileFen.App.Common.Services.Vod.Dtos;
 using PrileFen.App.Common.Services.Vod.Videos;
 using Google.Android.Material.AppBar;
 using Google.Android.Material.Button;
@@ -311,7 +309,7 @@ public partial class EpisodeFragment : SupportFragment, IFragmentResultListener,
 				else if (viewModel.StartedBonusVideoPlaybackId != null)
 				{
 					startingBonusVideoId = viewModel.StartedBonusVideoPlaybackId;
-					Task.Run(async () => await StartBonusVideoAsync(viewModel.AutoPlayPlaybackPosition));
+					Task.Run(async () => await StartBonusVideoAsync(viewModel.SelectedSeason.BonusVideos.First(b => b.Id == startingBonusVideoId), viewModel.AutoPlayPlaybackPosition));
 				}
 			}
 		}
@@ -414,7 +412,7 @@ public partial class EpisodeFragment : SupportFragment, IFragmentResultListener,
 			else if (viewModel.StartedBonusVideoPlaybackId != null)
 			{
 				startingBonusVideoId = viewModel.StartedBonusVideoPlaybackId;
-				Task.Run(async () => await StartBonusVideoAsync(viewModel.AutoPlayPlaybackPosition));
+				Task.Run(async () => await StartBonusVideoAsync(viewModel.SelectedSeason.BonusVideos.First(b => b.Id == startingBonusVideoId), viewModel.AutoPlayPlaybackPosition));
 			}
 		}
 

@@ -12,7 +12,6 @@ using PrileFen.App.Android.Common.Services.Vod;
 using PrileFen.App.Common.Services;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.BonusVideos;
-using PrileFen.App.Common.Services.Vod.EpisodeDetails;
 using PrileFen.App.Common.Services.Vod.Videos;
 using AndroidX.Navigation;
 using AndroidX.SwipeRefreshLayout.Widget;
@@ -168,9 +167,10 @@ namespace PrileFen.App.Android.Common.Fragments.Details
         {
             try
             {
-                await downloadService.UpdateStateAsync(bonusVideo);
-                var download = manager.GetDownload(viewModel.Episode);
-                var result = download.Result;
+                var result = await vodService.Seasons.GetSeasonBonusVideoUriAsync(viewModel.SelectedSeason.Id, bonusVideo.Id, viewModel.Pin);
+
+                // Every outcome ends this start, so another bonus video can be started.
+                startingBonusVideoId = null;
 
                 // Each branch returns to the UI thread and drops its work when the fragment is no
                 // longer resumed, so no dialog opens over another screen.
@@ -212,7 +212,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         }
                     });
                 }
-                else if (result is PinInvalidVideoUriResult)
+                else if (result is FailedVideoUriResult { Reason: FailedVideoUriResultReason.PinInvalid })
                 {
                     RequireActivity().RunOnUiThread(() =>
                     {
@@ -263,6 +263,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             }
             catch (ServiceException e)
             {
+                startingBonusVideoId = null;
+
                 RequireActivity().RunOnUiThread(() =>
                 {
                     if (!IsResumed)

@@ -25,10 +25,9 @@ namespace PrileFen.App.Android.Common.Fragments.Details
     {
         /// <summary>
         /// Loads the tenant once, then the episode by the most specific id present: episode first,
-        /// then season, then series. A PIN requirement shows the PIN prompt; any other service
-        /// error is shown as a message.
+        /// then season, then series. A service error shows the service-unavailable panel.
         /// </summary>
-        private async Task TryInitialize()
+        private async Task LoadEpisodeDetailsAsync()
         {
             try
             {
@@ -51,7 +50,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 }
 
                 // Links any existing download of this episode; stays null when none matches.
-                viewModel.Download = downloadsService.Downloads.FirstOrDefault(x => x.VideoId == viewModel.Episode.Id);
+                viewModel.Download = downloadsService.Downloads.FirstOrDefault(x => x.ContentItemId == viewModel.Episode.Id);
                 viewModel.SelectedSeason = viewModel.Episode.Season;
                 // Cleared so the episode list is loaded afresh for the season that was just set.
                 viewModel.EpisodesOfSelectedSeason = null;
@@ -64,20 +63,15 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 viewModel.IsInitialized = true;
                 // UI updates are posted to the view; if the view is gone, the result is only kept
                 // in the view model.
-                View?.Post(ShowData);
+                View?.Post(ShowEpisodeDetails);
             }
-            catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.PinRequired)
+            catch (ServiceException)
             {
-                viewModel.SavedInnerLayoutManagerStates.Clear();
-                View?.Post(ShowPinPrompt);
-            }
-            catch (ServiceException ex)
-            {
-                View?.Post(() => ShowErrorMessage(ex));
+                View?.Post(ShowServiceUnavailable);
             }
         }
 
-        private async Task LoadEpisodesOfSeason()
+        private async Task LoadEpisodesOfSelectedSeasonAsync()
         {
             // The selected season's id is captured before the await so the response can be matched
             // to the selection it was made for.
@@ -106,68 +100,28 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     viewModel.EpisodesOfSelectedSeason = season.Episodes;
                 }
 
-                View?.Post(ShowSeasonEpisodes);
+                View?.Post(ShowEpisodesOfSelectedSeason);
             }
             catch (ServiceException)
             {
             }
         }
 
-        private async Task LoadSeasonsOfSeries()
+        private async Task LoadSeasonsAsync()
         {
             try
             {
                 viewModel.Seasons = await vodService.Seasons.GetSeasonsBySeriesAsync(viewModel.Episode.Season.Series.Id);
-                View?.Post(ShowSeasons);
+                View?.Post(UpdateEpisodesRow);
             }
             catch (ServiceException)
             {
-            }
-        }
-
-        /// <summary>
-        /// Starts the pending bonus video of the selected season. The pending id is cleared on
-        /// every outcome handled below, so the same video is not started twice.
-        /// </summary>
-        private async Task StartVideo(long? initialPlaybackPosition)
-        {
-            // The bonus video is looked up in the selected season, but its URI is requested with
-            // the episode's own season id.
-            var bonusVideo = viewModel.SelectedSeason.BonusVideos.FirstOrDefault(x => x.Id == startingBonusVideoId);
-
-            try
-            {
-                var uriResult = await vodService.Seasons.GetSeasonBonusVideoUriAsync(viewModel.Episode.Season.Id, bonusVideo.Id, viewModel.Pin);
-                // Among refusals, only the device-limit reason shows a message here.
-                if (uriResult is FailedVideoUriResult failedVideoUriResult)
-                {
-                    if (failedVideoUriResult.Reason == FailedVideoUriResultReason.TooManyDevicesUsed)
-                    {
-                        startingBonusVideoId = null;
-                        View?.Post(ShowTooManyStreamsMessage);
-                    }
-                }
-                else if (uriResult is SucceededVideoUriResult succeededVideoUriResult)
-                {
-                    startingBonusVideoId = null;
-                    View?.Post(() => StartVideo(succeededVideoUriResult, initialPlaybackPosition));
-                }
-            }
-            catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.InvalidPin)
-            {
-                startingBonusVideoId = null;
-                View?.Post(ShowPinPrompt);
-            }
-            catch (ServiceException ex)
-            {
-                startingBonusVideoId = null;
-                View?.Post(() => ShowErrorMessage(ex));
             }
         }
 
         /// <summary>
         /// Episodes and seasons are not added on their own: the series they belong to is added
-        /// instead. Any failure, not only service errors, shows the watchlist error.
+        /// instead. Any failure, not only service errors, only ends the item's busy state.
         /// </summary>
         private async Task AddToWatchlist(IContentItem contentItem)
         {
@@ -198,18 +152,18 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     await vodService.Watchlist.AddCollectionToWatchlistAsync(collection.Id);
                 }
 
-                // After a successful add, the message offering removal is shown.
-                View?.Post(ShowRemoveContentFromWatchlistMessage);
+                // After a successful add, the item shows its new state.
+                View?.Post(() => OnWatchlistElementStateChanged(contentItem, true));
             }
             catch
             {
-                View?.Post(ShowWatchlistModificationError);
+                View?.Post(() => OnWatchlistElementChangingFailed(contentItem));
             }
         }
 
         /// <summary>
         /// Mirrors AddToWatchlist: episodes and seasons remove their whole series, and any failure
-        /// shows the watchlist error.
+        /// only ends the item's busy state.
         /// </summary>
         private async Task RemoveFromWatchlist(IContentItem contentItem)
         {
@@ -240,12 +194,12 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     await vodService.Watchlist.RemoveCollectionFromWatchlistAsync(collection.Id);
                 }
 
-                // After a successful removal, the message offering to add the item again is shown.
-                View?.Post(ShowAddContentToWatchlistMessage);
+                // After a successful removal, the item shows its new state.
+                View?.Post(() => OnWatchlistElementStateChanged(contentItem, false));
             }
             catch
             {
-                View?.Post(ShowWatchlistModificationError);
+                View?.Post(() => OnWatchlistElementChangingFailed(contentItem));
             }
         }
     }

@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.Gms.Common.Apis;
-using Android.Gms.Tasks;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
@@ -15,6 +14,7 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.RecyclerView.Widget;
 using PrileFen.App.Android.Common.Application;
 using PrileFen.App.Android.Common.Recycling;
@@ -24,16 +24,14 @@ using PrileFen.App.Android.Common.Services.Imaging;
 using PrileFen.App.Android.Common.Services.Navigation;
 using PrileFen.App.Android.Common.Services.Playback;
 using PrileFen.App.Android.Common.Services.Vod;
+using PrileFen.App.Android.Common.ViewModels.Details;
 using PrileFen.App.Android.Common.Views;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Vod;
-using PrileFen.App.Common.Services.Vod.Episodes;
 using PrileFen.App.Common.Services.Vod.Persons;
 using PrileFen.App.Common.Services.Vod.Seasons;
 using PrileFen.App.Common.Services.Vod.Series;
-using PrileFen.App.Common.Services.Vod.Trailers;
 using PrileFen.App.Common.Services.Vod.Videos;
-using Google.Android.Flexbox;
 using Google.Android.Material.AppBar;
 using Google.Android.Material.BottomSheet;
 using Google.Android.Material.Button;
@@ -48,11 +46,9 @@ using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using CheckBox = Google.Android.Material.CheckBox.MaterialCheckBox;
 using Color = Android.Graphics.Color;
 using Fragment = AndroidX.Fragment.App.Fragment;
-using Insets = AndroidX.Core.Graphics.Insets;
 using Math = System.Math;
 using Range = PrileFen.App.Common.Services.Range;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
-using WebView = Android.Webkit.WebView;
 
 namespace PrileFen.App.Android.Common.Fragments.Details
 {
@@ -107,24 +103,6 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             this.activityResultLauncher = RegisterForActivityResult(new VideoPlayerActivityResultContract(), this);
         }
         
-        private async Task AddToWatchlistAsync(IContentItem contentItem)
-        {
-            viewModel.WatchlistEntry = await vodService.AddToWatchlistAsync((WatchlistableContentItem)contentItem);
-        }
-
-        private async Task RemoveFromWatchlistAsync(IContentItem contentItem)
-        {
-            // When the service reports that nothing was removed, the view model keeps its entry
-            // and the header keeps showing the episode as watchlisted.
-            if (!await vodService.RemoveFromWatchlistAsync((WatchlistableContentItem)contentItem))
-            {
-                return;
-            }
-            
-            ((Episode)viewModel.WatchlistEntry.Item).WatchlistEntry = null;
-            viewModel.WatchlistEntry = null;
-        }
-
         private void QueueLoadingAction(Action action)
         {
             loadingActions.Push(action);
@@ -309,7 +287,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
             View view = LayoutInflater!.Inflate(Resource.Layout.view_download_bottom_sheet, null)!;
 
-            if (viewModel.Download.State == DownloadState.InProgress)
+            if (viewModel.Download.State == DownloadState.Downloading)
             {
                 View contextMenuPauseDownloadLinearLayout = view.FindViewById<LinearLayout>(Resource.Id.linear_layout_pause_download)!;
                 contextMenuPauseDownloadLinearLayout.Visibility = ViewStates.Visible;

@@ -5,20 +5,13 @@ using AndroidX.Lifecycle;
 using AndroidX.RecyclerView.Widget;
 using PrileFen.App.Android.Common.Application;
 using PrileFen.App.Android.Common.Recycling;
-using PrileFen.App.Android.Common.Recycling.Adapters;
 using PrileFen.App.Android.Common.Services;
-using PrileFen.App.Android.Common.Services.Cast;
-using PrileFen.App.Android.Common.Services.Downloading;
-using PrileFen.App.Android.Common.Services.Downloading.Activities;
-using PrileFen.App.Android.Common.Services.Player.Activities;
 using PrileFen.App.Android.Common.Services.Vod;
-using PrileFen.App.Android.Common.Services.Watchlist;
 using PrileFen.App.Android.Common.ViewModels;
 using PrileFen.App.Android.Common.ViewModels.Details;
 using PrileFen.App.Android.Common.Views;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Vod;
-using SolkinDiskLRUCache;
 using AndroidX.Activity.Result;
 using AndroidX.Fragment.App;
 using Android.Content;
@@ -76,7 +69,7 @@ public partial class MovieFragment : Fragment, IFragmentResultListener, IActivit
             // The watchlist loading view is hidden when the tenant does not have the watchlist
             // feature. Only its visibility is changed here; the watchlist button inside it is
             // still registered and given its text and tint.
-            loadingView2.Visibility = ((!viewModel.Tenant.Features.Contains(Feature.WatchList)) ? ViewStates.Gone : ViewStates.Visible);
+            loadingView2.Visibility = ((!viewModel.Tenant.Features.Contains(Feature.Watchlist)) ? ViewStates.Gone : ViewStates.Visible);
             Google.Android.Material.Button.MaterialButton materialButton2 = viewHolder.RegisterView<Google.Android.Material.Button.MaterialButton>(Resource.Id.button_watchlist);
             materialButton2.Text = localizationService.Get("Views:Video:WatchlistButton");
             LoadingView loadingView3 = viewHolder.RegisterView<LoadingView>(Resource.Id.loading_view_download);

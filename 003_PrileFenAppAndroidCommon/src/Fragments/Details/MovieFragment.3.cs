@@ -3,12 +3,9 @@ using Android.Content.Res;
 using Android.Graphics;
 using Android.OS;
 using Android.Text.Method;
-using Android.Text.Style;
 using Android.Views;
-using Android.Webkit;
 using Android.Widget;
 using AndroidX.Activity.Result;
-using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.BottomSheet;
@@ -22,17 +19,13 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Web;
 using PrileFen.App.Android.Common.Application;
-using PrileFen.App.Android.Common.Controls.Buttons;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Services.Downloads;
 using PrileFen.App.Android.Common.Views;
 using PrileFen.App.Common.Services;
-using PrileFen.App.Common.Services.Http;
 using PrileFen.App.Common.Services.Localization;
-using PrileFen.App.Common.Services.Logging;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.BonusVideos;
-using PrileFen.App.Common.Services.Vod.Imaging;
 using PrileFen.App.Common.Services.Vod.Persons;
 using PrileFen.App.Common.Services.Vod.Videos;
 
@@ -118,7 +111,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     var loadingViewPlay = viewHolder.GetView<LoadingView>(Resource.Id.loading_view_play);
                     // doShow keeps the loading view visible whether or not it is loading, so the
                     // button area keeps its place.
-                    loadingViewPlay.SetIsLoading(isStartingMovie, doShow: true);
+                    loadingViewPlay.SetIsLoading(isStartingMovie, true);
 
                     var playButton = viewHolder.GetView<MaterialButton>(Resource.Id.button_play);
                     // IsActive is required, and a null value throws here. Play stays disabled
@@ -132,7 +125,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     playCaptionTextView.Visibility = string.IsNullOrWhiteSpace(viewModel.Movie.ActiveInformation) ? ViewStates.Gone : ViewStates.Visible;
 
                     var loadingViewWatchlist = viewHolder.GetView<LoadingView>(Resource.Id.loading_view_watchlist);
-                    loadingViewWatchlist.SetIsLoading(isTogglingWatchlist, doShow: true);
+                    loadingViewWatchlist.SetIsLoading(isTogglingWatchlist, true);
 
                     var watchlistButton = viewHolder.GetView<MaterialButton>(Resource.Id.button_watchlist);
                     // Disabling the button while toggling keeps taps from overlapping while a
@@ -147,7 +140,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     watchlistButton.Click += WatchlistClicked;
 
                     var loadingViewDownload = viewHolder.GetView<LoadingView>(Resource.Id.loading_view_download);
-                    loadingViewDownload.SetIsLoading(isStartingDownload, doShow: true);
+                    loadingViewDownload.SetIsLoading(isStartingDownload, true);
                     // The download control is hidden entirely for inactive movies. The play
                     // button, by contrast, is only disabled.
                     loadingViewDownload.Visibility = viewModel.Movie.IsActive!.Value ? ViewStates.Visible : ViewStates.Gone;
@@ -194,7 +187,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         primaryParticipantsTextView.Text = String.Join(", ", viewModel.Movie.PrimaryParticipants?.Select(p => p.Name));
                         primaryParticipantTitleTextView.Text = viewModel.Movie.PrimaryParticipantsKind == null
                             ? null
-                            : localizationService.GetParticipantKind(viewModel.Movie.PrimaryParticipantsKind.Value);
+                            : localizationService.GetParticipantKind(viewModel.Movie.PrimaryParticipantsKind.Value, null);
                         primaryParticipantLinearLayout.Visibility = ViewStates.Visible;
                     }
                     else
@@ -210,7 +203,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         secondaryParticipantsTextView.Text = String.Join(", ", viewModel.Movie.SecondaryParticipants?.Select(p => p.Name));
                         secondaryParticipantTitleTextView.Text = viewModel.Movie.SecondaryParticipantsKind == null
                             ? null
-                            : localizationService.GetParticipantKind(viewModel.Movie.SecondaryParticipantsKind.Value);
+                            : localizationService.GetParticipantKind(viewModel.Movie.SecondaryParticipantsKind.Value, null);
                         secondaryParticipantLinearLayout.Visibility = ViewStates.Visible;
                     }
                     else

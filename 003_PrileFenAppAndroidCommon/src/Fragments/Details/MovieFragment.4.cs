@@ -229,12 +229,10 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                                 // cell to show its spinner.
                                 innerAdapters[items.ToList().IndexOf(Item.BonusVideos)].NotifyChanged(viewModel.Movie.BonusVideos.Count() + 1, new PrileFen.App.Common.Services.Range(0, 0));
 
-                                // Starts the trailer off the UI thread. SetMedia runs only after
-                                // StartTrailerAsync finishes.
+                                // Starts the trailer off the UI thread.
                                 Task.Run(async () =>
                                 {
-                                    await viewModel.Movie.StartTrailerAsync();
-                                    viewModel.Player.SetMedia(viewModel.Movie);
+                                    await StartTrailerAsync();
                                 });
                             }))
                             .SetNegativeButton(localizationService.Get("Views:Dialog:PinRequired:CancelButton"), (object s, DialogClickEventArgs e) => { })
@@ -261,8 +259,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
                         Task.Run(async () =>
                         {
-                            await viewModel.Movie.StartTrailerAsync();
-                            viewModel.Player.SetMedia(viewModel.Movie);
+                            await StartTrailerAsync();
                         });
                     }
 
@@ -301,12 +298,10 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         int innerItemCount = viewModel.Movie.BonusVideos.Count() + (viewModel.Movie.HasTrailer.Value && viewModel.Movie.IsTrailerActive.Value ? 1 : 0);
                         innerAdapter.NotifyChanged(innerItemCount, new PrileFen.App.Common.Services.Range(position, position));
 
-                        // Playback starts off the UI thread. The player gets the media only after
-                        // PlayBonusVideoAsync completes.
+                        // Playback starts off the UI thread.
                         Task.Run(async () =>
                         {
-                            await viewModel.Movie.PlayBonusVideoAsync(bonusVideo.Id);
-                            viewModel.Player.SetMedia(viewModel.Movie);
+                            await StartBonusVideoAsync();
                         });
                     }))
                     .SetNegativeButton(localizationService.Get("Views:Dialog:PinRequired:CancelButton"), (object s, DialogClickEventArgs e) => { })
@@ -333,8 +328,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
                 Task.Run(async () =>
                 {
-                    await viewModel.Movie.PlayBonusVideoAsync(bonusVideo.Id);
-                    viewModel.Player.SetMedia(viewModel.Movie);
+                    await StartBonusVideoAsync();
                 });
             }
         }

@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Gms.Cast.Framework;
 using Android.OS;
 using Android.Views;
@@ -10,6 +11,7 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.View;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.AppBar;
 using Google.Android.Material.Button;
@@ -19,7 +21,6 @@ using PrileFen.App.Android.Common.Application;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Services;
 using PrileFen.App.Android.Common.Services.Downloads;
-using PrileFen.App.Android.Common.Services.Downloads.Offline;
 using PrileFen.App.Android.Common.Services.Imaging;
 using PrileFen.App.Android.Common.Services.Navigation;
 using PrileFen.App.Android.Common.Services.Playback;
@@ -28,9 +29,7 @@ using PrileFen.App.Android.Common.Views;
 using PrileFen.App.Android.Common.ViewModels.Details;
 using PrileFen.App.Common.Services;
 using PrileFen.App.Common.Services.Localization;
-using PrileFen.App.Common.Services.Playback;
 using PrileFen.App.Common.Services.Vod;
-using PrileFen.App.Common.Services.Vod.Playlists;
 using PrileFen.App.Common.Services.Vod.Videos;
 using System;
 using System.Collections.Generic;
@@ -244,13 +243,12 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             {
                 // The 100 ms delay sets a minimum load time. The movie task's exception still
                 // propagates to the catch.
-                await Task.WhenAll(viewModel.InitializeMovieAsync(), Task.Delay(100));
+                await Task.WhenAll(ReadDataAsync(), Task.Delay(100));
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                // The failure is only recorded here; the UI step below reads ErrorMessage to pick
-                // the error layout.
-                viewModel.ErrorMessage = exception.Message;
+                // The failure leaves the movie unloaded; the UI step below reads IsInitialized to
+                // pick the error layout.
             }
 
             Activity.RunOnUiThread(() =>
@@ -264,7 +262,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 // Rebuild the rows from the freshly loaded movie before choosing a layout.
                 LoadItems();
 
-                if (!string.IsNullOrWhiteSpace(viewModel.ErrorMessage))
+                if (!viewModel.IsInitialized)
                 {
                     toolbarFrameLayout.Visibility = ViewStates.Gone;
                     toolbar.Title = null;
@@ -280,6 +278,10 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     {
                         toolbarFrameLayout.Visibility = ViewStates.Visible;
                     }
+
+                    toolbar.Title = viewModel.Movie.Title;
+                    darkToolbar.Title = viewModel.Movie.Title;
+                    serviceUnavailableButton.SetTextColor(viewModel.Tenant.HighlightColor.ToColor());
 
                     serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
 
@@ -311,62 +313,25 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     recyclerScrollListener.Handler();
 
                     loadingView.SetIsLoading(false);
+
+                    // "Play" from a context menu opens this screen with a request to start
+                    // playback; it is cleared before use so it runs once.
+                    if (viewModel.AutoPlayFromStart)
+                    {
+                        viewModel.AutoPlayFromStart = false;
+                        StartMovie(false);
+                    }
+
+                    if (viewModel.AutoPlayFromLastPosition)
+                    {
+                        viewModel.AutoPlayFromLastPosition = false;
+                        StartMovie(true);
+                    }
                 }
             });
         }
 
-        private async Task ToggleWatchlistAsync()
-        {
-            try
-            {
-                if (viewModel.IsInWatchlist)
-                {
-                    await vodService.RemoveContentItemFromWatchlistAsync(viewModel.Movie);
-                }
-                else
-                {
-                    await vodService.AddContentItemToWatchlistAsync(viewModel.Movie);
-                }
-
-                // Flip the flag only after the service call succeeded. On failure it keeps its
-                // previous value.
-                viewModel.IsInWatchlist = !viewModel.IsInWatchlist;
-            }
-            catch (Exception exception) when (exception.Message == "Stream closed")
-            {
-                return;
-            }
-            catch (Exception exception)
-            {
-                // Any other failure is shown through the service-unavailable layout below.
-                viewModel.ErrorMessage = exception.Message;
-            }
-
-            Activity.RunOnUiThread(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-
-                if (!string.IsNullOrWhiteSpace(viewModel.ErrorMessage))
-                {
-                    toolbarFrameLayout.Visibility = ViewStates.Gone;
-
-                    serviceUnavailableLinearLayout.Visibility = ViewStates.Visible;
-
-                    loadingView.SetIsLoading(false);
-                }
-                else
-                {
-                    loadingView.SetIsLoading(false);
-
-                    adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.Header), items.ToList().IndexOf(Item.Header)));
-                }
-            });
-        }
-
-        private void StartMovie(bool? fromLastPosition)
+        private void StartMovie(bool? fromLastPosition = null)
         {
             // This flag blocks a second start while one is in progress. It is set just before
             // playback starts and cleared when StartMovieAsync succeeds or fails. A cancelled or
@@ -383,7 +348,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             }
 
             // Clear any earlier PIN so a value from a previous start is never reused. It is set
-            // again only after the server accepts the new one.
+            // again from the PIN dialog.
             viewModel.Pin = null;
 
             if (viewModel.Movie.IsPinRequired.Value)
@@ -398,87 +363,17 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     {
                         // textInputEditText is assigned after Show() below. This callback only
                         // runs on a button press, by which point it is set.
-                        var pin = ((TextView)textInputEditText).Text;
+                        viewModel.Pin = ((TextView)textInputEditText).Text;
 
-                        Task.Run(async () =>
-                        {
-                            // The result has three states. True plays the film, false shows the
-                            // invalid-PIN dialog, and null (the check threw) shows the
-                            // connection-error dialog.
-                            bool? isPinValidated = null;
+                        // Set the guard and refresh the header before playback starts, so a second
+                        // tap is ignored.
+                        isStartingMovie = true;
 
-                            try
-                            {
-                                isPinValidated = await vodService.IsPinValidAsync(viewModel.Movie, pin);
-                            }
-                            catch { }
+                        adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.Header), items.ToList().IndexOf(Item.Header)));
 
-                            Activity.RunOnUiThread(() =>
-                            {
-                                if (isPinValidated == true)
-                                {
-                                    viewModel.Pin = pin;
-
-                                    // Set the guard and refresh the header before playback starts,
-                                    // so a second tap is ignored.
-                                    isStartingMovie = true;
-
-                                    adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.Header), items.ToList().IndexOf(Item.Header)));
-
-                                    Task.Run(async () =>
-                                    {
-                                        // The three branches pick where the film resumes. The
-                                        // first uses the position of the session already playing,
-                                        // but only when the same film is loaded, its saved
-                                        // position still matches the loaded item, and the live
-                                        // position lies strictly between 2000 ms and 4000 ms
-                                        // before the end. For a 90-minute film (5,400,000 ms) that
-                                        // window is 2,001 to 5,395,999 ms.
-                                        if (viewModel.Movie.Id == viewModel.CurrentItem?.ContentItem?.Id &&
-                                            viewModel.Movie.PlaybackPosition == viewModel.CurrentItem?.ContentItem?.PlaybackPosition &&
-                                            (long?)viewModel.PlaybackPosition.TotalMilliseconds > 2000
-                                            && (long?)viewModel.PlaybackPosition.TotalMilliseconds < (long?)viewModel.CurrentVideo.Duration.TotalMilliseconds - 4000)
-                                        {
-                                            await StartMovieAsync(initialPlaybackPosition: (long?)viewModel.PlaybackPosition.TotalMilliseconds, fromLastPosition);
-                                        }
-                                        else if (((long?)viewModel.Movie.PlaybackPosition > 2000
-                                            && (long?)viewModel.Movie.PlaybackPosition < (long?)viewModel.CurrentVideo.Duration.TotalMilliseconds - 4000)
-                                            && ((long?)viewModel.PlaybackPosition.TotalMilliseconds <= 2000
-                                            || (long?)viewModel.PlaybackPosition.TotalMilliseconds >= (long?)viewModel.CurrentVideo.Duration.TotalMilliseconds - 4000))
-                                        {
-                                            await StartMovieAsync(initialPlaybackPosition: (long?)viewModel.Movie.PlaybackPosition, fromLastPosition);
-                                        }
-                                        else
-                                        {
-                                            // When neither position lies inside the window, no
-                                            // initial position is passed, so playback starts from
-                                            // the service's default.
-                                            await StartMovieAsync(fromLastPosition: fromLastPosition);
-                                        }
-                                    });
-                                }
-                                else if (isPinValidated == false)
-                                {
-                                    var invalidDialog = new MaterialAlertDialogBuilder(Activity)
-                                        .SetTitle(localizationService.Get("Views:Dialog:PinRequired:Title"))
-                                        .SetMessage(localizationService.Get("Views:Dialog:PinRequired:Error:Invalid"))
-                                        .SetPositiveButton(localizationService.Get("Views:Dialog:PinRequired:OkButton"), (sender, e) => { })
-                                        .Show();
-
-                                    invalidDialog.GetButton((int)DialogButtonType.Positive).SetTextColor(viewModel.Tenant.HighlightColor.ToColor());
-                                }
-                                else
-                                {
-                                    var connectionDialog = new MaterialAlertDialogBuilder(Activity)
-                                        .SetTitle(localizationService.Get("Views:Dialog:PinRequired:Title"))
-                                        .SetMessage(localizationService.Get("Views:Dialog:PinRequired:Error:Connection"))
-                                        .SetPositiveButton(localizationService.Get("Views:Dialog:PinRequired:OkButton"), (sender, e) => { })
-                                        .Show();
-
-                                    connectionDialog.GetButton((int)DialogButtonType.Positive).SetTextColor(viewModel.Tenant.HighlightColor.ToColor());
-                                }
-                            });
-                        });
+                        // A rejected PIN comes back from the address request, which shows the
+                        // invalid-PIN dialog.
+                        Task.Run(async () => await StartMovieAsync(fromLastPosition: fromLastPosition));
                     })
                     .SetNegativeButton(localizationService.Get("Views:Dialog:PinRequired:CancelButton"), (sender, e) => { })
                     .Show();
@@ -501,690 +396,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
                 adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.Header), items.ToList().IndexOf(Item.Header)));
 
-                Task.Run(async () =>
-                {
-                    // The same resume rules apply as in the PIN path: live position first, then
-                    // saved position, then the default. The 2000 ms lower and 4000 ms upper
-                    // margins must stay equal in both paths.
-                    if (viewModel.Movie.Id == viewModel.CurrentItem?.ContentItem?.Id &&
-                        viewModel.Movie.PlaybackPosition == viewModel.CurrentItem?.ContentItem?.PlaybackPosition &&
-                        (long?)viewModel.PlaybackPosition.TotalMilliseconds > 2000
-                        && (long?)viewModel.PlaybackPosition.TotalMilliseconds < (long?)viewModel.CurrentVideo.Duration.TotalMilliseconds - 4000)
-                    {
-                        await StartMovieAsync(initialPlaybackPosition: (long?)viewModel.PlaybackPosition.TotalMilliseconds, fromLastPosition);
-                    }
-                    else if (((long?)viewModel.Movie.PlaybackPosition > 2000
-                        && (long?)viewModel.Movie.PlaybackPosition < (long?)viewModel.CurrentVideo.Duration.TotalMilliseconds - 4000)
-                        && ((long?)viewModel.PlaybackPosition.TotalMilliseconds <= 2000
-                        || (long?)viewModel.PlaybackPosition.TotalMilliseconds >= (long?)viewModel.CurrentVideo.Duration.TotalMilliseconds - 4000))
-                    {
-                        await StartMovieAsync(initialPlaybackPosition: (long?)viewModel.Movie.PlaybackPosition, fromLastPosition);
-                    }
-                    else
-                    {
-                        await StartMovieAsync(fromLastPosition: fromLastPosition);
-                    }
-                });
+                Task.Run(async () => await StartMovieAsync(fromLastPosition: fromLastPosition));
             }
-        }
-
-        private async Task StartMovieAsync(long? initialPlaybackPosition = null, bool? fromLastPosition = null)
-        {
-            try
-            {
-                bool? loadMovieByPlaylist = null;
-                List<PlaylistItem> playlistItems = null;
-                List<int> shuffledIndices = null;
-                if (viewModel.Movie is PlaylistItem playlistItem)
-                {
-                    loadMovieByPlaylist = true;
-                    playlistItems = await vodService.GetPlaylistItemsAsync(playlistItem.Playlist);
-                    // There is one shuffled index per playlist item, and every queue loop below
-                    // reads its slots through this list.
-                    shuffledIndices = Extensions.GenerateShuffledIndices(playlistItems.Count);
-                }
-
-                await Task.WhenAll(videoPlaybackService.StartMovieAsync(viewModel.Movie, viewModel.CurrentItem, loadingActions: (castPlayback) =>
-                {
-                    // The loading step only touches the queues while the trailer is playing. The
-                    // cast branch pauses it and builds the cast queue; the local branch pauses it
-                    // and may rebuild the local queue.
-                    if (castPlayback && viewModel.Trailer?.IsPlaying == true)
-                    {
-                        viewModel.Trailer.Player.Pause();
-
-                        if (viewModel.Movie is PlaylistItem playlistItem)
-                        {
-                            if (loadMovieByPlaylist == true)
-                            {
-                                if (viewModel.Movie.HasTrailer == true)
-                                {
-                                    // When a trailer exists, this empty-URL, zero-length entry
-                                    // takes slot 0 of the cast queue. The film then sits at index
-                                    // 1, which the SetStartIndex(1) calls below rely on.
-                                    var trailerAdBreakClipInfo = new global::Android.Gms.Cast.MediaInfo.Builder("")
-                                        .SetStreamDuration(0)
-                                        .Build();
-
-                                    viewModel.CastPlayback.PlaylistManager.AddItem(trailerAdBreakClipInfo);
-                                }
-
-                                var movieMediaInfo = new global::Android.Gms.Cast.MediaInfo.Builder(playlistItem.ContentUrl[viewModel.SelectedQuality])
-                                    .SetContentUrl(playlistItem.ContentUrl[viewModel.SelectedQuality])
-                                    .SetStreamDuration((long)playlistItem.Duration.TotalMilliseconds)
-                                    .Build();
-
-                                viewModel.CastPlayback.PlaylistManager.AddItem(movieMediaInfo);
-
-                                var subtitles = viewModel.Movie.Subtitles.Where(s => s.IsActive == true).ToList();
-                                for (var i = 0; i < subtitles.Count; i++)
-                                {
-                                    var subtitle = subtitles[i];
-
-                                    // Cast track IDs start at 1, so the first active subtitle gets
-                                    // ID 1, the second ID 2, and so on.
-                                    var subtitleMediaTrack = new global::Android.Gms.Cast.MediaTrack.Builder(i + 1, global::Android.Gms.Cast.MediaTrack.TypeText)
-                                        .SetContentId(subtitle.Url)
-                                        .SetSubtype(global::Android.Gms.Cast.MediaTrack.SubtypeSubtitles)
-                                        .SetName(subtitle.Title)
-                                        .SetLanguage(subtitle.Culture ?? subtitle.Kind)
-                                        .SetContentUri(global::Android.Net.Uri.Parse(subtitle.Url))
-                                        .Build();
-
-                                    movieMediaInfo.MediaTracks.Add(subtitleMediaTrack);
-                                }
-
-                                // The loop starts at 1, so the first shuffled slot is never queued
-                                // here. The film itself was added explicitly above.
-                                for (var i = 1; i < playlistItems.Count; i++)
-                                {
-                                    var itemIndex = shuffledIndices[i];
-
-                                    var nextPlaylistItem = playlistItems[itemIndex];
-
-                                    var nextMediaInfo = new global::Android.Gms.Cast.MediaInfo.Builder(nextPlaylistItem.ContentUrl[viewModel.SelectedQuality])
-                                        .SetContentUrl(nextPlaylistItem.ContentUrl[viewModel.SelectedQuality])
-                                        .SetStreamDuration((long)nextPlaylistItem.Duration.TotalMilliseconds)
-                                        .Build();
-
-                                    viewModel.CastPlayback.PlaylistManager.AddItem(nextMediaInfo);
-                                }
-                            }
-                            else
-                            {
-                                if (viewModel.Movie.HasTrailer == true)
-                                {
-                                    // This trailer placeholder shifts the film to cast index 1,
-                                    // matching the start index set after loading.
-                                    var trailerAdBreakClipInfo = new global::Android.Gms.Cast.MediaInfo.Builder("")
-                                        .SetStreamDuration(0)
-                                        .Build();
-
-                                    viewModel.CastPlayback.PlaylistManager.AddItem(trailerAdBreakClipInfo);
-                                }
-
-                                var movieMediaInfo = new global::Android.Gms.Cast.MediaInfo.Builder(playlistItem.ContentUrl[viewModel.SelectedQuality])
-                                    .SetContentUrl(playlistItem.ContentUrl[viewModel.SelectedQuality])
-                                    .SetStreamDuration((long)playlistItem.Duration.TotalMilliseconds)
-                                    .Build();
-
-                                viewModel.CastPlayback.PlaylistManager.AddItem(movieMediaInfo);
-
-                                var subtitles = viewModel.Movie.Subtitles.Where(s => s.IsActive == true).ToList();
-                                for (var i = 0; i < subtitles.Count; i++)
-                                {
-                                    var subtitle = subtitles[i];
-
-                                    var subtitleMediaTrack = new global::Android.Gms.Cast.MediaTrack.Builder(i + 1, global::Android.Gms.Cast.MediaTrack.TypeText)
-                                        .SetContentId(subtitle.Url)
-                                        .SetSubtype(global::Android.Gms.Cast.MediaTrack.SubtypeSubtitles)
-                                        .SetName(subtitle.Title)
-                                        .SetLanguage(subtitle.Culture ?? subtitle.Kind)
-                                        .SetContentUri(global::Android.Net.Uri.Parse(subtitle.Url))
-                                        .Build();
-
-                                    movieMediaInfo.MediaTracks.Add(subtitleMediaTrack);
-                                }
-                            }
-                        }
-                        else
-                        {
-                            if (viewModel.Movie.HasTrailer == true)
-                            {
-                                // This placeholder keeps the film at cast index 1 when a trailer
-                                // exists. Removing it breaks the later SetStartIndex(1).
-                                var trailerAdBreakClipInfo = new global::Android.Gms.Cast.MediaInfo.Builder("")
-                                    .SetStreamDuration(0)
-                                    .Build();
-
-                                viewModel.CastPlayback.PlaylistManager.AddItem(trailerAdBreakClipInfo);
-                            }
-
-                            // Only MP4 and DASH videos are queued for cast. DASH needs an explicit
-                            // content type, and subtitles are attached only to MP4.
-                            if (viewModel.CurrentVideo is Mp4Video)
-                            {
-                                var movieMediaInfo = new global::Android.Gms.Cast.MediaInfo.Builder(viewModel.CurrentVideo.Url)
-                                    .SetContentUrl(viewModel.CurrentVideo.Url)
-                                    .SetStreamDuration((long)viewModel.CurrentVideo.Duration.TotalMilliseconds)
-                                    .Build();
-
-                                viewModel.CastPlayback.PlaylistManager.AddItem(movieMediaInfo);
-
-                                var subtitles = viewModel.Movie.Subtitles.Where(s => s.IsActive == true).ToList();
-                                for (var i = 0; i < subtitles.Count; i++)
-                                {
-                                    var subtitle = subtitles[i];
-
-                                    var subtitleMediaTrack = new global::Android.Gms.Cast.MediaTrack.Builder(i + 1, global::Android.Gms.Cast.MediaTrack.TypeText)
-                                        .SetContentId(subtitle.Url)
-                                        .SetSubtype(global::Android.Gms.Cast.MediaTrack.SubtypeSubtitles)
-                                        .SetName(subtitle.Title)
-                                        .SetLanguage(subtitle.Culture ?? subtitle.Kind)
-                                        .SetContentUri(global::Android.Net.Uri.Parse(subtitle.Url))
-                                        .Build();
-
-                                    movieMediaInfo.MediaTracks.Add(subtitleMediaTrack);
-                                }
-                            }
-                            else if (viewModel.CurrentVideo is DashVideo)
-                            {
-                                var movieMediaInfo = new global::Android.Gms.Cast.MediaInfo.Builder(viewModel.CurrentVideo.Url)
-                                    .SetContentUrl(viewModel.CurrentVideo.Url)
-                                    .SetStreamDuration((long)viewModel.CurrentVideo.Duration.TotalMilliseconds)
-                                    .SetContentType("application/dash+xml")
-                                    .Build();
-
-                                viewModel.CastPlayback.PlaylistManager.AddItem(movieMediaInfo);
-                            }
-                        }
-                    }
-                    else if (!castPlayback && viewModel.Trailer?.IsPlaying == true)
-                    {
-                        if (viewModel.Movie is PlaylistItem playlistItem && loadMovieByPlaylist == true)
-                        {
-                            viewModel.Trailer.Player.Pause();
-                        }
-                        else
-                        {
-                            viewModel.Trailer.Player.Pause();
-                            // The local queue becomes the paused trailer's current item followed
-                            // by the film. This keeps the trailer at index 0 and the film at index
-                            // 1.
-                            viewModel.LocalPlayback.ExoPlayer.SetMediaItem(viewModel.Trailer.Player.CurrentMediaItem);
-                            viewModel.LocalPlayback.ExoPlayer.AddMediaItem(viewModel.CurrentVideo.MediaItem);
-                        }
-                    }
-                }, successfulActions: () =>
-                {
-                    if (viewModel.Movie is PlaylistItem playlistItem)
-                    {
-                        if (loadMovieByPlaylist == true)
-                        {
-                            if (fromLastPosition == true)
-                            {
-                                PlaylistItem lastPlaylistItem = null;
-
-                                var playlistUrl = viewModel.Movie.ParentContentItems.FirstOrDefault()?.GetUrl(viewModel.Tenant.SelfAssignableUrlKind == UrlKind.Generated, viewModel.CurrentItem != null, UrlFormat.Default);
-
-                                var lastContentItemEntry = viewModel.RecentlyWatchedContentItemEntries?.FirstOrDefault(e => e.Url == playlistUrl);
-                                if (lastContentItemEntry?.LastContentItemId != null)
-                                {
-                                    lastPlaylistItem = viewModel.RecentlyWatchedPlaylistItems?.FirstOrDefault(i => i.Id == lastContentItemEntry.LastContentItemId);
-                                }
-
-                                if (lastPlaylistItem != null)
-                                {
-                                    viewModel.LocalPlayback.PlaylistManager.AddItem(lastPlaylistItem.MediaItem);
-                                }
-                                else
-                                {
-                                    // With a remembered last item, only that item is queued.
-                                    // Otherwise items are queued around the film in the shuffled
-                                    // order these loops walk: earlier slots, the trailer if any,
-                                    // the film, then the remaining slots.
-                                    for (var i = 0; i < playlistItems.IndexOf((PlaylistItem)viewModel.Movie) - 1; i++)
-                                    {
-                                        viewModel.LocalPlayback.PlaylistManager.AddItem(playlistItems[shuffledIndices[i]].MediaItem);
-                                    }
-
-                                    if (viewModel.Movie.HasTrailer == true)
-                                    {
-                                        viewModel.LocalPlayback.PlaylistManager.AddItem(viewModel.Trailer.MediaItem);
-                                    }
-
-                                    viewModel.LocalPlayback.PlaylistManager.AddItem(((PlaylistItem)viewModel.Movie).MediaItem);
-
-                                    for (var i = playlistItems.IndexOf((PlaylistItem)viewModel.Movie); i < playlistItems.Count; i++)
-                                    {
-                                        viewModel.LocalPlayback.PlaylistManager.AddItem(playlistItems[shuffledIndices[i]].MediaItem);
-                                    }
-
-                                    for (var i = 1; i < playlistItems.IndexOf((PlaylistItem)viewModel.Movie); i++)
-                                    {
-                                        viewModel.LocalPlayback.PlaylistManager.AddItem(playlistItems[shuffledIndices[i]].MediaItem);
-                                    }
-                                }
-                            }
-                            else
-                            {
-                                if (viewModel.Movie.HasTrailer == true)
-                                {
-                                    viewModel.LocalPlayback.PlaylistManager.AddItem(viewModel.Trailer.MediaItem);
-                                }
-
-                                viewModel.LocalPlayback.PlaylistManager.AddItem(((PlaylistItem)viewModel.Movie).MediaItem);
-
-                                // Slot 0 of the shuffled order is skipped. The film and its
-                                // optional trailer were queued just before.
-                                for (var i = 1; i < playlistItems.Count; i++)
-                                {
-                                    var itemIndex = shuffledIndices[i];
-
-                                    viewModel.LocalPlayback.PlaylistManager.AddItem(playlistItems[itemIndex].MediaItem);
-                                }
-                            }
-
-                            // Locally, the trailer is queued ahead of the film when present, so
-                            // the film is window 1. Without a trailer, the default position of the
-                            // first window is used.
-                            if (viewModel.Movie.HasTrailer == false)
-                            {
-                                viewModel.LocalPlayback.ExoPlayer.SeekToDefaultPosition();
-                            }
-                            else
-                            {
-                                // Seek to window 1, position 0, which is the film following the
-                                // queued trailer.
-                                viewModel.LocalPlayback.ExoPlayer.Seek(1, 0);
-                            }
-                        }
-                        else
-                        {
-                            viewModel.LocalPlayback.PlaylistManager.AddItem(playlistItem.MediaItem);
-
-                            // Only this single item is queued here, so window 0 is the film.
-                            viewModel.LocalPlayback.ExoPlayer.Seek(0, 0);
-                        }
-                    }
-                    else
-                    {
-                        viewModel.LocalPlayback.PlaylistManager.AddItem(viewModel.Trailer.MediaItem);
-
-                        viewModel.LocalPlayback.ExoPlayer.SeekToDefaultPosition();
-                    }
-                }));
-
-                // The cast start index must match the queue built above: 0 with no trailer, 1 when
-                // a trailer placeholder precedes the film. SetStartIndex runs only when a cast
-                // session exists.
-                if (viewModel.Movie is PlaylistItem)
-                {
-                    if (loadMovieByPlaylist == true)
-                    {
-                        if (viewModel.Movie.HasTrailer == false)
-                        {
-                            if (viewModel.CastPlayback != null)
-                            {
-                                viewModel.CastPlayback.PlaylistManager.SetStartIndex(0);
-                            }
-                        }
-                        else
-                        {
-                            if (viewModel.CastPlayback != null)
-                            {
-                                viewModel.CastPlayback.PlaylistManager.SetStartIndex(1);
-                            }
-                        }
-                    }
-                    else
-                    {
-                        if (viewModel.Movie.HasTrailer == false)
-                        {
-                            if (viewModel.CastPlayback != null)
-                            {
-                                viewModel.CastPlayback.PlaylistManager.SetStartIndex(0);
-                            }
-                        }
-                        else
-                        {
-                            if (viewModel.CastPlayback != null)
-                            {
-                                viewModel.CastPlayback.PlaylistManager.SetStartIndex(1);
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    if (viewModel.Movie.HasTrailer == false)
-                    {
-                        if (viewModel.CastPlayback != null)
-                        {
-                            viewModel.CastPlayback.PlaylistManager.SetStartIndex(0);
-                        }
-                    }
-                    else
-                    {
-                        if (viewModel.CastPlayback != null)
-                        {
-                            viewModel.CastPlayback.PlaylistManager.SetStartIndex(1);
-                        }
-                    }
-                }
-
-                Activity.RunOnUiThread(() =>
-                {
-                    // Close any open DialogFragment before leaving for the player.
-                    foreach (var dialog in Activity.SupportFragmentManager.Fragments.OfType<DialogFragment>())
-                    {
-                        dialog.Dismiss();
-                    }
-
-                    // For playlist items, refresh the recently-watched positions and watched flags
-                    // from the playback now in progress.
-                    if (viewModel.Movie is PlaylistItem playlistItem)
-                    {
-                        foreach (var item in viewModel.RecentlyWatchedPlaylistItems)
-                        {
-                            item.PlaybackPosition = videoPlaybackService.GetPlaybackPosition(item, viewModel.CastPlayback, viewModel.LocalPlayback);
-                            item.IsWatched = videoPlaybackService.GetIsWatched(item);
-                        }
-                    }
-
-                    // Take a fresh snapshot of position and watched state, so the bundle and the
-                    // detail screen agree with the running playback.
-                    viewModel.Movie.PlaybackPosition = videoPlaybackService.GetPlaybackPosition(viewModel.Movie, viewModel.CastPlayback, viewModel.LocalPlayback);
-                    viewModel.Movie.IsWatched = videoPlaybackService.GetIsWatched(viewModel.Movie);
-
-                    Bundle bundle = navigationService.GetBundle(viewModel.Movie);
-
-                    // Without a cast session, open the local player and make sure ExoPlayer is
-                    // playing.
-                    if (viewModel.CastPlayback == null)
-                    {
-                        Navigation.FindNavController(Activity, Resource.Id.nav_host_fragment_root).TryNavigate(navigationService.ToMediaPlayer, bundle);
-
-                        if (viewModel.LocalPlayback.ExoPlayer.IsPlaying == false)
-                        {
-                            viewModel.LocalPlayback.ExoPlayer.Play();
-                        }
-                    }
-                    else
-                    {
-                        // A non-null CastPlayback is taken to mean a current cast session with a
-                        // remote client exists.
-                        var session = CastContext.GetSharedInstance(Context).SessionManager.CurrentCastSession;
-                        var client = session.RemoteMediaClient;
-
-                        if (client.IsPlaying == false)
-                        {
-                            client.Play();
-                        }
-
-                        var castControlView = Activity.FindViewById<CastControlView>(Resource.Id.cast_control_view_root);
-
-                        // In the cast control view's first child, only the background child stays
-                        // visible.
-                        var controlPanel = (LinearLayout)castControlView.GetChildAt(0);
-                        for (var i = 0; i < controlPanel.ChildCount; i++)
-                        {
-                            var child = controlPanel.GetChildAt(i);
-
-                            child.Visibility = child.Id == Resource.Id.cast_control_view_background ? ViewStates.Visible : ViewStates.Gone;
-                        }
-
-                        // If the cast control view is hidden, a bundle flag asks the player screen
-                        // to show it. If it is already visible, only a toast confirms the start.
-                        if (castControlView.Visibility == ViewStates.Gone)
-                        {
-                            bundle.PutBoolean("to_cast_control_view", true);
-                        }
-                        else
-                        {
-                            Toast.MakeText(Context, localizationService.Get("Views:CastPlayback:Started"), ToastLength.Short).Show();
-                        }
-
-                        Navigation.FindNavController(Activity, Resource.Id.nav_host_fragment_root).TryNavigate(navigationService.ToMediaPlayer, bundle);
-                    }
-
-                    // Release the start guard only after navigation has been issued.
-                    isStartingMovie = false;
-                });
-            }
-            catch (Exception exception)
-            {
-                Activity.RunOnUiThread(() =>
-                {
-                    var dialog = new MaterialAlertDialogBuilder(Activity)
-                        .SetTitle(localizationService.Get("Views:MediaPlayer:Error:Title"))
-                        .SetMessage(exception.Message)
-                        .SetPositiveButton(localizationService.Get("General:OkButton"), (s, e) => { })
-                        .Show();
-
-                    dialog.GetButton((int)DialogButtonType.Positive).SetTextColor(viewModel.Tenant.HighlightColor.ToColor());
-
-                    // Release the guard on failure too, then refresh the header so it leaves the
-                    // starting state.
-                    isStartingMovie = false;
-
-                    if (viewModel != null)
-                    {
-                        adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.Header), items.ToList().IndexOf(Item.Header)));
-                    }
-                });
-            }
-        }
-
-        private async Task StartTrailerAsync(long? initialPlaybackPosition = null)
-        {
-            try
-            {
-                await videoPlaybackService.StartTrailerAsync(viewModel.Movie, viewModel.CurrentItem);
-
-                if (initialPlaybackPosition != null)
-                {
-                    // The wait dialog is shown only when a start position is requested. It cannot
-                    // be cancelled and closes once the player reaches that position.
-                    Activity.RunOnUiThread(() =>
-                    {
-                        var dialog = new MaterialAlertDialogBuilder(Activity)
-                            .SetView(Resource.Layout.loading_view)
-                            .SetCancelable(false)
-                            .Show();
-
-                        var width = (int)(DisplayMetricsExtensions.DpToPx(Resources.DisplayMetrics, 200d));
-                        var height = (int)(DisplayMetricsExtensions.DpToPx(Resources.DisplayMetrics, 150d));
-                        dialog.Window.SetLayout(width, height);
-
-                        dialog.Window.SetBackgroundDrawableResource(Resource.Drawable.shape_content_item);
-
-                        var loadingView = dialog.FindViewById<LoadingView>(Resource.Id.loading_view);
-                        loadingView.Preferences.ProgressIndicatorTrackColor = viewModel.Tenant.HighlightColor.ToColor();
-                        loadingView.Preferences.ProgressIndicatorShape = Resource.Style.ShapeAppearance_MaterialComponents_SmallComponent;
-
-                        // The wait dialog shows its spinner at once, unlike the screen's 1.5 s
-                        // delay.
-                        loadingView.ProgressIndicatorDelay = TimeSpan.Zero;
-                        loadingView.SetIsLoading(true);
-
-                        TimeSpan currentPosition = TimeSpan.Zero;
-                        TimeSpan lastPosition = TimeSpan.Zero;
-
-                        void onTimeChanged(object sender, PlaybackPositionChangedArgs e)
-                        {
-                            currentPosition = viewModel.IsCasting ? TimeSpan.FromMilliseconds(viewModel.CastPlayback.PlaybackPosition) : TimeSpan.FromMilliseconds(viewModel.LocalPlayback.ExoPlayer.CurrentPosition);
-
-                            // Keep the spinner while the reported position is unchanged, still
-                            // zero, or more than 500 ms short of the requested start. With a
-                            // target of 60,000 ms, 59,400 keeps waiting and 59,600 proceeds.
-                            if (currentPosition == lastPosition || currentPosition == TimeSpan.Zero || currentPosition + TimeSpan.FromMilliseconds(500) < TimeSpan.FromMilliseconds(initialPlaybackPosition.Value))
-                            {
-                                loadingView.SetIsLoading(true);
-
-                                return;
-                            }
-
-                            // Unsubscribe before seeking, so the seek's own position updates do
-                            // not run this handler again.
-                            viewModel.LocalPlayback.OnPlaybackPositionChanged -= onTimeChanged;
-
-                            if (viewModel.Movie.Id == viewModel.CurrentItem?.ContentItem?.Id &&
-                                viewModel.Movie.PlaybackPosition == viewModel.CurrentItem?.ContentItem?.PlaybackPosition)
-                            {
-                                // Resume at the requested position only if at least 30 s remain
-                                // and the film is not marked watched. Otherwise restart from 0.
-                                // With a duration of 100 s, a position of 70 s resumes and 71 s
-                                // restarts.
-                                if (currentPosition + TimeSpan.FromSeconds(30) <= viewModel.CurrentVideo.Duration && !viewModel.Movie.IsWatched)
-                                {
-                                    viewModel.LocalPlayback.ExoPlayer.Seek((long)initialPlaybackPosition);
-                                    viewModel.LocalPlayback.ExoPlayer.Play();
-                                }
-                                else
-                                {
-                                    viewModel.LocalPlayback.ExoPlayer.Seek(0);
-                                    viewModel.LocalPlayback.ExoPlayer.Play();
-                                }
-                            }
-
-                            dialog.Dismiss();
-                        }
-
-                        viewModel.LocalPlayback.OnPlaybackPositionChanged += onTimeChanged;
-                    });
-                }
-            }
-            catch (Exception exception)
-            {
-                Activity.RunOnUiThread(() =>
-                {
-                    var dialog = new MaterialAlertDialogBuilder(Activity)
-                        .SetTitle(localizationService.Get("Views:MediaPlayer:Error:Title"))
-                        .SetMessage(exception.Message)
-                        .SetPositiveButton(localizationService.Get("General:OkButton"), (s, e) => { })
-                        .Show();
-
-                    dialog.GetButton((int)DialogButtonType.Positive).SetTextColor(viewModel.Tenant.HighlightColor.ToColor());
-                });
-            }
-        }
-
-        private async Task StartBonusVideoAsync(long? initialPlaybackPosition = null)
-        {
-            try
-            {
-                // The bonus video and the trailer load in parallel. The trailer is prepared
-                // without starting.
-                await Task.WhenAll(videoPlaybackService.StartBonusVideoAsync(viewModel.Movie, viewModel.CurrentItem), videoPlaybackService.StartTrailerAsync(viewModel.Movie, viewModel.CurrentItem, playAfterLoading: false));
-
-                if (initialPlaybackPosition != null)
-                {
-                    Activity.RunOnUiThread(() =>
-                    {
-                        var dialog = new MaterialAlertDialogBuilder(Activity)
-                            .SetView(Resource.Layout.loading_view)
-                            .SetCancelable(false)
-                            .Show();
-
-                        var width = (int)(DisplayMetricsExtensions.DpToPx(Resources.DisplayMetrics, 200d));
-                        var height = (int)(DisplayMetricsExtensions.DpToPx(Resources.DisplayMetrics, 150d));
-                        dialog.Window.SetLayout(width, height);
-
-                        dialog.Window.SetBackgroundDrawableResource(Resource.Drawable.shape_content_item);
-
-                        var loadingView = dialog.FindViewById<LoadingView>(Resource.Id.loading_view);
-                        loadingView.Preferences.ProgressIndicatorTrackColor = viewModel.Tenant.HighlightColor.ToColor();
-                        loadingView.Preferences.ProgressIndicatorShape = Resource.Style.ShapeAppearance_MaterialComponents_SmallComponent;
-
-                        loadingView.ProgressIndicatorDelay = TimeSpan.Zero;
-                        loadingView.SetIsLoading(true);
-
-                        TimeSpan currentPosition = TimeSpan.Zero;
-                        TimeSpan lastPosition = TimeSpan.Zero;
-
-                        void onTimeChanged(object sender, PlaybackPositionChangedArgs e)
-                        {
-                            currentPosition = viewModel.IsCasting ? TimeSpan.FromMilliseconds(viewModel.CastPlayback.PlaybackPosition) : TimeSpan.FromMilliseconds(viewModel.LocalPlayback.ExoPlayer.CurrentPosition);
-
-                            // Keep the spinner while the position is unchanged, zero, or more than
-                            // 500 ms short of the target. A target of 60,000 ms is reached at
-                            // 59,501 ms or later.
-                            if (currentPosition == lastPosition || currentPosition == TimeSpan.Zero || currentPosition + TimeSpan.FromMilliseconds(500) < TimeSpan.FromMilliseconds(initialPlaybackPosition.Value))
-                            {
-                                loadingView.SetIsLoading(true);
-
-                                return;
-                            }
-
-                            // Unsubscribe first so this handler runs at most once after the target
-                            // position is reached.
-                            viewModel.LocalPlayback.OnPlaybackPositionChanged -= onTimeChanged;
-
-                            if (viewModel.Movie.Id == viewModel.CurrentItem?.ContentItem?.Id &&
-                                viewModel.Movie.PlaybackPosition == viewModel.CurrentItem?.ContentItem?.PlaybackPosition)
-                            {
-                                // At least 30 s must remain and the film must be unwatched to
-                                // resume. Otherwise playback restarts at 0.
-                                if (currentPosition + TimeSpan.FromSeconds(30) <= viewModel.CurrentVideo.Duration && !viewModel.Movie.IsWatched)
-                                {
-                                    viewModel.LocalPlayback.ExoPlayer.Seek((long)initialPlaybackPosition);
-                                    viewModel.LocalPlayback.ExoPlayer.Play();
-                                }
-                                else
-                                {
-                                    viewModel.LocalPlayback.ExoPlayer.Seek(0);
-                                    viewModel.LocalPlayback.ExoPlayer.Play();
-                                }
-                            }
-
-                            dialog.Dismiss();
-                        }
-
-                        viewModel.LocalPlayback.OnPlaybackPositionChanged += onTimeChanged;
-                    });
-                }
-            }
-            catch (Exception exception)
-            {
-                Activity.RunOnUiThread(() =>
-                {
-                    var dialog = new MaterialAlertDialogBuilder(Activity)
-                        .SetTitle(localizationService.Get("Views:MediaPlayer:Error:Title"))
-                        .SetMessage(exception.Message)
-                        .SetPositiveButton(localizationService.Get("General:OkButton"), (s, e) => { })
-                        .Show();
-
-                    dialog.GetButton((int)DialogButtonType.Positive).SetTextColor(viewModel.Tenant.HighlightColor.ToColor());
-                });
-            }
-        }
-
-        private async Task StartDownloadAsync()
-        {
-            // The header reads IsStartingDownload. It is refreshed once when the flag is set and
-            // again after the download is added and the flag cleared.
-            viewModel.IsStartingDownload = true;
-
-            Activity.RunOnUiThread(() =>
-            {
-                var position = items.ToList().IndexOf(Item.Header);
-                adapter.NotifyItemChanged(position);
-            });
-
-            await Task.Run(async () =>
-            {
-                // The movie must be a VideoItem; otherwise this cast throws InvalidCastException.
-                viewModel.Download = await downloadsService.AddDownloadAsync((VideoItem)viewModel.Movie);
-
-                viewModel.IsStartingDownload = false;
-
-                Activity.RunOnUiThread(() =>
-                {
-                    var position = items.ToList().IndexOf(Item.Header);
-                    adapter.NotifyItemChanged(position);
-                });
-            });
         }
 
         public override void OnCreate(Bundle savedInstanceState)

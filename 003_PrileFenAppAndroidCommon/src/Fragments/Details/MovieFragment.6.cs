@@ -34,8 +34,6 @@ namespace PrileFen.App.Android.Common.Fragments.Details;
 
 public partial class MovieFragment : Fragment, IFragmentResultListener, IActivityResultCallback
 {
-	private IEnumerable<Item> items;
-
 	public override void OnDestroyView()
 	{
 		// Unsubscribes first so a range load arriving during teardown cannot touch views being

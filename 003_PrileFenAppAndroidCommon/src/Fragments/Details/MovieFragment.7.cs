@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.OS;
-using Android.Animation;
 using Android.Content;
 using Android.Runtime;
 using Android.Views;
@@ -14,9 +13,9 @@ using AndroidX.CoordinatorLayout.Widget;
 using AndroidX.Lifecycle;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
-using AndroidX.ViewPager2.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation.Fragment;
 using Google.Android.Material.AppBar;
@@ -26,8 +25,6 @@ using PrileFen.App.Common.Services;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.BonusVideos;
 using PrileFen.App.Common.Services.Vod.Genres;
-using PrileFen.App.Common.Services.Vod.Images;
-using PrileFen.App.Common.Services.Vod.Movies;
 using PrileFen.App.Android.Common.Services;
 using PrileFen.App.Android.Common.Services.Vod;
 using PrileFen.App.Android.Common.Services.Navigation;
@@ -45,7 +42,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
     public partial class MovieFragment : Fragment, IActivityResultCallback, IFragmentResultListener
     {
         /// <summary>
-        /// Resolves the awaited playback URI and branches on its type: invalid PIN,
+        /// Requests the playback URI and branches on its result: invalid PIN,
         /// reauthentication needed, success, or any other result as a generic failure. A
         /// ServiceException thrown while awaiting is shown through the navigation service's alert
         /// instead. Every branch hops to the UI thread because the await may resume off it.
@@ -54,11 +51,13 @@ namespace PrileFen.App.Android.Common.Fragments.Details
         {
             try
             {
-                // Awaiting the view model's pending result means repeated calls share one lookup
-                // rather than each starting its own request.
-                var videoUriResult = await viewModel.VideoUriResult.Result;
+                // The address is requested with the PIN entered for this start, if any.
+                var videoUriResult = await vodService.Videos.GetMovieUriAsync(viewModel.Movie.Id, viewModel.Pin);
 
-                if (videoUriResult is InvalidPinVideoUriResult)
+                // Every outcome ends this start, so the play action can be used again.
+                isStartingMovie = false;
+
+                if (videoUriResult is FailedVideoUriResult { Reason: FailedVideoUriResultReason.PinInvalid })
                 {
                     Activity.RunOnUiThread(() =>
                     {
@@ -84,7 +83,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                             .SetTextColor(viewModel.Tenant.HighlightColor.ToColor());
                     });
                 }
-                else if (videoUriResult is ReauthenticationRequiredVideoUriResult)
+                else if (videoUriResult is FailedVideoUriResult { Reason: FailedVideoUriResultReason.ReauthenticationNeeded })
                 {
                     Activity.RunOnUiThread(() =>
                     {
@@ -122,6 +121,10 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 }
                 else if (videoUriResult is SucceededVideoUriResult result)
                 {
+                    // A playable address starts the rental.
+                    if (viewModel.HasRentalStarted == false)
+                        viewModel.HasRentalStarted = true;
+
                     Activity.RunOnUiThread(() =>
                     {
                         if (!IsResumed)
@@ -242,6 +245,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             }
             catch (ServiceException e)
             {
+                isStartingMovie = false;
+
                 Activity.RunOnUiThread(() =>
                 {
                     if (!IsResumed)

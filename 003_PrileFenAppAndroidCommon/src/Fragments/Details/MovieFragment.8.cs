@@ -24,7 +24,7 @@ public partial class MovieFragment : Fragment, IFragmentResultListener, IActivit
     
     /// <summary>
     /// Loads the tenant before the movie because the error alerts need the tenant's highlight
-    /// colour; if the tenant call fails, the alert dereferences a Tenant that is still unset.
+    /// colour; if the tenant call fails, the alert is shown without it.
     /// </summary>
     private async Task ReadDataAsync()
     {
@@ -33,7 +33,7 @@ public partial class MovieFragment : Fragment, IFragmentResultListener, IActivit
             viewModel.Tenant = await vodService.GetTenantAsync();
             viewModel.Movie = await vodService.Videos.GetMovieAsync(viewModel.IdOrUriId);
             // Matches a local download by movie id; null means no download exists for this title.
-            viewModel.Download = downloadsService.Downloads.FirstOrDefault(download => download.Id == viewModel.Movie!.Id);
+            viewModel.Download = downloadsService.Downloads.FirstOrDefault(download => download.ContentItemId == viewModel.Movie!.Id);
             // A null watchlist flag from the service counts as not on the watchlist.
             viewModel.IsOnWatchlist = viewModel.Movie!.IsOnWatchlist == true;
             viewModel.HasRentalStarted = viewModel.Movie!.HasRentalStarted;
@@ -45,19 +45,6 @@ public partial class MovieFragment : Fragment, IFragmentResultListener, IActivit
             // Set only after every field above is assigned, so anything checking the flag sees a
             // full movie.
             viewModel.IsInitialized = true;
-            
-            View?.Post(() =>
-            {
-                // Posted work can run after the fragment has left the foreground; touching views
-                // or showing dialogs then is skipped, so the loaded state is applied only if the
-                // fragment is still resumed.
-                if (!IsResumed)
-                {
-                    return;
-                }
-
-                ReadData();
-            });
         }
         catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.NotFound)
         {
@@ -82,8 +69,8 @@ public partial class MovieFragment : Fragment, IFragmentResultListener, IActivit
                 }
 
                 // Uses the tenant loaded earlier; when the tenant call itself failed, Tenant is
-                // still unset here.
-                navigationService.ShowAlert(this, viewModel.Tenant!.HighlightColor, exception);  
+                // still unset here and the buttons keep their default colour.
+                navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, exception);  
             });
         }
     }
@@ -121,13 +108,13 @@ public partial class MovieFragment : Fragment, IFragmentResultListener, IActivit
                 await vodService.Watchlist.AddCollectionToWatchlistAsync(collection.Id);
             }
 
-            View?.Post(() => AddToWatchlist());
+            View?.Post(() => AddToWatchlist(contentItem));
         }
         catch
         {
             // Every failure, not just service errors, is reported as one generic watchlist
             // failure.
-            View?.Post(() => FailedUpdatingWatchlist());
+            View?.Post(() => FailedUpdatingWatchlist(contentItem));
         }
     }
 
@@ -163,116 +150,43 @@ public partial class MovieFragment : Fragment, IFragmentResultListener, IActivit
                 await vodService.Watchlist.RemoveCollectionFromWatchlistAsync(collection.Id);
             }
             
-            View?.Post(() => RemoveFromWatchlist());
+            View?.Post(() => RemoveFromWatchlist(contentItem));
         }
         catch
         {
-            View?.Post(() => FailedUpdatingWatchlist());
+            View?.Post(() => FailedUpdatingWatchlist(contentItem));
         }
     }
 
-    private async Task PlayBonusVideoAsync(View? view, BonusVideo bonusVideo, long? initialPlaybackPosition)
+    /// <summary>
+    /// A finished watchlist change of a suggestion: its new state is kept and only its cell is
+    /// redrawn. The state is set before the resume check, so a paused screen shows it when it is
+    /// bound again.
+    /// </summary>
+    private void AddToWatchlist(IContentItem contentItem) => EndWatchlistChange(contentItem, true);
+
+    private void RemoveFromWatchlist(IContentItem contentItem) => EndWatchlistChange(contentItem, false);
+
+    /// <summary>
+    /// A failed change keeps the previous state and only ends the busy state.
+    /// </summary>
+    private void FailedUpdatingWatchlist(IContentItem contentItem) => EndWatchlistChange(contentItem, contentItem.IsOnWatchlist);
+
+    private void EndWatchlistChange(IContentItem contentItem, bool? isOnWatchlist)
     {
-        // Blocks repeat taps while the URI request runs; the handlers below redraw the cell once
-        // the request settles.
-        view!.Enabled = false;
-        
-        try
+        contentItem.IsOnWatchlist = isOnWatchlist;
+        contentItem.IsChangingState = false;
+
+        if (!IsResumed)
         {
-            var videoUriResult = await vodService.BonusVideos.GetBonusVideoVideoUriAsync(bonusVideo.Id); 
-            
-            if (videoUriResult is not SucceededVideoUriResult succeededVideoUriResult)
-            {
-                // Any result other than SucceededVideoUriResult is shown as the PIN-invalid
-                // dialog, so every refusal kind gets that same message.
-                Activity!.RunOnUiThread(() =>
-                {
-                    if (!IsResumed)
-                    {
-                        return;
-                    }
-                    
-                    // Redraws only the tapped bonus-video cell so it leaves its busy state; the
-                    // count adds one slot when an active trailer shares the row, e.g. 3 bonus
-                    // videos plus a trailer gives 4.
-                    innerAdapters[ToList(items).IndexOf(Item.BonusVideos)].NotifyChanged(viewModel.Movie!.BonusVideos!.Count() + (viewModel.Movie!.HasTrailer!.Value && viewModel.Movie!.IsTrailerActive!.Value ? 1 : 0), new Range(ToList(viewModel.Movie!.BonusVideos!).IndexOf(bonusVideo), ToList(viewModel.Movie!.BonusVideos!).IndexOf(bonusVideo)));
-                    
-                    new MaterialAlertDialogBuilder(Activity!)
-                        .SetTitle(localizationService.Get("Views:Dialog:PinInvalid:Title"))
-                        .SetMessage(localizationService.Get("Views:Dialog:PinInvalid:Message"))
-                        .SetPositiveButton(localizationService.Get("Views:Dialog:PinInvalid:OkButton"), (s, e) => {})
-                        .Show()
-                        .GetButton((int)DialogButtonType.Positive)!
-                        .SetTextColor(viewModel.Tenant!.HighlightColor.ToColor());
-                });
-                
-                return;
-            }
-            
-            Activity!.RunOnUiThread(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-                
-                innerAdapters[ToList(items).IndexOf(Item.BonusVideos)].NotifyChanged(viewModel.Movie!.BonusVideos!.Count() + (viewModel.Movie!.HasTrailer!.Value && viewModel.Movie!.IsTrailerActive!.Value ? 1 : 0), new Range(ToList(viewModel.Movie!.BonusVideos!).IndexOf(bonusVideo), ToList(viewModel.Movie!.BonusVideos!).IndexOf(bonusVideo)));
-                
-                // A given position resumes playback there; otherwise the player picks its own
-                // start. Both paths record the bonus video as the active playback so the activity
-                // result is credited to it, not to the movie or trailer.
-                if (initialPlaybackPosition.HasValue)
-                {
-                    viewModel.HasStartedMoviePlayback = false;
-                    viewModel.HasStartedTrailerPlayback = false;
-                    viewModel.StartedBonusVideoPlaybackId = bonusVideo.Id;
-                    
-                    videoPlaybackService.StartPlayback(this, activityResultLauncher, viewModel.Movie!, succeededVideoUriResult, initialPlaybackPosition.Value);
-                    return;
-                }
-                
-                viewModel.HasStartedMoviePlayback = false;
-                viewModel.HasStartedTrailerPlayback = false;
-                viewModel.StartedBonusVideoPlaybackId = bonusVideo.Id;
-                    
-                videoPlaybackService.StartPlayback(this, activityResultLauncher, viewModel.Movie!, succeededVideoUriResult);
-            });
+            return;
         }
-        catch (ServiceException exception)
+
+        var position = items.ToList().IndexOf(Item.Suggestions);
+        var suggestions = viewModel.Movie!.Suggestions;
+        if (innerAdapters.ContainsKey(position))
         {
-            Activity!.RunOnUiThread(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-                
-                innerAdapters[ToList(items).IndexOf(Item.BonusVideos)].NotifyChanged(viewModel.Movie!.BonusVideos!.Count() + (viewModel.Movie!.HasTrailer!.Value && viewModel.Movie!.IsTrailerActive!.Value ? 1 : 0), new Range(ToList(viewModel.Movie!.BonusVideos!).IndexOf(bonusVideo), ToList(viewModel.Movie!.BonusVideos!).IndexOf(bonusVideo)));
-                
-                navigationService.ShowAlert(this, viewModel.Tenant!.HighlightColor, exception);
-            });
-        }
-        catch (Exception exception)
-        {
-            // Errors outside the service layer get a generic playback-failed dialog instead of the
-            // service alert.
-            Activity!.RunOnUiThread(() =>
-            {
-                if (!IsResumed)
-                {
-                    return;
-                }
-                
-                innerAdapters[ToList(items).IndexOf(Item.BonusVideos)].NotifyChanged(viewModel.Movie!.BonusVideos!.Count() + (viewModel.Movie!.HasTrailer!.Value && viewModel.Movie!.IsTrailerActive!.Value ? 1 : 0), new Range(ToList(viewModel.Movie!.BonusVideos!).IndexOf(bonusVideo), ToList(viewModel.Movie!.BonusVideos!).IndexOf(bonusVideo)));
-                
-                new MaterialAlertDialogBuilder(Activity!)
-                    .SetTitle(localizationService.Get("Views:Dialog:PlaybackFailed:Title"))
-                    .SetMessage(localizationService.Get("Views:Dialog:PlaybackFailed:Message"))
-                    .SetPositiveButton(localizationService.Get("Views:Dialog:PlaybackFailed:OkButton"), (s, e) => {})
-                    .Show()
-                    .GetButton((int)DialogButtonType.Positive)!
-                    .SetTextColor(viewModel.Tenant!.HighlightColor.ToColor());
-            });
+            innerAdapters[position].NotifyChanged(suggestions.Count, new Range(suggestions.IndexOf(contentItem), suggestions.IndexOf(contentItem)));
         }
     }
 

@@ -1,25 +1,26 @@
 namespace PrileFen.App.Android.Common.Fragments.Details;
 
+using global::Android.Content;
+using global::Android.OS;
 using AndroidX.AppCompat.Widget;
 using AndroidX.ConstraintLayout.Widget;
-using AndroidX.Core.Text;
-using AndroidX.Core.View;
 using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
 using AndroidX.Navigation.Fragment;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using Bumptech.Glide;
-using PrileFen.App.Android.Common.Services.Adapters;
 using PrileFen.App.Android.Common.Services.Downloads;
+using PrileFen.App.Android.Common.Services;
+using PrileFen.App.Android.Common.Services.Navigation;
 using PrileFen.App.Android.Common.Services.Vod;
 using PrileFen.App.Android.Common.ViewModels.Details;
 using PrileFen.App.Common.Services;
 using PrileFen.App.Common.Services.Vod.BonusVideos;
-using PrileFen.App.Common.Services.Vod.Comments;
 using PrileFen.App.Common.Services.Vod.Videos;
 using Google.Android.Material.Dialog;
 
+using Navigation = AndroidX.Navigation.Navigation;
 using Resource = _Microsoft.Android.Resource.Designer.Resource;
 
 public partial class MovieFragment : Fragment, IFragmentResultListener
@@ -39,164 +40,10 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
     }
 
     /// <summary>
-    /// Fetches the movie's stream link for the current PIN, then either opens the player or shows
-    /// why it cannot. In every outcome, including both catch blocks, isStartingMovie is reset to
-    /// false so the play action can be used again. The two optional values are passed to the player
-    /// unchanged, and null is allowed.
-    /// </summary>
-    private async Task StartMovieStreamAsync(long? initialPlaybackPosition = null, bool? fromLastPosition = null)
-    {
-        try
-        {
-            VideoUriResult videoUriResult = await this.vodService.Videos.GetMovieUriAsync(this.viewModel.Movie.Id, this.viewModel.Pin);
-
-            switch (videoUriResult)
-            {
-                case FailedVideoUriResult failedVideoUriResult:
-                    switch (failedVideoUriResult.Reason)
-                    {
-                        case FailedVideoUriResultReason.PinInvalid:
-
-                            // The flag is cleared on the calling thread before the dialog is
-                            // queued. That way the play action is available again even if the
-                            // dialog never shows because the view is gone or the fragment is no
-                            // longer resumed.
-                            this.isStartingMovie = false;
-
-                            // UI work is queued on the view. If the view is already null, nothing
-                            // is shown and only the flag reset above takes effect.
-                            this.View?.Post(() =>
-                            {
-                                // Dialogs and navigation need a foreground Activity. If the user
-                                // has left the screen while the link was loading, the result is
-                                // dropped without notice.
-                                if (!this.IsResumed)
-                                {
-                                    return;
-                                }
-
-                                // Invalid PIN
-                                new MaterialAlertDialogBuilder(this.Activity!)
-                                    .SetTitle(this.localizationService.Get("Views:Dialog:PinInvalid:Title"))
-                                    .SetMessage(this.localizationService.Get("Views:Dialog:PinInvalid:Message"))
-                                    .SetPositiveButton(this.localizationService.Get("Views:Dialog:PinInvalid:OkButton"), (_, _) =>
-                                    {
-                                        // nothing to do
-                                    })
-                                    .Show()
-                                        .GetButton((int)DialogButtonType.Positive)!
-                                        .SetTextColor(this.viewModel.Tenant.HighlightColor.ToColor());
-                            });
-
-                            break;
-
-                        case FailedVideoUriResultReason.ReauthenticationRequired:
-
-                            this.isStartingMovie = false;
-
-                            this.View?.Post(() =>
-                            {
-                                if (!this.IsResumed)
-                                {
-                                    return;
-                                }
-
-                                // Reauthentication required
-                                new MaterialAlertDialogBuilder(this.Activity!)
-                                    .SetTitle(this.localizationService.Get("Views:Reauthenticate:Title"))
-                                    .SetMessage(this.localizationService.Get("Views:Reauthenticate:ShortContent"))
-                                    .SetPositiveButton(this.localizationService.Get("Views:Reauthenticate:OkButton"), async (_, _) =>
-                                    {
-                                        // This records that sign-in was requested for viewing
-                                        // rather than for a download, before this screen is left
-                                        // for the sign-in flow.
-                                        this.viewModel.IsReauthenticatingForMovieViewing = true;
-
-                                        Bundle bundle = new();
-                                        // The sign-in screen gets this view model's InstanceId so
-                                        // that its result can be sent back to this listener.
-                                        bundle.SetValue("ListenerInstanceId", this.viewModel.InstanceId);
-
-                                        this.Activity!.FindNavController(Resource.Id.nav_host_fragment_root).TryNavigate(Resource.Id.action_movie_to_reauthenticate_root, bundle);
-                                    })
-                                    .Show()
-                                        .GetButton((int)DialogButtonType.Positive)!
-                                        .SetTextColor(this.viewModel.Tenant.HighlightColor.ToColor());
-                            });
-                            break;
-                    }
-
-                    break;
-
-                case SucceededVideoUriResult succeededVideoUriResult:
-
-                    // The rental counts as started once a playable link has been returned, even if
-                    // the player is never reached.
-                    if (this.viewModel.HasRentalStarted == false)
-                    {
-                        this.viewModel.HasRentalStarted = true;
-                    }
-
-                    this.isStartingMovie = false;
-
-                    this.View?.Post(() =>
-                    {
-                        if (!this.IsResumed)
-                        {
-                            return;
-                        }
-
-                        // These handlers are registered before navigating, so the player can
-                        // report the finish and the playback position back to this view model.
-                        // Each successful start adds them again.
-                        this.viewModel.PlayableItemFinishedPlayingCompleteHandlers.Add(this.PlayableItemFinishedPlayingCompleteHandler);
-                        this.viewModel.PlayableItemFinishedPlayingBeforeCompleteHandlers.Add(this.PlayableItemFinishedPlayingBeforeCompleteHandler);
-                        this.viewModel.PlayableItemPlaybackPositionHandlers.Add(this.PlaybackPositionHandler);
-
-                        Bundle bundle = new();
-                        bundle.SetValue("VideoId", this.viewModel.Movie.Id);
-                        bundle.SetValue("VideoTitle", this.viewModel.Movie.Title);
-                        bundle.SetValue("Url", succeededVideoUriResult.Uri);
-                        bundle.SetValue("HighlightColor", this.viewModel.Tenant.HighlightColor);
-                        bundle.SetValue("StillUrl", this.viewModel.Movie.StillUrl);
-                        bundle.SetValue("IsLive", false);
-                        // Both values may be null. The player receives them as they were passed to
-                        // this method.
-                        bundle.SetValue("InitialPlaybackPosition", initialPlaybackPosition);
-                        bundle.SetValue("FromLastPosition", fromLastPosition);
-                        bundle.SetValue("ListenerInstanceId", this.viewModel.InstanceId);
-
-                        this.Activity!.FindNavController(Resource.Id.nav_host_fragment_root).TryNavigate(Resource.Id.action_movie_to_movie_player_root, bundle);
-                    });
-                    break;
-            }
-        }
-        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.UnexpectedStatusCode)
-        {
-            this.isStartingMovie = false;
-
-            this.View?.Post(() =>
-            {
-                this.navigationService.ShowAlert(this, this.viewModel.Tenant.HighlightColor, e);
-            });
-        }
-        catch (ServiceException e)
-        {
-            this.isStartingMovie = false;
-
-            this.View?.Post(() =>
-            {
-                this.navigationService.ShowAlert(this, this.viewModel.Tenant.HighlightColor, e);
-            });
-        }
-    }
-
-    /// <summary>
     /// Same flow as the movie start, but it uses the trailer link and the isStartingTrailer flag.
-    /// Only a PIN failure gets a dialog here. The player registers only the position handler and is
-    /// not given FromLastPosition.
+    /// Only a PIN failure gets a dialog here. The player is not given FromLastPosition.
     /// </summary>
-    private async Task StartMovieTrailerStreamAsync(long? initialPlaybackPosition = null)
+    private async Task StartTrailerAsync(long? initialPlaybackPosition = null)
     {
         try
         {
@@ -250,26 +97,21 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
                             return;
                         }
 
-                        // Only the playback position is reported back for a trailer. The finish
-                        // handlers are registered only for the movie itself.
-                        this.viewModel.PlayableItemPlaybackPositionHandlers.Add(this.PlaybackPositionHandler);
+                        // The trailer is recorded as the active playback, so the player's result
+                        // restarts the trailer and not the movie.
+                        this.viewModel.HasStartedMoviePlayback = false;
+                        this.viewModel.HasStartedTrailerPlayback = true;
+                        this.viewModel.StartedBonusVideoPlaybackId = null;
 
-                        Bundle bundle = new();
-                        bundle.SetValue("VideoId", this.viewModel.Movie.Id);
-                        bundle.SetValue("VideoTitle", this.viewModel.Movie.Title);
-                        bundle.SetValue("Url", succeededVideoUriResult.Uri);
-                        bundle.SetValue("HighlightColor", this.viewModel.Tenant.HighlightColor);
-                        bundle.SetValue("StillUrl", this.viewModel.Movie.StillUrl);
-                        bundle.SetValue("IsLive", false);
-                        bundle.SetValue("InitialPlaybackPosition", initialPlaybackPosition);
-                        bundle.SetValue("ListenerInstanceId", this.viewModel.InstanceId);
-
-                        this.Activity!.FindNavController(Resource.Id.nav_host_fragment_root).TryNavigate(Resource.Id.action_movie_to_trailer_player, bundle);
+                        if (initialPlaybackPosition.HasValue)
+                            this.videoPlaybackService.StartPlayback(this, this.activityResultLauncher, this.viewModel.Movie, succeededVideoUriResult, initialPlaybackPosition.Value);
+                        else
+                            this.videoPlaybackService.StartPlayback(this, this.activityResultLauncher, this.viewModel.Movie, succeededVideoUriResult);
                     });
                     break;
             }
         }
-        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.UnexpectedStatusCode)
+        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.UnknownError)
         {
             this.isStartingTrailer = false;
 
@@ -294,7 +136,7 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
     /// field also marks a start as in progress, and every outcome that clears it sets it back to
     /// null.
     /// </summary>
-    private async Task StartBonusVideoStreamAsync(long? initialPlaybackPosition = null)
+    private async Task StartBonusVideoAsync(long? initialPlaybackPosition = null)
     {
         try
         {
@@ -351,24 +193,19 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
                             return;
                         }
 
-                        this.viewModel.PlayableItemPlaybackPositionHandlers.Add(this.PlaybackPositionHandler);
+                        this.viewModel.HasStartedMoviePlayback = false;
+                        this.viewModel.HasStartedTrailerPlayback = false;
+                        this.viewModel.StartedBonusVideoPlaybackId = bonusVideo.Id;
 
-                        Bundle bundle = new();
-                        bundle.SetValue("VideoId", this.viewModel.Movie.Id);
-                        bundle.SetValue("VideoTitle", this.viewModel.Movie.Title);
-                        bundle.SetValue("Url", succeededVideoUriResult.Uri);
-                        bundle.SetValue("HighlightColor", this.viewModel.Tenant.HighlightColor);
-                        bundle.SetValue("StillUrl", this.viewModel.Movie.StillUrl);
-                        bundle.SetValue("IsLive", false);
-                        bundle.SetValue("InitialPlaybackPosition", initialPlaybackPosition);
-                        bundle.SetValue("ListenerInstanceId", this.viewModel.InstanceId);
-
-                        this.Activity!.FindNavController(Resource.Id.nav_host_fragment_root).TryNavigate(Resource.Id.action_movie_to_bonus_video_player, bundle);
+                        if (initialPlaybackPosition.HasValue)
+                            this.videoPlaybackService.StartPlayback(this, this.activityResultLauncher, this.viewModel.Movie, succeededVideoUriResult, initialPlaybackPosition.Value);
+                        else
+                            this.videoPlaybackService.StartPlayback(this, this.activityResultLauncher, this.viewModel.Movie, succeededVideoUriResult);
                     });
                     break;
             }
         }
-        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.UnexpectedStatusCode)
+        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.UnknownError)
         {
             this.startingBonusVideoId = null;
 
@@ -481,7 +318,7 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
 
                             break;
 
-                        case FailedVideoUriResultReason.ReauthenticationRequired:
+                        case FailedVideoUriResultReason.ReauthenticationNeeded:
 
                             this.isStartingDownload = false;
 
@@ -501,14 +338,14 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
                                     .SetPositiveButton(this.localizationService.Get("Views:Reauthenticate:OkButton"), (_, _) =>
                                     {
                                         // This marks the sign-in as requested for a download,
-                                        // which is separate from IsReauthenticatingForMovieViewing
+                                        // which is separate from IsReauthenticatingForPlayback
                                         // used by playback.
                                         this.viewModel.IsReauthenticatingForDownload = true;
 
                                         Bundle bundle = new();
                                         bundle.SetValue("ListenerInstanceId", this.viewModel.InstanceId);
 
-                                        this.Activity!.FindNavController(Resource.Id.nav_host_fragment_root).TryNavigate(Resource.Id.action_movie_to_reauthenticate_root, bundle);
+                                        Navigation.FindNavController(this.Activity, Resource.Id.nav_host_fragment_root).TryNavigate(Resource.Id.action_movie_to_reauthenticate_root, bundle);
                                     })
                                     .Show()
                                         .GetButton((int)DialogButtonType.Positive)!
@@ -548,7 +385,7 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
                     break;
             }
         }
-        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.UnexpectedStatusCode)
+        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.UnknownError)
         {
             this.isStartingDownload = false;
 

@@ -6,6 +6,7 @@ using Android.Widget;
 using AndroidX.Activity.Result;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.Navigation.Fragment;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
@@ -17,7 +18,6 @@ using Google.Android.Material.TextField;
 using PrileFen.App.Android.Common.Application;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Services;
-using PrileFen.App.Android.Common.Services.Casting;
 using PrileFen.App.Android.Common.Services.Downloads;
 using PrileFen.App.Android.Common.Services.Imaging;
 using PrileFen.App.Android.Common.Services.Navigation;
@@ -28,14 +28,7 @@ using PrileFen.App.Android.Common.ViewModels.Details;
 using PrileFen.App.Android.Common.Views;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Vod;
-using PrileFen.App.Common.Services.Vod.Components;
-using PrileFen.App.Common.Services.Vod.Regions;
-using PrileFen.App.Common.Services.Vod.Regions.Awards;
-using PrileFen.App.Common.Services.Vod.Regions.Participants;
-using PrileFen.App.Common.Services.Vod.Regions.Suggestions;
-using PrileFen.App.Common.Services.Vod.Regions.Tiles;
 using PrileFen.App.Common.Services.Vod.Videos;
-using PrileFen.App.Common.Services.Vod.Watchlists;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using SkiaSharp;
@@ -107,20 +100,6 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             : base(javaReference, transfer)
         {
             activityResultLauncher = RegisterForActivityResult(new VideoPlayerActivityResultContract(), this);
-        }
-
-        private async Task AddToWatchlistAsync(IContentItem contentItem)
-        {
-            await vodService.AddToWatchlistAsync(viewModel.Watchlist.Id, contentItem, CancellationToken.None);
-            // The watchlist is fetched again after the change, not edited locally, so the view
-            // model reflects the server's state.
-            viewModel.Watchlist = await vodService.GetWatchlistAsync(viewModel.Tenant.Id, viewModel.Watchlist.Id, CancellationToken.None);
-        }
-
-        private async Task RemoveFromWatchlistAsync(IContentItem contentItem)
-        {
-            await vodService.RemoveFromWatchlistAsync(viewModel.Watchlist.Id, contentItem, CancellationToken.None);
-            viewModel.Watchlist = await vodService.GetWatchlistAsync(viewModel.Tenant.Id, viewModel.Watchlist.Id, CancellationToken.None);
         }
 
         private void QueueLoadingAction(Action action)

@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using Google.Android.Material.BottomSheet;
 using Google.Android.Material.Button;
 using Google.Android.Material.ProgressIndicator;
@@ -345,8 +346,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 // NotifyChanged without animation.
                 recyclerViewFurtherLinks.SetItemAnimator(null);
                 // The links row is short, so prefetching is not used for it.
-                RecyclerLinearLayoutManager layoutManager = new RecyclerLinearLayoutManager(Activity!, (int)Orientation.Horizontal) { ItemPrefetchEnabled = false };
-                recyclerViewFurtherLinks.SetLayoutManager(layoutManager);
+                RecyclerLinearLayoutManager furtherLinksLayoutManager = new RecyclerLinearLayoutManager(Activity!, (int)Orientation.Horizontal) { ItemPrefetchEnabled = false };
+                recyclerViewFurtherLinks.SetLayoutManager(furtherLinksLayoutManager);
 
                 MoreTextView moreTextViewBiography = viewHolder.RegisterView<MoreTextView>(Resource.Id.more_text_view_biography);
                 moreTextViewBiography.MoreButtonText = localizationService.Get("Views:Main:EllipsisLabel");
@@ -829,7 +830,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 return;
             }
 
-            Navigation.FindNavController(Activity!, Resource.Id.nav_host_fragment_root).TryNavigate(navigationService.GetActionId(furtherLink.Target), navigationService.GetBundle(furtherLink.Target));
+            Navigation.FindNavController(Activity!, Resource.Id.nav_host_fragment_root).TryNavigate(navigationService.GetActionId(furtherLink.Target), navigationService.GetBundle(furtherLink.Target, null));
         }
 
         /// <summary>
@@ -936,7 +937,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     recyclerScrollListener!.Handler.Invoke();
                 });
             }
-            catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.NoContent)
+            catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.NotFound)
             {
                 // No content empties the list and shows the retry prompt instead of an alert.
                 viewModel.SavedInnerLayoutManagerStates.Clear();
