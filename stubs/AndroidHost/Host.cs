@@ -98,12 +98,17 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>The visible view with that id (a project id or a platform one like button1), topmost window first.</summary>
+        /// <summary>
+        /// The visible view with that id (a project id or a platform one like button1), topmost window first;
+        /// "id#n" is the n-th visible view with that id in screen order (lists nested in list items share ids).
+        /// </summary>
         public View Find(string id)
         {
+            var number = id.Contains('#') && int.TryParse(id[(id.IndexOf('#') + 1)..], out var n) ? n : 1;
+            id = id.Contains('#') ? id[..id.IndexOf('#')] : id;
             foreach (var root in this.WindowRoots)
             {
-                var found = FindVisible(root, id);
+                var found = FindVisible(root, id, ref number);
                 if (found != null)
                 {
                     return found;
@@ -118,13 +123,13 @@ namespace AndroidHost
 
         private static bool IsModal(View root) => root.RootView != null && !(root.Context is Activity activity && (activity as IWindowContent).ContentView == root);
 
-        private static View FindVisible(View view, string id)
+        private static View FindVisible(View view, string id, ref int number)
         {
             if (view.Visibility != ViewStates.Visible || view.Alpha <= 0f)
             {
                 return null;
             }
-            if (ScreenPrinter.IdName(view.Id) == id)
+            if (ScreenPrinter.IdName(view.Id) == id && --number == 0)
             {
                 return view;
             }
@@ -132,7 +137,7 @@ namespace AndroidHost
             {
                 foreach (var child in group.Children)
                 {
-                    var found = FindVisible(child, id);
+                    var found = FindVisible(child, id, ref number);
                     if (found != null)
                     {
                         return found;

@@ -187,7 +187,8 @@ public class VideoPlayerActivity : AppCompatActivity, IPlayer.IListener
     }
 
     /// <summary>
-    /// The caller gets the position reached; asking for the next item adds the "AutoPlay" event.
+    /// The caller gets the position reached; asking for the next item adds the "AutoPlay" event,
+    /// and the next item starts from its beginning.
     /// </summary>
     public override void Finish()
     {
@@ -203,7 +204,7 @@ public class VideoPlayerActivity : AppCompatActivity, IPlayer.IListener
         {
             result.SetValue("Event", "AutoPlay");
         }
-        result.SetValue("CurrentPlaybackPosition", viewModel!.CurrentPlaybackPosition);
+        result.SetValue("CurrentPlaybackPosition", isAutoPlayRequested ? 0L : viewModel!.CurrentPlaybackPosition);
         var intent = new Intent();
         intent.PutExtra("Result", result);
         SetResult(Result.Ok, intent);

@@ -92,7 +92,7 @@ namespace PrileFen.App.Common.Services.Vod.Series
                     .Take(2));
             }
 
-            var awards = default(List<string>);
+            var awards = new List<string>();
             if (series.Awards != null)
             {
                 // The copy is made before any shuffling, so the server model's award sequence is

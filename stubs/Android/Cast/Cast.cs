@@ -1,6 +1,7 @@
 // Stand-in for the Google Cast and Play Services bindings (Android.Gms.*) and the media router: the
 // device has Play Services and no cast device nearby, so a cast context exists, no cast session
-// starts, and the route button is there to be shown.
+// runs until one is started (SessionManager.StartSession), and the route button is there to be
+// shown. A session's receiver keeps the media it is asked to load.
 using Android.Content;
 using Android.Gms.Common.Apis;
 using Android.Views;
@@ -242,6 +243,9 @@ namespace Android.Gms.Cast.Framework
     {
         public CastSession CurrentCastSession { get; internal set; }
 
+        /// <summary>Connects to the receiver the intent names (the stand-in has one receiver, which plays what it is sent).</summary>
+        public void StartSession(Intent intent) => this.CurrentCastSession = new CastSession();
+
         public void EndCurrentSession(bool stopCasting) => this.CurrentCastSession = null;
     }
 
@@ -249,6 +253,8 @@ namespace Android.Gms.Cast.Framework
     public class CastContext : Java.Lang.Object
     {
         private static CastContext shared;
+
+        private Android.StandIn.Device device;
 
         private CastContext(CastOptions options)
         {
@@ -261,14 +267,15 @@ namespace Android.Gms.Cast.Framework
 
         public static CastContext GetSharedInstance(Context context)
         {
-            if (shared == null)
+            // One cast context per device: a new device starts without a session.
+            if (shared == null || shared.device != Android.StandIn.Device.Current)
             {
                 const string key = "com.google.android.gms.cast.framework.OPTIONS_PROVIDER_CLASS_NAME";
                 var name = Android.StandIn.Manifest.MetaData(key)
                     ?? throw new Java.Lang.IllegalStateException("The fully qualified name of the implementation of OptionsProvider must be provided as a metadata in the AndroidManifest.xml with key " + key);
                 var type = AndroidX.Fragment.App.FragmentFactory.FindType(name) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name, false)).FirstOrDefault(t => t != null);
                 var provider = (IOptionsProvider)Activator.CreateInstance(type);
-                shared = new CastContext(provider.GetCastOptions(context.ApplicationContext ?? context));
+                shared = new CastContext(provider.GetCastOptions(context.ApplicationContext ?? context)) { device = Android.StandIn.Device.Current };
             }
             return shared;
         }
@@ -282,9 +289,21 @@ namespace Android.Gms.Cast.Framework
 
 namespace Android.Gms.Cast.Framework.Media
 {
+    /// <summary>The receiver's media: it keeps what it was asked to load and reports the load as done.</summary>
     public class RemoteMediaClient : Java.Lang.Object
     {
-        public Android.Gms.Common.Apis.PendingResult Load(Android.Gms.Cast.MediaInfo mediaInfo, Android.Gms.Cast.MediaLoadOptions options) => new Android.Gms.Common.Apis.PendingResult();
+        public Android.Gms.Cast.MediaInfo MediaInfo { get; private set; }
+
+        public Android.Gms.Cast.MediaLoadOptions LoadOptions { get; private set; }
+
+        public Android.Gms.Common.Apis.PendingResult Load(Android.Gms.Cast.MediaInfo mediaInfo, Android.Gms.Cast.MediaLoadOptions options)
+        {
+            this.MediaInfo = mediaInfo;
+            this.LoadOptions = options;
+            var result = new Android.Gms.Common.Apis.PendingResult();
+            Android.StandIn.Device.Current.Loop.Enqueue(() => result.Complete(true));
+            return result;
+        }
     }
 
     public static class MediaIntentReceiver
