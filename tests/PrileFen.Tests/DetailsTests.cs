@@ -162,6 +162,17 @@ namespace PrileFen.Tests
             host.Type("text_input_edit_text_pin", "1234");
             host.Tap("button1");
             Assert.Contains("/streams/m-lighthouse/manifest.mpd", Player(host));
+            host.Back();
+
+            // Episodes take a PIN of four characters.
+            host.Open(Resource.Id.action_any_to_episode, "EpisodeIdOrUriId", "e-harbour-1-1");
+            host.Tap("button_play");
+            host.WaitForView("text_input_edit_text_pin");
+            host.Type("text_input_edit_text_pin", "999");
+            Assert.False(host.Find("button1").Enabled);
+            host.Type("text_input_edit_text_pin", "9999");
+            host.Tap("button1");
+            Assert.Equal("Wrong PIN", Text(host, "title"));
         }
 
         [Fact]
@@ -174,6 +185,11 @@ namespace PrileFen.Tests
             host.Tap("button_play");
             Assert.Equal("Sign in again", Text(host, "title"));
             Assert.Equal("Sign in", Text(host, "button1"));
+            host.Tap("button1");
+
+            host.Open(Resource.Id.action_any_to_episode, "EpisodeIdOrUriId", "e-harbour-1-1");
+            host.Tap("button_play");
+            Assert.Equal("Sign in again", Text(host, "title"));
             Assert.IsNotType<PrileFen.App.Android.Common.Application.VideoPlayerActivity>(host.Device.TopActivity);
         }
 

@@ -58,6 +58,18 @@ public class VideoPlayerActivity : AppCompatActivity, IPlayer.IListener
         // Resolve views
         SetContentView(Resource.Layout.activity_video_player);
         playerView = FindViewById<PlayerView>(Resource.Id.player_view);
+
+        // Pinching out zooms the picture to fill the screen, pinching in fits it again; taps still
+        // reach the player's controls.
+        var scaleGestureDetector = new ScaleGestureDetector(this, new ScaleGestureListener
+        {
+            ScaleHandler = scaleFactor => playerView!.ResizeMode = scaleFactor > 1 ? AspectRatioFrameLayout.ResizeModeZoom : AspectRatioFrameLayout.ResizeModeFit
+        });
+        playerView!.Touch += (s, e) =>
+        {
+            scaleGestureDetector.OnTouchEvent(e.Event!);
+            e.Handled = false;
+        };
         nextItemButton = FindViewById<MaterialButton>(Resource.Id.button_next_item);
         nextItemButton!.Click += NextItemClicked;
 

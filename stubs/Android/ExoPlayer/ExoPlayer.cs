@@ -278,6 +278,9 @@ namespace Com.Google.Android.Exoplayer2.UI
 
         public SimpleExoPlayer Player { get; set; }
 
+        /// <summary>How the picture fills the view (AspectRatioFrameLayout.ResizeMode*).</summary>
+        public int ResizeMode { get; set; } = AspectRatioFrameLayout.ResizeModeFit;
+
         public bool UseController { get; set; } = true;
 
         public bool IsControllerVisible { get; private set; }
@@ -285,6 +288,15 @@ namespace Com.Google.Android.Exoplayer2.UI
         public void HideController() => this.IsControllerVisible = false;
 
         public void ShowController() => this.IsControllerVisible = this.UseController;
+    }
+}
+
+namespace Com.Google.Android.Exoplayer2.UI
+{
+    public static class AspectRatioFrameLayout
+    {
+        public const int ResizeModeFit = 0;
+        public const int ResizeModeZoom = 4;
     }
 }
 
