@@ -58,6 +58,18 @@ public class VideoPlayerActivity : AppCompatActivity, IPlayer.IListener
         // Resolve views
         SetContentView(Resource.Layout.activity_video_player);
         playerView = FindViewById<PlayerView>(Resource.Id.player_view);
+
+        // Pinching out zooms the picture to fill the screen, pinching in fits it again; taps still
+        // reach the player's controls.
+        var scaleGestureDetector = new ScaleGestureDetector(this, new ScaleGestureListener
+        {
+            ScaleHandler = scaleFactor => playerView!.ResizeMode = scaleFactor > 1 ? AspectRatioFrameLayout.ResizeModeZoom : AspectRatioFrameLayout.ResizeModeFit
+        });
+        playerView!.Touch += (s, e) =>
+        {
+            scaleGestureDetector.OnTouchEvent(e.Event!);
+            e.Handled = false;
+        };
         nextItemButton = FindViewById<MaterialButton>(Resource.Id.button_next_item);
         nextItemButton!.Click += NextItemClicked;
 
@@ -187,7 +199,8 @@ public class VideoPlayerActivity : AppCompatActivity, IPlayer.IListener
     }
 
     /// <summary>
-    /// The caller gets the position reached; asking for the next item adds the "AutoPlay" event.
+    /// The caller gets the position reached; asking for the next item adds the "AutoPlay" event,
+    /// and the next item starts from its beginning.
     /// </summary>
     public override void Finish()
     {
@@ -203,7 +216,7 @@ public class VideoPlayerActivity : AppCompatActivity, IPlayer.IListener
         {
             result.SetValue("Event", "AutoPlay");
         }
-        result.SetValue("CurrentPlaybackPosition", viewModel!.CurrentPlaybackPosition);
+        result.SetValue("CurrentPlaybackPosition", isAutoPlayRequested ? 0L : viewModel!.CurrentPlaybackPosition);
         var intent = new Intent();
         intent.PutExtra("Result", result);
         SetResult(Result.Ok, intent);

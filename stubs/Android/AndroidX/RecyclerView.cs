@@ -581,6 +581,20 @@ namespace AndroidX.Core.Widget
     }
 }
 
+namespace AndroidX.Core.View
+{
+    public static class MenuItemCompat
+    {
+        public static void SetIconTintList(Android.Views.IMenuItem item, Android.Content.Res.ColorStateList tintList)
+        {
+            if (item is Android.Views.MenuItem menuItem)
+            {
+                menuItem.IconTintList = tintList;
+            }
+        }
+    }
+}
+
 namespace AndroidX.CoordinatorLayout.Widget
 {
     public class CoordinatorLayout : ViewGroup
