@@ -90,10 +90,10 @@ namespace PrileFen.App.Common.Services.Vod.Authentication
 
             try
             {
-                // A missing expiration reads as default(DateTime), so the difference is hugely
-                // negative and the cached token is skipped. The same applies after
-                // AccessTokenExpiration is cleared at sign-in when terms are still unaccepted.
-                if ((await vodService.Storage.GetValueAsync<DateTime>("AccessTokenExpiration") - DateTime.UtcNow) > vodService.Configuration.Authentication.RefreshTimeSpan)
+                // The storage throws for a missing key, so a missing expiration is checked first and
+                // skips the cached token. The same applies after AccessTokenExpiration is cleared at
+                // sign-in when terms are still unaccepted.
+                if (await vodService.Storage.HasValueAsync("AccessTokenExpiration") && (await vodService.Storage.GetValueAsync<DateTime>("AccessTokenExpiration") - DateTime.UtcNow) > vodService.Configuration.Authentication.RefreshTimeSpan)
                 {
                     // If reading the stored token fails, the exception is swallowed and the code
                     // falls through to the refresh path instead of failing the call.
@@ -109,7 +109,7 @@ namespace PrileFen.App.Common.Services.Vod.Authentication
                 // The refresh token's own lifetime is tracked on the client as sign-in time plus
                 // RefreshTokenLifeTime, not from the server response. The same RefreshTimeSpan
                 // margin applies here.
-                if ((await vodService.Storage.GetValueAsync<DateTime>("RefreshTokenExpiration") - DateTime.UtcNow) > vodService.Configuration.Authentication.RefreshTimeSpan)
+                if (await vodService.Storage.HasValueAsync("RefreshTokenExpiration") && (await vodService.Storage.GetValueAsync<DateTime>("RefreshTokenExpiration") - DateTime.UtcNow) > vodService.Configuration.Authentication.RefreshTimeSpan)
                 {
                     try
                     {
@@ -170,7 +170,7 @@ namespace PrileFen.App.Common.Services.Vod.Authentication
         /// </summary>
         internal async Task<string> GetReauthenticatedAccessTokenAsync()
         {
-            if (await vodService.Storage.GetValueAsync<bool>("IsBrowserlessSignIn"))
+            if (await vodService.Storage.HasValueAsync("IsBrowserlessSignIn") && await vodService.Storage.GetValueAsync<bool>("IsBrowserlessSignIn"))
             {
                 try
                 {
