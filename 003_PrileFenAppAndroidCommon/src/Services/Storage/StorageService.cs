@@ -26,7 +26,7 @@ namespace PrileFen.App.Android.Common.Services.Storage
         }
 
         /// <summary>
-        /// Throws ServiceException NotAvailable for a missing key, so callers should check
+        /// Throws ServiceException NotFound for a missing key, so callers should check
         /// HasValueAsync first. Any type other than string, int, double or bool is read as JSON
         /// wrapped in a Data object.
         /// </summary>
