@@ -3,7 +3,7 @@ namespace PrileFen.App.Common.Services.Vod.Authentication
     /// <summary>
     /// Provides information for the pin update operation.
     /// </summary>
-    public class PinUpdate
+    public record PinUpdate
     {
         /// <summary>
         /// Gets or sets the new pin.

@@ -510,5 +510,7 @@ namespace AndroidX.AppCompat.Widget
         public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
+
+        public Android.Content.Res.ColorStateList SupportBackgroundTintList { get; set; }
     }
 }

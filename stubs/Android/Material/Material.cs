@@ -13,7 +13,7 @@ using Android.Widget;
 
 namespace Google.Android.Material.Button
 {
-    public class MaterialButton : global::Android.Widget.Button
+    public class MaterialButton : AndroidX.AppCompat.Widget.AppCompatButton
     {
         public MaterialButton(Context context) : base(context)
         {
@@ -26,8 +26,6 @@ namespace Google.Android.Material.Button
         public MaterialButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs)
         {
         }
-
-        public ColorStateList SupportBackgroundTintList { get; set; }
 
         public ColorStateList IconTint { get; set; }
 

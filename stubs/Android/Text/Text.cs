@@ -218,3 +218,24 @@ namespace Android.Text
         public int GetEllipsisCount(int line) => line == this.LineCount - 1 && this.layout.LineCount > this.maxLines ? 1 : 0;
     }
 }
+
+namespace Android.Text.Format
+{
+    public static class Formatter
+    {
+        /// <summary>A byte count in decimal units (1 kB = 1000 B) as Android shows it, e.g. 1500000 -> "1.50 MB".</summary>
+        public static string FormatFileSize(Android.Content.Context context, long sizeBytes)
+        {
+            string[] units = { "B", "kB", "MB", "GB", "TB", "PB" };
+            double result = sizeBytes;
+            var unit = 0;
+            while (Math.Abs(result) > 900 && unit < units.Length - 1)
+            {
+                result /= 1000;
+                unit++;
+            }
+            var format = unit == 0 || Math.Abs(result) >= 100 ? "0" : "0.00";
+            return result.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + " " + units[unit];
+        }
+    }
+}

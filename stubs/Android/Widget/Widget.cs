@@ -278,6 +278,98 @@ namespace Android.Widget
         public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
+
+        public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
+
+        public event EventHandler<AdapterView.ItemSelectedEventArgs> ItemSelected;
+
+        /// <summary>The entries of the drop-down list.</summary>
+        public IListAdapter Adapter { get; set; }
+
+        /// <summary>The drop-down entry selected (the host sets it when the user picks entry n).</summary>
+        public int ListSelection { get; set; } = -1;
+
+        /// <summary>
+        /// Takes the selected drop-down entry: the text becomes the entry's string, then the item click
+        /// listeners run, as a tap on the entry does.
+        /// </summary>
+        public void PerformCompletion()
+        {
+            if (this.Adapter == null || this.ListSelection < 0 || this.ListSelection >= this.Adapter.Count)
+            {
+                return;
+            }
+            var position = this.ListSelection;
+            this.Text = this.Adapter.GetItem(position)?.ToString();
+            this.ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, null, position, position));
+        }
+    }
+
+    public interface IListAdapter : Android.Runtime.IJavaObject
+    {
+        int Count { get; }
+
+        Java.Lang.Object GetItem(int position);
+    }
+
+    /// <summary>The entries of a list or drop-down, each shown as its string.</summary>
+    public class ArrayAdapter : Java.Lang.Object, IListAdapter
+    {
+        private readonly Java.Lang.Object[] objects;
+
+        public ArrayAdapter(Context context, int resource, Java.Lang.Object[] objects)
+        {
+            this.objects = objects;
+        }
+
+        public int Count => this.objects.Length;
+
+        public Java.Lang.Object GetItem(int position) => this.objects[position];
+    }
+
+    public abstract class AdapterView : ViewGroup
+    {
+        protected AdapterView(Context context) : base(context)
+        {
+        }
+
+        public class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                this.Parent = parent;
+                this.View = view;
+                this.Position = position;
+                this.Id = id;
+            }
+
+            public AdapterView Parent { get; }
+
+            public View View { get; }
+
+            public int Position { get; }
+
+            public long Id { get; }
+        }
+
+        public class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                this.Parent = parent;
+                this.View = view;
+                this.Position = position;
+                this.Id = id;
+            }
+
+            public AdapterView Parent { get; }
+
+            public View View { get; }
+
+            public int Position { get; }
+
+            public long Id { get; }
+        }
     }
 
     public class Button : TextView

@@ -4,7 +4,6 @@ using AndroidX.Fragment.App;
 using AndroidX.Navigation.Fragment;
 using AndroidX.RecyclerView.Widget;
 using PrileFen.App.Android.Common.Recycling;
-using PrileFen.App.Android.Common.Resources;
 using PrileFen.App.Android.Common.Services;
 using PrileFen.App.Android.Common.Services.Downloads;
 using PrileFen.App.Android.Common.Services.Navigation;
@@ -206,11 +205,11 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
 
                     var watchlistSortOrderSubtitle = viewHolder.GetView<TextView>(Resource.Id.text_view_subtitle);
                     // Sort orders other than these two leave the subtitle text as it already was.
-                    if (viewModel.WatchlistSortOrder == WatchlistSortOrder.RecentlyAddedDesc)
+                    if (viewModel.WatchlistSortOrder == WatchlistSortOrder.Title)
                     {
                         watchlistSortOrderSubtitle.Text = localizationService.Get("Views:Watchlist:SortOrderOptions:Title");
                     }
-                    else if (viewModel.WatchlistSortOrder == WatchlistSortOrder.RecentlyAddedAsc)
+                    else if (viewModel.WatchlistSortOrder == WatchlistSortOrder.RecentlyAdded)
                     {
                         watchlistSortOrderSubtitle.Text = localizationService.Get("Views:Watchlist:SortOrderOptions:RecentlyAdded");
                     }
@@ -224,11 +223,11 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                     videoPurchaseSortOrderTitle.Text = localizationService.Get("Views:VideoPurchases:SortOrderLabel");
 
                     var videoPurchaseSortOrderSubtitle = viewHolder.GetView<TextView>(Resource.Id.text_view_subtitle);
-                    if (viewModel.VideoPurchaseSortOrder == VideoPurchaseSortOrder.RecentlyPurchasedDesc)
+                    if (viewModel.VideoPurchaseSortOrder == VideoPurchaseSortOrder.Title)
                     {
                         videoPurchaseSortOrderSubtitle.Text = localizationService.Get("Views:VideoPurchases:SortOrderOptions:Title");
                     }
-                    else if (viewModel.VideoPurchaseSortOrder == VideoPurchaseSortOrder.RecentlyPurchasedAsc)
+                    else if (viewModel.VideoPurchaseSortOrder == VideoPurchaseSortOrder.PurchaseDate)
                     {
                         videoPurchaseSortOrderSubtitle.Text = localizationService.Get("Views:VideoPurchases:SortOrderOptions:PurchaseDate");
                     }
@@ -242,11 +241,11 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                     videoRentalSortOrderTitle.Text = localizationService.Get("Views:VideoRentals:SortOrderLabel");
 
                     var videoRentalSortOrderSubtitle = viewHolder.GetView<TextView>(Resource.Id.text_view_subtitle);
-                    if (viewModel.VideoRentalSortOrder == VideoRentalSortOrder.RecentlyRentedDesc)
+                    if (viewModel.VideoRentalSortOrder == VideoRentalSortOrder.Title)
                     {
                         videoRentalSortOrderSubtitle.Text = localizationService.Get("Views:VideoRentals:SortOrderOptions:Title");
                     }
-                    else if (viewModel.VideoRentalSortOrder == VideoRentalSortOrder.RecentlyRentedAsc)
+                    else if (viewModel.VideoRentalSortOrder == VideoRentalSortOrder.RentalDate)
                     {
                         videoRentalSortOrderSubtitle.Text = localizationService.Get("Views:VideoRentals:SortOrderOptions:RentalDate");
                     }
@@ -324,7 +323,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                             // A Range whose start and end are the same index refreshes just this
                             // one row. IndexOf looks up the row's current position, which depends
                             // on which sections LoadItems included.
-                            adapter.NotifyChanged(itemCount: items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.DayNightMode), items.ToList().IndexOf(Item.DayNightMode)));
+                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.DayNightMode), items.ToList().IndexOf(Item.DayNightMode)));
                             // dialog is assigned from Show() before any choice can be clicked, so
                             // the null-forgiving access holds inside the callback.
                             dialog!.Dismiss();
@@ -350,7 +349,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                             {
                                 await downloadsService.UpdateDownloadSettingsAsync(viewModel.DownloadSettingsUpdate);
                             });
-                            adapter.NotifyChanged(itemCount: items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.CellularDownloads), items.ToList().IndexOf(Item.CellularDownloads)));
+                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.CellularDownloads), items.ToList().IndexOf(Item.CellularDownloads)));
                             dialog!.Dismiss();
                         }).Show();
                     break;
@@ -371,7 +370,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                             {
                                 await downloadsService.UpdateDownloadSettingsAsync(viewModel.DownloadSettingsUpdate);
                             });
-                            adapter.NotifyChanged(itemCount: items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.DownloadStorage), items.ToList().IndexOf(Item.DownloadStorage)));
+                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.DownloadStorage), items.ToList().IndexOf(Item.DownloadStorage)));
                             dialog!.Dismiss();
                         }).Show();
                     break;
@@ -419,7 +418,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                             {
                                 await downloadsService.UpdateDownloadSettingsAsync(viewModel.DownloadSettingsUpdate);
                             });
-                            adapter.NotifyChanged(itemCount: items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.DownloadVideoQuality), items.ToList().IndexOf(Item.DownloadVideoQuality)));
+                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.DownloadVideoQuality), items.ToList().IndexOf(Item.DownloadVideoQuality)));
                             dialog!.Dismiss();
                         }).Show();
                     break;
@@ -430,18 +429,18 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                         {
                             localizationService.Get("Views:Watchlist:SortOrderOptions:Title"),
                             localizationService.Get("Views:Watchlist:SortOrderOptions:RecentlyAdded"),
-                        }.ToArray(), viewModel.WatchlistSortOrder == WatchlistSortOrder.RecentlyAddedDesc ? 0 : 1, (s, e) =>
+                        }.ToArray(), viewModel.WatchlistSortOrder == WatchlistSortOrder.Title ? 0 : 1, (s, e) =>
                         {
-                            // Index 0 stands for RecentlyAddedDesc and any other index for
-                            // RecentlyAddedAsc. The value is stored as an int under the same key
+                            // Index 0 stands for Title and any other index for
+                            // RecentlyAdded. The value is stored as an int under the same key
                             // that LoadAppSettingsAsync reads back.
-                            viewModel.WatchlistSortOrder = e.Which == 0 ? WatchlistSortOrder.RecentlyAddedDesc : WatchlistSortOrder.RecentlyAddedAsc;
+                            viewModel.WatchlistSortOrder = e.Which == 0 ? WatchlistSortOrder.Title : WatchlistSortOrder.RecentlyAdded;
 
                             Task.Run(async () =>
                             {
                                 await storageService.SetValueAsync<int>("WatchlistSortOrder", (int)viewModel.WatchlistSortOrder);
                             });
-                            adapter.NotifyChanged(itemCount: items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.WatchlistSortOrder), items.ToList().IndexOf(Item.WatchlistSortOrder)));
+                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.WatchlistSortOrder), items.ToList().IndexOf(Item.WatchlistSortOrder)));
                             dialog!.Dismiss();
                         }).Show();
                     break;
@@ -452,17 +451,17 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                         {
                             localizationService.Get("Views:VideoPurchases:SortOrderOptions:Title"),
                             localizationService.Get("Views:VideoPurchases:SortOrderOptions:PurchaseDate"),
-                        }.ToArray(), viewModel.VideoPurchaseSortOrder == VideoPurchaseSortOrder.RecentlyPurchasedDesc ? 0 : 1, (s, e) =>
+                        }.ToArray(), viewModel.VideoPurchaseSortOrder == VideoPurchaseSortOrder.Title ? 0 : 1, (s, e) =>
                         {
                             // Same two-way mapping as the watchlist: index 0 is
-                            // RecentlyPurchasedDesc and any other index is RecentlyPurchasedAsc.
-                            viewModel.VideoPurchaseSortOrder = e.Which == 0 ? VideoPurchaseSortOrder.RecentlyPurchasedDesc : VideoPurchaseSortOrder.RecentlyPurchasedAsc;
+                            // Title and any other index is PurchaseDate.
+                            viewModel.VideoPurchaseSortOrder = e.Which == 0 ? VideoPurchaseSortOrder.Title : VideoPurchaseSortOrder.PurchaseDate;
 
                             Task.Run(async () =>
                             {
                                 await storageService.SetValueAsync<int>("VideoPurchaseSortOrder", (int)viewModel.VideoPurchaseSortOrder);
                             });
-                            adapter.NotifyChanged(itemCount: items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.VideoPurchaseSortOrder), items.ToList().IndexOf(Item.VideoPurchaseSortOrder)));
+                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.VideoPurchaseSortOrder), items.ToList().IndexOf(Item.VideoPurchaseSortOrder)));
                             dialog!.Dismiss();
                         }).Show();
                     break;
@@ -473,17 +472,17 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                         {
                             localizationService.Get("Views:VideoRentals:SortOrderOptions:Title"),
                             localizationService.Get("Views:VideoRentals:SortOrderOptions:RentalDate"),
-                        }.ToArray(), viewModel.VideoRentalSortOrder == VideoRentalSortOrder.RecentlyRentedDesc ? 0 : 1, (s, e) =>
+                        }.ToArray(), viewModel.VideoRentalSortOrder == VideoRentalSortOrder.Title ? 0 : 1, (s, e) =>
                         {
-                            // Index 0 is RecentlyRentedDesc and any other index is
-                            // RecentlyRentedAsc.
-                            viewModel.VideoRentalSortOrder = e.Which == 0 ? VideoRentalSortOrder.RecentlyRentedDesc : VideoRentalSortOrder.RecentlyRentedAsc;
+                            // Index 0 is Title and any other index is
+                            // RentalDate.
+                            viewModel.VideoRentalSortOrder = e.Which == 0 ? VideoRentalSortOrder.Title : VideoRentalSortOrder.RentalDate;
 
                             Task.Run(async () =>
                             {
                                 await storageService.SetValueAsync<int>("VideoRentalSortOrder", (int)viewModel.VideoRentalSortOrder);
                             });
-                            adapter.NotifyChanged(itemCount: items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.VideoRentalSortOrder), items.ToList().IndexOf(Item.VideoRentalSortOrder)));
+                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.VideoRentalSortOrder), items.ToList().IndexOf(Item.VideoRentalSortOrder)));
                             dialog!.Dismiss();
                         }).Show();
                     break;
@@ -504,7 +503,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                             {
                                 await storageService.SetValueAsync<bool>("IncludeExpiredRentals", viewModel.IncludeExpiredRentals);
                             });
-                            adapter.NotifyChanged(itemCount: items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.IncludeExpiredRentals), items.ToList().IndexOf(Item.IncludeExpiredRentals)));
+                            adapter.NotifyChanged(items.Count(), new PrileFen.App.Common.Services.Range(items.ToList().IndexOf(Item.IncludeExpiredRentals), items.ToList().IndexOf(Item.IncludeExpiredRentals)));
                             dialog!.Dismiss();
                         }).Show();
                     break;
@@ -553,7 +552,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 items.Add(Item.WatchlistSortOrder);
             }
 
-            if (viewModel.Tenant.Features.Contains(Feature.VideoPurchases))
+            if (viewModel.Tenant.Features.Contains(Feature.Purchases))
             {
                 items.Add(Item.Divider);
 
@@ -561,7 +560,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 items.Add(Item.VideoPurchaseSortOrder);
             }
 
-            if (viewModel.Tenant.Features.Contains(Feature.VideoRentals))
+            if (viewModel.Tenant.Features.Contains(Feature.Rentals))
             {
                 items.Add(Item.Divider);
 
@@ -651,7 +650,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                     // The list is rebuilt and the adapter told the new count in a single step, so
                     // positions and item count stay in agreement.
                     LoadItems();
-                    adapter.NotifyChanged(itemCount: items.Count());
+                    adapter.NotifyChanged(items.Count());
                     loadingView.SetIsLoading(false, animated: true);
                 });
             }
@@ -705,7 +704,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
             };
             this.recyclerView.SetLayoutManager(layoutManager);
 
-            this.adapter = new RecyclerViewAdapter(itemCount: items.Count())
+            this.adapter = new RecyclerViewAdapter(items.Count())
             {
                 ViewResourceProvider = (position) => GetItemViewResource(position),
                 InitializationProvider = (viewHolder, viewResource) => InitializeItem(viewHolder, viewResource),

@@ -497,7 +497,7 @@ public class ProfileFragment: Fragment, IFragmentResultListener
 					// navigation controller instead of on top of the profile.
 					AndroidX.Navigation.Navigation.FindNavController(Activity, Resource.Id.nav_host_fragment_root).NavigateUp();
 
-					AndroidX.Navigation.Navigation.FindNavController(Activity, Resource.Id.nav_host_fragment_root).TryNavigate(navigationService.GetActionId(navigationItem.Target), navigationService.GetBundle(navigationItem.Target));
+					AndroidX.Navigation.Navigation.FindNavController(Activity, Resource.Id.nav_host_fragment_root).TryNavigate(navigationService.GetActionId(navigationItem.Target), navigationService.GetBundle(navigationItem.Target, navigationItem.Title));
 				}
 
 				break;
@@ -534,7 +534,7 @@ public class ProfileFragment: Fragment, IFragmentResultListener
 
 			// Tenant is non-null here because IsInitialized is only set after a tenant load
 			// succeeded or with the tenant already cached.
-			if (viewModel.Tenant!.Features.Contains(Feature.ProfileManagement))
+			if (viewModel.Tenant!.Features.Contains(Feature.Profile))
 			{
 				// UpdateProfile appears only when something is editable: the name, or a choice
 				// among more than one language or country.

@@ -10,7 +10,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
-using AndroidX.Core.Graphics;
 using AndroidX.Core.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;

@@ -18,7 +18,6 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation.Fragment;
 using AndroidX.RecyclerView.Widget;
-using AndroidX.ViewPager2.Widget;
 using Google.Android.Material.AppBar;
 using Google.Android.Material.Snackbar;
 using Google.Android.Material.TextField;

@@ -98,7 +98,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
             // request from starting while one is running.
             this.userNameTextInputEditText!.Enabled = false;
             this.updateUserNameButton!.Enabled = false;
-            this.updateUserNameLoadingView!.SetIsLoading(true, animate: true);
+            this.updateUserNameLoadingView!.SetIsLoading(true, animated: true);
             // Fire-and-forget: UpdateUserNameAsync handles its own ServiceException and UI
             // updates.
             Task.Run(async () => await this.UpdateUserNameAsync());
@@ -132,7 +132,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
             try
             {
                 var result = await this.vodService.Authentication.UpdateUserNameAsync(this.viewModel.UserNameUpdate);
-                if (result == UserNameUpdateResult.Updated)
+                if (result == UserNameUpdateResult.Success)
                 {
                     // Sent before the UI post and whether or not this screen is still resumed, so
                     // the profile screens learn of the change even if the viewer has already left.
@@ -151,13 +151,13 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                         return;
                     }
 
-                    // Every result other than Updated is reported as the name already being in
+                    // Every result other than Success is reported as the name already being in
                     // use.
-                    if (result == UserNameUpdateResult.Updated)
+                    if (result == UserNameUpdateResult.Success)
                     {
                         this.userNameTextInputEditText!.Enabled = true;
                         this.updateUserNameButton!.Enabled = true;
-                        this.updateUserNameLoadingView!.SetIsLoading(false, animate: true);
+                        this.updateUserNameLoadingView!.SetIsLoading(false, animated: true);
                         // The message key ends with the UserNameKind value, so each kind needs its
                         // own localized text, e.g. ...UserNameUpdated:Message:EmailAddress.
                         var snackbar = Google.Android.Material.Snackbar.Snackbar.Make(this.updateUserNameButton!, this.localizationService.Get($"Views:Dialog:UserNameUpdated:Message:{this.viewModel.UserProfile.Account.Local.UserNameKind}"), Google.Android.Material.Snackbar.Snackbar.LengthLong);
@@ -169,7 +169,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                     {
                         this.userNameTextInputEditText!.Enabled = true;
                         this.updateUserNameButton!.Enabled = true;
-                        this.updateUserNameLoadingView!.SetIsLoading(false, animate: true);
+                        this.updateUserNameLoadingView!.SetIsLoading(false, animated: true);
                         var alertDialog = new Google.Android.Material.Dialog.MaterialAlertDialogBuilder(this.Activity!)
                         .SetTitle(this.localizationService.Get($"Views:Dialog:UserNameAlreadyInUse:Title:{this.viewModel.UserProfile.Account.Local.UserNameKind}"))
                         .SetMessage(this.localizationService.Get($"Views:Dialog:UserNameAlreadyInUse:Message:{this.viewModel.UserProfile.Account.Local.UserNameKind}"))
@@ -192,7 +192,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                     this.navigationService.ShowAlert(this, this.viewModel.Tenant.HighlightColor, e);
                     this.userNameTextInputEditText!.Enabled = true;
                     this.updateUserNameButton!.Enabled = true;
-                    this.updateUserNameLoadingView!.SetIsLoading(false, animate: true);
+                    this.updateUserNameLoadingView!.SetIsLoading(false, animated: true);
                 });
             }
         }
@@ -222,7 +222,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                         }
                         this.userNameTextInputEditText!.Text = this.viewModel.UserNameUpdate.NewUserName;
                         this.updateUserNameButton!.SupportBackgroundTintList = this.viewModel.Tenant.HighlightColor.ToDisabledColorStateList(this.GetColor(Resource.Color.button_background_disabled));
-                        this.loadingView!.SetIsLoading(false, animate: true);
+                        this.loadingView!.SetIsLoading(false, animated: true);
                     });
                 }
             }
@@ -293,7 +293,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
             // Save spinner shows immediately because the user just pressed the button.
             this.updateUserNameLoadingView.ProgressIndicatorDelay = TimeSpan.Zero;
             this.updateUserNameLoadingView.IsSmallProgressIndicator = true;
-            this.updateUserNameLoadingView.SetIsLoading(false, animate: false);
+            this.updateUserNameLoadingView.SetIsLoading(false, animated: false);
             this.updateUserNameButton = view.FindViewById<MaterialButton>(Resource.Id.button_update_user_name)!;
             this.updateUserNameButton.Text = this.localizationService.Get("Views:UpdateUserName:SaveButton");
             // Must come after the button is assigned and before Click is attached so the initial
@@ -384,11 +384,11 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
 
                 // Tenant is already loaded, so the view is restored without reloading and without
                 // animation.
-                this.loadingView!.SetIsLoading(false, animate: false);
+                this.loadingView!.SetIsLoading(false, animated: false);
             }
             else
             {
-                this.loadingView!.SetIsLoading(true, animate: false);
+                this.loadingView!.SetIsLoading(true, animated: false);
 
                 // Loads only until the first success; loadingView is hidden from the posted UI
                 // step.

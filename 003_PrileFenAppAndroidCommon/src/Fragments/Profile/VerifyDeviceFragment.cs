@@ -119,7 +119,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                     this.userCodeTextInputEditText.Enabled = true;
                     this.verifyButton.Enabled = false;
                     this.verifyLoadingView.SetIsLoading(false, true);
-                    if (result == DeviceVerificationResult.Successful)
+                    if (result == DeviceVerificationResult.Success)
                     {
                         // Clearing the stored code stops OnCreateView from putting an already used
                         // code back into the field when the view is recreated.

@@ -24,14 +24,14 @@ namespace PrileFen.App.Android.Common.ViewModels.Profile
         public Tenant? Tenant { get; set; }
 
         /// <summary>
-        /// Sort orders start at release date. They are plain properties, so a recreated instance
-        /// begins with these defaults again.
+        /// Sort orders start at the ones the lists use when none is stored. They are plain
+        /// properties, so a recreated instance begins with these defaults again.
         /// </summary>
-        public WatchlistSortOrder WatchlistSortOrder { get; set; } = WatchlistSortOrder.ReleaseDate;
+        public WatchlistSortOrder WatchlistSortOrder { get; set; } = WatchlistSortOrder.Title;
 
-        public VideoPurchaseSortOrder VideoPurchaseSortOrder { get; set; } = VideoPurchaseSortOrder.ReleaseDate;
+        public VideoPurchaseSortOrder VideoPurchaseSortOrder { get; set; } = VideoPurchaseSortOrder.PurchaseDate;
 
-        public VideoRentalSortOrder VideoRentalSortOrder { get; set; } = VideoRentalSortOrder.ReleaseDate;
+        public VideoRentalSortOrder VideoRentalSortOrder { get; set; } = VideoRentalSortOrder.RentalDate;
 
         /// <summary>
         /// Expired rentals are included unless this is set to false.
