@@ -213,6 +213,10 @@ namespace AndroidHost
                 case ListView listView:
                     listView.PerformItemClick(position);
                     break;
+                case AutoCompleteTextView dropDown:
+                    dropDown.ListSelection = position;
+                    dropDown.PerformCompletion();
+                    break;
                 case Google.Android.Material.Tabs.TabLayout tabs:
                     (tabs.GetTabAt(position) ?? throw new ArgumentException(listId + " has no tab " + position)).Select();
                     break;

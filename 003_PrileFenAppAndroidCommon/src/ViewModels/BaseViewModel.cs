@@ -160,8 +160,9 @@ namespace PrileFen.App.Android.Common.ViewModels
         class InternalContractResolver : DefaultContractResolver
         {
             /// <summary>
-            /// Public and non-public instance properties are all serialized and each is forced
-            /// readable and writable, so private setters still round-trip through JSON.
+            /// Public and non-public instance properties are all serialized, each forced readable
+            /// and, where it has a setter, writable, so private setters still round-trip through
+            /// JSON.
             /// </summary>
             protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
             {
@@ -169,7 +170,7 @@ namespace PrileFen.App.Android.Common.ViewModels
                 {
                     var result = CreateProperty(p, memberSerialization);
                     result.Readable = true;
-                    result.Writable = true;
+                    result.Writable = p.CanWrite;
 
                     return result;
                 })];

@@ -299,10 +299,7 @@ namespace AndroidX.Navigation
             {
                 return false;
             }
-            while (this.backStack.Count > keep)
-            {
-                this.PopTop();
-            }
+            this.PopAbove(keep);
             this.Changed();
             return true;
         }
@@ -324,10 +321,7 @@ namespace AndroidX.Navigation
         {
             if (destinationId == this.Graph.Id)
             {
-                while (this.backStack.Count > 0)
-                {
-                    this.PopTop();
-                }
+                this.PopAbove(0);
                 return;
             }
             var index = this.backStack.FindLastIndex(e => e.Destination.Id == destinationId);
@@ -335,10 +329,25 @@ namespace AndroidX.Navigation
             {
                 return;
             }
-            var keep = inclusive ? index : index + 1;
+            this.PopAbove(inclusive ? index : index + 1);
+        }
+
+        /// <summary>
+        /// Pops the entries above the first keep ones as one operation: the fragment left on top is shown
+        /// again (when the popped top one was shown); the ones between are removed without being shown.
+        /// </summary>
+        private void PopAbove(int keep)
+        {
+            var top = this.backStack.LastOrDefault(e => e.Destination.NavigatorName == "fragment")?.Fragment;
+            var shown = top != null && top.IsAdded && !top.IsDetached;
             while (this.backStack.Count > keep)
             {
-                this.PopTop();
+                this.PopTop(false);
+            }
+            var below = this.backStack.LastOrDefault(e => e.Destination.NavigatorName == "fragment")?.Fragment;
+            if (shown && below != null && below != top)
+            {
+                this.host.ChildFragmentManager.BeginTransaction().Attach(below).SetPrimaryNavigationFragment(below).Commit();
             }
         }
 
@@ -378,7 +387,7 @@ namespace AndroidX.Navigation
             this.Changed();
         }
 
-        private void PopTop()
+        private void PopTop(bool showBelow = true)
         {
             var entry = this.backStack[this.backStack.Count - 1];
             this.backStack.RemoveAt(this.backStack.Count - 1);
@@ -393,7 +402,7 @@ namespace AndroidX.Navigation
             {
                 var transaction = manager.BeginTransaction().Remove(entry.Fragment);
                 var below = this.backStack.LastOrDefault(e => e.Destination.NavigatorName == "fragment")?.Fragment;
-                if (below != null && entry.Fragment.IsAdded && !entry.Fragment.IsDetached)
+                if (showBelow && below != null && entry.Fragment.IsAdded && !entry.Fragment.IsDetached)
                 {
                     transaction.Attach(below).SetPrimaryNavigationFragment(below);
                 }

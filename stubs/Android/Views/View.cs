@@ -373,8 +373,10 @@ namespace Android.Views
 
         public bool PerformHapticFeedback(FeedbackConstants feedback) => true;
 
+        /// <summary>Queues the action on the UI thread; a disposed view (its peer released) throws, as bound calls do.</summary>
         public bool Post(Action action)
         {
+            ObjectDisposedException.ThrowIf(this.IsDisposed, this);
             Device.Current.Loop.Enqueue(action);
             return true;
         }

@@ -40,6 +40,8 @@ namespace Android.Widget
                 this.Hint = attributes.GetString("hint");
                 var maxLines = attributes.Get("maxLines");
                 this.MaxLines = maxLines == null ? int.MaxValue : int.Parse(maxLines, System.Globalization.CultureInfo.InvariantCulture);
+                var imeOptions = attributes.Get("imeOptions");
+                this.ImeOptions = imeOptions == null ? ImeAction.ImeNull : Enum.Parse<ImeAction>(imeOptions.Substring("action".Length), true);
             }
         }
 
@@ -634,6 +636,39 @@ namespace Android.Widget
             public float Weight { get; set; }
 
             public GravityFlags Gravity { get; set; }
+        }
+    }
+
+    /// <summary>Radio buttons of one choice: checking one unchecks the others.</summary>
+    public class RadioGroup : LinearLayout
+    {
+        public RadioGroup(Context context) : base(context)
+        {
+            this.Orientation = Orientation.Vertical;
+        }
+
+        public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            this.Orientation = attrs is LayoutAttributes attributes && attributes.Get("orientation") == "horizontal" ? Orientation.Horizontal : Orientation.Vertical;
+        }
+
+        public override void AddView(View child, int index, ViewGroup.LayoutParams @params)
+        {
+            base.AddView(child, index, @params);
+            if (child is RadioButton radioButton)
+            {
+                radioButton.CheckedChange += (sender, e) =>
+                {
+                    if (!e.IsChecked)
+                    {
+                        return;
+                    }
+                    foreach (var other in this.Children.OfType<RadioButton>().Where(r => r != sender))
+                    {
+                        other.Checked = false;
+                    }
+                };
+            }
         }
     }
 

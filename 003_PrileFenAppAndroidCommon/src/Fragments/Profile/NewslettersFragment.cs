@@ -80,9 +80,9 @@ public class NewslettersFragment : Fragment
                 // and button and start the spinner on this row only, so only one request can be in
                 // flight.
                 subscribePosition = position;
-                // This passes Newsletters.Count() as the item count, while the list holds Count()
-                // * 2 - 1 rows; with three newsletters that is 3, not 5.
-                adapter.NotifyChanged(viewModel.Newsletters.Count());
+                // The list holds Count() * 2 - 1 rows (newsletters and the dividers between);
+                // with three newsletters that is 5.
+                adapter.NotifyChanged(viewModel.Newsletters.Count() * 2 - 1);
 
                 // The request runs off the UI thread; SubscribeAsync posts its result back to the
                 // view before touching views or the positions.
@@ -120,7 +120,7 @@ public class NewslettersFragment : Fragment
                 // Recording the row locks the list the same way as a subscribe request, and shows
                 // the unsubscribe spinner on this row.
                 unsubscribePosition = position;
-                adapter.NotifyChanged(viewModel.Newsletters.Count());
+                adapter.NotifyChanged(viewModel.Newsletters.Count() * 2 - 1);
 
                 _ = Task.Run(async () =>
                 {
@@ -439,7 +439,7 @@ public class NewslettersFragment : Fragment
                 subscribePosition = -1;
                 unsubscribePosition = -1;
 
-                adapter.NotifyChanged(viewModel.Newsletters.Count());
+                adapter.NotifyChanged(viewModel.Newsletters.Count() * 2 - 1);
 
                 // Show success or error alert
 
@@ -479,7 +479,7 @@ public class NewslettersFragment : Fragment
                 subscribePosition = -1;
                 unsubscribePosition = -1;
 
-                adapter.NotifyChanged(viewModel.Newsletters.Count());
+                adapter.NotifyChanged(viewModel.Newsletters.Count() * 2 - 1);
             });
         }
     }
@@ -504,7 +504,7 @@ public class NewslettersFragment : Fragment
                 subscribePosition = -1;
                 unsubscribePosition = -1;
 
-                adapter.NotifyChanged(viewModel.Newsletters.Count());
+                adapter.NotifyChanged(viewModel.Newsletters.Count() * 2 - 1);
 
                 // Show success or error alert
 
@@ -544,7 +544,7 @@ public class NewslettersFragment : Fragment
                 subscribePosition = -1;
                 unsubscribePosition = -1;
 
-                adapter.NotifyChanged(viewModel.Newsletters.Count());
+                adapter.NotifyChanged(viewModel.Newsletters.Count() * 2 - 1);
             });
         }
     }

@@ -113,10 +113,11 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
         private void RemovePinClicked(object sender, EventArgs e)
         {
             // Removal is sent as an update with a null pin. UpdatePinAsync and the sign-in
-            // handlers tell removal apart from an update by the empty NewPin.
+            // handlers tell removal apart from an update by the empty NewPin. The field is
+            // cleared first, as its change handler copies the (empty) text into NewPin.
+            pinTextInputEditText.Text = null;
             viewModel.PinUpdate = viewModel.PinUpdate with { NewPin = null };
 
-            pinTextInputEditText.Text = null;
             updatePinButton.Enabled = false;
 
             UpdatePin();

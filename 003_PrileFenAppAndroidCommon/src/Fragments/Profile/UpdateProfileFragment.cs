@@ -305,7 +305,9 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 ItemPrefetchEnabled = false
             };
             correspondenceLanguageRecyclerView.SetLayoutManager(layoutManager);
-            correspondenceLanguageAdapter = new RecyclerViewAdapter(viewModel.UserProfile.AvailableCorrespondenceLanguages.Count())
+            // Rows are tinted with the tenant's colour, so they appear once the tenant is loaded;
+            // LoadTenantAsync then tells the adapter the count.
+            correspondenceLanguageAdapter = new RecyclerViewAdapter(viewModel.IsInitialized ? viewModel.UserProfile.AvailableCorrespondenceLanguages.Count() : 0)
             {
                 ViewResourceProvider = (position) => Resource.Layout.view_radio,
                 InitializationProvider = (viewHolder, viewResource) => InitializeCorrespondenceLanguage(viewHolder),
@@ -483,12 +485,14 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
             if (requestKey == viewModel.InstanceId + "-CountrySelected")
             {
                 string? countryId = bundle.GetValue<string>("CountryId");
-                // The choice is stored even when not resumed, so it survives until the view is
+                // The choice is stored even without a view, so it survives until the view is
                 // rebuilt. OnCreateView reads it back into the country text. An id missing from
                 // AvailableCountries leaves Country null.
                 viewModel.UserProfileUpdate.Country = viewModel.UserProfile.AvailableCountries.FirstOrDefault(c => c.Id == countryId);
 
-                if (!IsResumed)
+                // The result arrives when this screen starts again, after its view was rebuilt
+                // and before it resumes, so the text is set whenever the view exists.
+                if (countryTextView == null)
                 {
                     return;
                 }
