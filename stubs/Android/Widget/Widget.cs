@@ -40,6 +40,8 @@ namespace Android.Widget
                 this.Hint = attributes.GetString("hint");
                 var maxLines = attributes.Get("maxLines");
                 this.MaxLines = maxLines == null ? int.MaxValue : int.Parse(maxLines, System.Globalization.CultureInfo.InvariantCulture);
+                var imeOptions = attributes.Get("imeOptions");
+                this.ImeOptions = imeOptions == null ? ImeAction.ImeNull : Enum.Parse<ImeAction>(imeOptions.Substring("action".Length), true);
             }
         }
 
@@ -277,6 +279,98 @@ namespace Android.Widget
 
         public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+        }
+
+        public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
+
+        public event EventHandler<AdapterView.ItemSelectedEventArgs> ItemSelected;
+
+        /// <summary>The entries of the drop-down list.</summary>
+        public IListAdapter Adapter { get; set; }
+
+        /// <summary>The drop-down entry selected (the host sets it when the user picks entry n).</summary>
+        public int ListSelection { get; set; } = -1;
+
+        /// <summary>
+        /// Takes the selected drop-down entry: the text becomes the entry's string, then the item click
+        /// listeners run, as a tap on the entry does.
+        /// </summary>
+        public void PerformCompletion()
+        {
+            if (this.Adapter == null || this.ListSelection < 0 || this.ListSelection >= this.Adapter.Count)
+            {
+                return;
+            }
+            var position = this.ListSelection;
+            this.Text = this.Adapter.GetItem(position)?.ToString();
+            this.ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, null, position, position));
+        }
+    }
+
+    public interface IListAdapter : Android.Runtime.IJavaObject
+    {
+        int Count { get; }
+
+        Java.Lang.Object GetItem(int position);
+    }
+
+    /// <summary>The entries of a list or drop-down, each shown as its string.</summary>
+    public class ArrayAdapter : Java.Lang.Object, IListAdapter
+    {
+        private readonly Java.Lang.Object[] objects;
+
+        public ArrayAdapter(Context context, int resource, Java.Lang.Object[] objects)
+        {
+            this.objects = objects;
+        }
+
+        public int Count => this.objects.Length;
+
+        public Java.Lang.Object GetItem(int position) => this.objects[position];
+    }
+
+    public abstract class AdapterView : ViewGroup
+    {
+        protected AdapterView(Context context) : base(context)
+        {
+        }
+
+        public class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                this.Parent = parent;
+                this.View = view;
+                this.Position = position;
+                this.Id = id;
+            }
+
+            public AdapterView Parent { get; }
+
+            public View View { get; }
+
+            public int Position { get; }
+
+            public long Id { get; }
+        }
+
+        public class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                this.Parent = parent;
+                this.View = view;
+                this.Position = position;
+                this.Id = id;
+            }
+
+            public AdapterView Parent { get; }
+
+            public View View { get; }
+
+            public int Position { get; }
+
+            public long Id { get; }
         }
     }
 
@@ -542,6 +636,39 @@ namespace Android.Widget
             public float Weight { get; set; }
 
             public GravityFlags Gravity { get; set; }
+        }
+    }
+
+    /// <summary>Radio buttons of one choice: checking one unchecks the others.</summary>
+    public class RadioGroup : LinearLayout
+    {
+        public RadioGroup(Context context) : base(context)
+        {
+            this.Orientation = Orientation.Vertical;
+        }
+
+        public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            this.Orientation = attrs is LayoutAttributes attributes && attributes.Get("orientation") == "horizontal" ? Orientation.Horizontal : Orientation.Vertical;
+        }
+
+        public override void AddView(View child, int index, ViewGroup.LayoutParams @params)
+        {
+            base.AddView(child, index, @params);
+            if (child is RadioButton radioButton)
+            {
+                radioButton.CheckedChange += (sender, e) =>
+                {
+                    if (!e.IsChecked)
+                    {
+                        return;
+                    }
+                    foreach (var other in this.Children.OfType<RadioButton>().Where(r => r != sender))
+                    {
+                        other.Checked = false;
+                    }
+                };
+            }
         }
     }
 
