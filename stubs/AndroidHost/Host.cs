@@ -191,9 +191,24 @@ namespace AndroidHost
             }
         }
 
-        public void Item(string listId, int position, bool longPress = false)
+        public void Item(string listId, int position, bool longPress = false) => this.Item(this.Require(listId), listId, position, longPress);
+
+        /// <summary>Item n of a list; "n/m" is item m of the list with the same id inside item n (a row of a list of rows).</summary>
+        public void Item(string listId, string path, bool longPress = false)
         {
-            switch (this.Require(listId))
+            var list = this.Require(listId);
+            var positions = path.Split('/').Select(int.Parse).ToArray();
+            foreach (var position in positions.Take(positions.Length - 1))
+            {
+                var holder = (list as AndroidX.RecyclerView.Widget.RecyclerView)?.FindViewHolderForAdapterPosition(position) ?? throw new ArgumentException(listId + " has no item " + position);
+                list = FindVisible(holder.ItemView, listId) ?? throw new ArgumentException("Item " + position + " of " + listId + " holds no " + listId);
+            }
+            this.Item(list, listId, positions[positions.Length - 1], longPress);
+        }
+
+        private void Item(View view, string listId, int position, bool longPress)
+        {
+            switch (view)
             {
                 case AndroidX.RecyclerView.Widget.RecyclerView list:
                     var holder = list.FindViewHolderForAdapterPosition(position) ?? throw new ArgumentException(listId + " has no item " + position);
@@ -211,6 +226,10 @@ namespace AndroidHost
                     break;
                 case Google.Android.Material.Tabs.TabLayout tabs:
                     (tabs.GetTabAt(position) ?? throw new ArgumentException(listId + " has no tab " + position)).Select();
+                    break;
+                case AutoCompleteTextView dropdown:
+                    dropdown.SetListSelection(position);
+                    dropdown.PerformCompletion();
                     break;
                 default:
                     throw new ArgumentException(listId + " is not a list");
@@ -314,10 +333,10 @@ namespace AndroidHost
                     this.Submit(Argument(1));
                     break;
                 case "item":
-                    this.Item(Argument(1), int.Parse(Argument(2)));
+                    this.Item(Argument(1), Argument(2));
                     break;
                 case "itemlong":
-                    this.Item(Argument(1), int.Parse(Argument(2)), true);
+                    this.Item(Argument(1), Argument(2), true);
                     break;
                 case "menu":
                     this.Menu(Argument(1));

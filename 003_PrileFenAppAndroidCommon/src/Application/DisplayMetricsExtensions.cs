@@ -1,3 +1,4 @@
+using Android.Content;
 using Android.Text;
 using Android.Util;
 
@@ -20,6 +21,14 @@ namespace PrileFen.App.Android.Common.Application
         public static double DpToPx(this DisplayMetrics displayMetrics, double dp)
         {
             return dp * displayMetrics.Density;
+        }
+
+        /// <summary>
+        ///Converts a dp value into a px value with the context's display metrics
+        /// </summary>
+        public static double DpToPx(this Context context, double dp)
+        {
+            return context.Resources.DisplayMetrics.DpToPx(dp);
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace PrileFen.App.Android.Common.Views
 			progressIndicator.SetIndicatorColor(new int[] { Resources.GetColor(Resource.Color.loading_view_indicator) });
 		}
 
-		public void SetIsLoading(bool value, bool animated)
+		public void SetIsLoading(bool value, bool animated = true)
 		{
 			// Repeated calls with the same state are ignored, so animations are not restarted.
 			if (isLoading == value)

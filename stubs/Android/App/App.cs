@@ -16,6 +16,15 @@ namespace Android.App
         FirstUser = 1
     }
 
+    /// <summary>The styles a dialog fragment's window can take (DialogFragment.SetStyle).</summary>
+    public enum DialogFragmentStyle
+    {
+        Normal = 0,
+        NoTitle = 1,
+        NoFrame = 2,
+        NoInput = 3
+    }
+
     public class Application : ContextWrapper
     {
         public Application()

@@ -41,6 +41,12 @@ namespace Android.Runtime
         public bool DoNotGenerateAcw { get; set; }
     }
 
+    /// <summary>Marks a parameter whose Java int the binding turned into an enum.</summary>
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute
+    {
+    }
+
     public static class JNIEnv
     {
         public static IntPtr NewString(string value) => IntPtr.Zero;

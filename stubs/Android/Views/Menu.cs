@@ -81,6 +81,8 @@ namespace Android.Views
 
         public Drawable Icon { get; private set; }
 
+        public Android.Content.Res.ColorStateList IconTintList { get; set; }
+
         public View ActionView { get; private set; }
 
         /// <summary>The class named by app:actionViewClass / app:actionProviderClass, created when the menu is shown.</summary>

@@ -18,6 +18,7 @@ namespace Android.Views
 
     public interface IViewParent : Android.Runtime.IJavaObject
     {
+        IViewParent Parent { get; }
     }
 
     public class View : Java.Lang.Object
@@ -29,6 +30,9 @@ namespace Android.Views
         private IOnLongClickListener longClickListener;
 
         private ViewPropertyAnimator animator;
+
+        /// <summary>The UI queue of the device the view lives on.</summary>
+        private readonly UiLoop loop = Device.Current.Loop;
 
         public View(Context context)
         {
@@ -372,9 +376,11 @@ namespace Android.Views
 
         public bool PerformHapticFeedback(FeedbackConstants feedback) => true;
 
+        /// <summary>Posts to the UI queue of the device the view was made on; a disposed view has no peer to post with.</summary>
         public bool Post(Action action)
         {
-            Device.Current.Loop.Enqueue(action);
+            ObjectDisposedException.ThrowIf(this.IsDisposed, this);
+            this.loop.Enqueue(action);
             return true;
         }
 
@@ -382,7 +388,8 @@ namespace Android.Views
 
         public bool PostDelayed(Action action, long delayMilliseconds)
         {
-            Device.Current.Loop.EnqueueDelayed(action, delayMilliseconds);
+            ObjectDisposedException.ThrowIf(this.IsDisposed, this);
+            this.loop.EnqueueDelayed(action, delayMilliseconds);
             return true;
         }
 

@@ -126,7 +126,7 @@ namespace Android.Widget
 
         public ImeAction ImeOptions { get; set; }
 
-        public float TextSize { get; private set; } = 14f;
+        public float TextSize { get; set; } = 14f;
 
         public IMovementMethod MovementMethod { get; set; }
 
@@ -271,12 +271,104 @@ namespace Android.Widget
 
     public class AutoCompleteTextView : EditText
     {
+        private int listSelection = -1;
+
         public AutoCompleteTextView(Context context) : base(context)
         {
         }
 
         public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+        }
+
+        /// <summary>The entries of the drop-down list.</summary>
+        public IListAdapter Adapter { get; set; }
+
+        public int ListSelection => this.listSelection;
+
+        public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
+
+        public event EventHandler<AdapterView.ItemSelectedEventArgs> ItemSelected;
+
+        public void SetListSelection(int position) => this.listSelection = position;
+
+        /// <summary>Completes with the selected drop-down entry: its text goes into the field, then the item click is raised.</summary>
+        public void PerformCompletion()
+        {
+            if (this.Adapter == null || this.listSelection < 0 || this.listSelection >= this.Adapter.Count)
+            {
+                return;
+            }
+            var position = this.listSelection;
+            this.Text = this.Adapter.GetItem(position)?.ToString();
+            this.ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, this, position, position));
+        }
+    }
+
+    public interface IListAdapter : Android.Runtime.IJavaObject
+    {
+        int Count { get; }
+
+        Java.Lang.Object GetItem(int position);
+    }
+
+    /// <summary>Keeps its entries; the list that shows them reads Count and GetItem.</summary>
+    public class ArrayAdapter : Java.Lang.Object, IListAdapter
+    {
+        private readonly Java.Lang.Object[] objects;
+
+        public ArrayAdapter(Context context, int resource, Java.Lang.Object[] objects)
+        {
+            this.objects = objects;
+        }
+
+        public int Count => this.objects.Length;
+
+        public Java.Lang.Object GetItem(int position) => this.objects[position];
+    }
+
+    public abstract class AdapterView : ViewGroup
+    {
+        protected AdapterView(Context context) : base(context)
+        {
+        }
+
+        public class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                this.Parent = parent;
+                this.View = view;
+                this.Position = position;
+                this.Id = id;
+            }
+
+            public AdapterView Parent { get; }
+
+            public View View { get; }
+
+            public int Position { get; }
+
+            public long Id { get; }
+        }
+
+        public class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                this.Parent = parent;
+                this.View = view;
+                this.Position = position;
+                this.Id = id;
+            }
+
+            public AdapterView Parent { get; }
+
+            public View View { get; }
+
+            public int Position { get; }
+
+            public long Id { get; }
         }
     }
 

@@ -74,7 +74,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                     // Loading and paused downloads get the same bottom sheet as a row tap: pause
                     // or resume, plus cancel. Finished, failed and expired downloads get removal
                     // instead.
-                    if (download.State == DownloadState.Loading || download.State == DownloadState.Paused)
+                    if (download.State == DownloadState.Downloading || download.State == DownloadState.Paused)
                     {
                         var dialog = new BottomSheetDialog(Context);
                         // The sheet opens fully expanded, so every action is visible without
@@ -83,7 +83,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                         View view = LayoutInflater.Inflate(Resource.Layout.view_download_bottom_sheet, null);
 
-                        if (download.State == DownloadState.Loading)
+                        if (download.State == DownloadState.Downloading)
                         {
                             View pauseDownloadButton = view.FindViewById<LinearLayout>(Resource.Id.linear_layout_pause_download);
                             pauseDownloadButton.Visibility = ViewStates.Visible;
@@ -152,7 +152,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                                 {
                                 })
                                 .Show()
-                                .GetButton((int)DialogButtonType.Positive).SetTextColor(GetColor(Resource.Color.text_negative));
+                                .GetButton((int)DialogButtonType.Positive).SetTextColor(this.GetColor(Resource.Color.text_negative));
                         }
                     }
 
@@ -307,7 +307,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 // hidden.
                 summaryTextView.Visibility = string.IsNullOrWhiteSpace(download.Summary) ? ViewStates.Gone : ViewStates.Visible;
 
-                if (download.State == DownloadState.Loading)
+                if (download.State == DownloadState.Downloading)
                 {
                     // Progress is a fraction from 0 to 1 shown as a whole percent, with a missing
                     // value shown as 0%. For example, 0.456 is shown as 46%.
@@ -330,7 +330,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                     if (download.State == DownloadState.Failed)
                     {
                         subtitleTextView.Text = localizationService.Get("Views:Downloads:DownloadFailedLabel");
-                        subtitleTextView.SetTextColor(GetColor(Resource.Color.text_negative));
+                        subtitleTextView.SetTextColor(this.GetColor(Resource.Color.text_negative));
                     }
                     else
                     {
@@ -351,11 +351,11 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                             subtitleTextView.Text = localizationService.Get("Views:Downloads:DownloadExpiredLabel");
                         }
 
-                        subtitleTextView.SetTextColor(GetColor(Resource.Color.text_tertiary));
+                        subtitleTextView.SetTextColor(this.GetColor(Resource.Color.text_tertiary));
                     }
 
                     actionButton.SetIconResource(Resource.Drawable.icon_remove);
-                    actionButton.IconTint = global::Android.Content.Res.ColorStateList.ValueOf(GetColor(Resource.Color.text_negative));
+                    actionButton.IconTint = global::Android.Content.Res.ColorStateList.ValueOf(this.GetColor(Resource.Color.text_negative));
                 }
 
                 // Removing the handler before adding it keeps exactly one subscription when a
@@ -388,14 +388,14 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
             if (download is null) return;
 
-            if (download.State == DownloadState.Loading || download.State == DownloadState.Paused)
+            if (download.State == DownloadState.Downloading || download.State == DownloadState.Paused)
             {
                 var dialog = new BottomSheetDialog(Context);
                 dialog.Behavior.State = BottomSheetBehavior.StateExpanded;
 
                 View view = LayoutInflater.Inflate(Resource.Layout.view_download_bottom_sheet, null);
 
-                if (download.State == DownloadState.Loading)
+                if (download.State == DownloadState.Downloading)
                 {
                     View pauseDownloadButton = view.FindViewById<LinearLayout>(Resource.Id.linear_layout_pause_download);
                     pauseDownloadButton.Visibility = ViewStates.Visible;

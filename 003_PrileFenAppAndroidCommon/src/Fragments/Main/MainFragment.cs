@@ -94,18 +94,18 @@ public class MainFragment : Fragment, AndroidX.Fragment.App.IFragmentResultListe
         {
             mainMenu.Add(MainMenuItem.Home);
         }
-        if (viewModel.Tenant.Features.Contains(Feature.Watchlist) || viewModel.Tenant.Features.Contains(Feature.VideoPurchases) || viewModel.Tenant.Features.Contains(Feature.VideoRentals))
+        if (viewModel.Tenant.Features.Contains(Feature.Watchlist) || viewModel.Tenant.Features.Contains(Feature.Purchases) || viewModel.Tenant.Features.Contains(Feature.Rentals))
         {
             mainMenu.Add(MainMenuItem.Library);
             if (viewModel.Tenant.Features.Contains(Feature.Watchlist))
             {
                 libraryMenu.Add(LibraryMenuItem.Watchlist);
             }
-            if (viewModel.Tenant.Features.Contains(Feature.VideoPurchases))
+            if (viewModel.Tenant.Features.Contains(Feature.Purchases))
             {
                 libraryMenu.Add(LibraryMenuItem.VideoPurchases);
             }
-            if (viewModel.Tenant.Features.Contains(Feature.VideoRentals))
+            if (viewModel.Tenant.Features.Contains(Feature.Rentals))
             {
                 libraryMenu.Add(LibraryMenuItem.VideoRentals);
             }
@@ -485,7 +485,7 @@ public class MainFragment : Fragment, AndroidX.Fragment.App.IFragmentResultListe
                             }
                         default:
                             // Reached only for a LibraryMenuItem value that has no branch here.
-                            throw new ServiceException(ServiceExceptionKind.Failed);
+                            throw new ServiceException(ServiceExceptionKind.UnknownError);
                     }
                     transaction.SetPrimaryNavigationFragment(fragment);
                     transaction.SetReorderingAllowed(true);

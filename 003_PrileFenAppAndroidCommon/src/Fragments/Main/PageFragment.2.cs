@@ -16,11 +16,8 @@ using AndroidX.CoordinatorLayout.Widget;
 using AndroidX.Core.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
-using AndroidX.ViewPager2.Widget;
 using PrileFen.App.Android.Common.Application;
-using PrileFen.App.Android.Common.Fragments.Main.FilterBottomSheetFragment;
 using PrileFen.App.Android.Common.Recycling;
-using PrileFen.App.Android.Common.Services.GoogleCast;
 using PrileFen.App.Android.Common.Services.Vod;
 using PrileFen.App.Android.Common.Views;
 using PrileFen.App.Common.Services;
@@ -107,184 +104,19 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 // The prefetch handler is replaced on every bind, so the layout manager only ever
                 // loads items of the part bound now and not those of a part this view showed
                 // earlier.
-                layoutManager.PrefetchHandler = indexes =>
-                {
-                    indexes.ToList().ForEach(index => contentPagePart.ContentItems.Load(index));
-                };
-
-                if (contentPagePart.DisplayMode == ContentPagePartDisplayMode.HorizontalScaled || contentPagePart.DisplayMode == ContentPagePartDisplayMode.VerticalScaled)
-                {
-                    // Scroll listeners are kept per outer position. An existing one is removed and
-                    // disposed before a new one is added, so rebinding the same position never
-                    // stacks listeners.
-                    if (innerScrollListeners.ContainsKey(position))
-                    {
-                        recyclerView.RemoveOnScrollListener(innerScrollListeners[position]);
-                        innerScrollListeners[position].Dispose();
-                        innerScrollListeners.Remove(position);
-                    }
-
-                    var scrollListener = new RecyclerScrollListener(() =>
-                    {
-                        // Debounces scrolling. Every scroll event drops any pending message 1 and
-                        // posts it again with a 100 ms delay, so the message is handled only 100
-                        // ms after the last scroll event. Scrolling for two seconds therefore
-                        // delivers it once.
-                        layoutManager.Handler.RemoveMessages(1);
-                        layoutManager.Handler.SendMessageDelayed(layoutManager.Handler.ObtainMessage(1), 100);
-                    });
-
-                    recyclerView.AddOnScrollListener(scrollListener);
-
-                    innerScrollListeners[position] = scrollListener;
-                }
+                layoutManager.PrefetchHandler = indexes => PrefetchContentItems(contentPagePart, indexes);
 
                 // A new inner adapter is built on every bind, with the item count fixed at that
                 // moment. The handlers close over this contentPagePart, so a reused view never
                 // acts on a previous part's items.
                 var innerAdapter = new RecyclerViewAdapter(contentPagePart.ContentItems.Count)
                 {
-                    ViewResourceProvider = subPosition => Resource.Layout.view_thumbnail,
-                    InitializationProvider = (subViewHolder, subPosition) =>
-                    {
-                        var textViewTitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_title);
-                        var textViewSubtitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_subtitle);
-                        var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-                        var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                        // Tints are set when the holder is created. Every part on the page shares
-                        // the same tenant, so they do not need to be reapplied on rebind.
-                        textViewBadge.BackgroundTintList = viewModel.Tenant.HighlightColor.ToColorStateList();
-
-                        textViewTitle.TextSize = GetTitleFontSize(contentPagePart.DisplayMode);
-                        textViewSubtitle.TextSize = GetSubtitleFontSize(contentPagePart.DisplayMode);
-
-                        // Titles and subtitles under the thumbnail appear only in the vertical
-                        // modes. In horizontal modes the text views stay Gone but still get text
-                        // when bound.
-                        textViewTitle.Visibility = contentPagePart.DisplayMode == ContentPagePartDisplayMode.VerticalStandard || contentPagePart.DisplayMode == ContentPagePartDisplayMode.VerticalScaled ? ViewStates.Visible : ViewStates.Gone;
-                        textViewSubtitle.Visibility = contentPagePart.DisplayMode == ContentPagePartDisplayMode.VerticalStandard || contentPagePart.DisplayMode == ContentPagePartDisplayMode.VerticalScaled ? ViewStates.Visible : ViewStates.Gone;
-
-                        frameLayoutBorder.BackgroundTintList = viewModel.Tenant.HighlightColor.ToColorStateList();
-
-                        // The watched border starts hidden. Binding shows it only when the watch
-                        // state says so.
-                        frameLayoutBorder.Visibility = ViewStates.Gone;
-                    },
-                    BindingProvider = (subViewHolder, subPosition) =>
-                    {
-                        var textViewTitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_title);
-                        var textViewSubtitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_subtitle);
-
-                        // An item that is not loaded yet keeps the blank state left by unbinding.
-                        // It is drawn again when its range loads.
-                        if (!contentPagePart.ContentItems[subPosition].IsLoaded)
-                            return;
-
-                        var contentItem = contentPagePart.ContentItems[subPosition];
-
-                        if (contentPagePart.DisplayMode == ContentPagePartDisplayMode.HorizontalStandard || contentPagePart.DisplayMode == ContentPagePartDisplayMode.HorizontalScaled)
-                        {
-                            // Every known item type uses its own Title here. An item type outside
-                            // this list throws ArgumentException instead of showing an empty cell.
-                            textViewTitle.Text = contentItem.GetType() switch
-                            {
-                                ContentItemType.Video => contentItem.Title,
-                                ContentItemType.Channel => contentItem.Title,
-                                ContentItemType.Movie => contentItem.Title,
-                                ContentItemType.Series => contentItem.Title,
-                                ContentItemType.Person => contentItem.Title,
-                                ContentItemType.VideoList => contentItem.Title,
-                                _ => throw new ArgumentException(),
-                            };
-
-                            textViewSubtitle.Text = contentItem.GetType() switch
-                            {
-                                ContentItemType.Video => localizationService.Get($"Data:VideoType:{((VideoContentItem)contentItem).VideoType}"),
-                                ContentItemType.Channel => contentItem.Subtitle,
-                                ContentItemType.Movie => $"{contentItem.Subtitle}{((MovieContentItem)contentItem).ReleaseYear.Let(it => it != null ? $" · {it}" : default)}",
-                                ContentItemType.Series => $"{contentItem.Subtitle}{((SeriesContentItem)contentItem).FirstAirYear.Let(it => it != null ? $" · {it}" : default)}",
-                                ContentItemType.Person => localizationService.Get($"Data:PersonType:{((PersonContentItem)contentItem).PersonType}"),
-                                ContentItemType.VideoList => contentItem.Subtitle,
-                                _ => throw new ArgumentException(),
-                            };
-                        }
-                        else
-                        {
-                            textViewTitle.Text = contentItem.Title;
-
-                            textViewSubtitle.Text = contentItem.GetType() switch
-                            {
-                                ContentItemType.Video => localizationService.Get($"Data:VideoType:{((VideoContentItem)contentItem).VideoType}"),
-                                ContentItemType.Channel => $"{contentItem.Subtitle}",
-                                ContentItemType.Movie => $"{contentItem.Subtitle}{((MovieContentItem)contentItem).ReleaseYear.Let(it => it != null ? $" · {it}" : default)}",
-                                ContentItemType.Series => $"{contentItem.Subtitle}{((SeriesContentItem)contentItem).FirstAirYear.Let(it => it != null ? $" · {it}" : default)}",
-                                ContentItemType.Person => localizationService.Get($"Data:PersonType:{((PersonContentItem)contentItem).PersonType}"),
-                                ContentItemType.VideoList => contentItem.Subtitle,
-                                _ => throw new ArgumentException(),
-                            };
-                        }
-
-                        if (contentItem is VideoContentItem videoContentItem)
-                        {
-                            // Watch markers apply only in the standard modes. Scaled tiles never
-                            // show the badge or the border.
-                            if (contentPagePart.DisplayMode == ContentPagePartDisplayMode.HorizontalStandard || contentPagePart.DisplayMode == ContentPagePartDisplayMode.VerticalStandard)
-                            {
-                                var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-                                var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                                // Only videos with a known watch state change the markers. A true
-                                // state means watched, which hides the badge and shows the border.
-                                // False shows the badge and hides the border. Unknown ids keep the
-                                // hidden state set at creation or unbinding.
-                                if (watchStateById.ContainsKey(videoContentItem.Id))
-                                {
-                                    textViewBadge.Visibility = watchStateById[videoContentItem.Id] ? ViewStates.Gone : ViewStates.Visible;
-
-                                    frameLayoutBorder.Visibility = watchStateById[videoContentItem.Id] ? ViewStates.Visible : ViewStates.Gone;
-                                }
-                            }
-                        }
-                    },
-                    UnbindingProvider = subViewHolder =>
-                    {
-                        var textViewTitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_title);
-                        var textViewSubtitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_subtitle);
-                        var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-                        var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                        // Clearing text and markers on unbind lets an unloaded item bound into
-                        // this holder show nothing stale.
-                        textViewTitle.Text = null;
-                        textViewSubtitle.Text = null;
-                        textViewBadge.Visibility = ViewStates.Gone;
-                        frameLayoutBorder.Visibility = ViewStates.Gone;
-                    },
-                    ClickedHandler = subViewHolder =>
-                    {
-                        var subPosition = subViewHolder.BindingAdapterPosition;
-
-                        // A tap on an item still loading is ignored. A loaded item with no Target
-                        // does nothing.
-                        if (contentPagePart.ContentItems[subPosition].IsLoaded)
-                            contentPagePart.ContentItems[subPosition].Target?.Execute();
-                        else
-                            return;
-                    },
-                    LongClickedHandler = subViewHolder =>
-                    {
-                        var subPosition = subViewHolder.BindingAdapterPosition;
-
-                        // Returning false for an unloaded item leaves the long press unconsumed.
-                        // True is returned even when no LongPressTarget is set.
-                        if (!contentPagePart.ContentItems[subPosition].IsLoaded)
-                            return false;
-
-                        contentPagePart.ContentItems[subPosition].LongPressTarget?.Execute();
-
-                        return true;
-                    },
+                    ViewResourceProvider = subPosition => GetContentItemViewResource(contentPagePart, subPosition),
+                    InitializationProvider = (subViewHolder, subViewResource) => InitializeContentItem(subViewHolder, subViewResource),
+                    BindingProvider = (subViewHolder, subPosition) => BindContentItem(contentPagePart, subViewHolder, subPosition),
+                    UnbindingProvider = UnbindContentItem,
+                    ClickedHandler = subViewHolder => ContentItemClicked(contentPagePart, subViewHolder),
+                    LongClickedHandler = subViewHolder => ContentItemLongClicked(contentPagePart, subViewHolder),
                 };
 
                 recyclerView.SetAdapter(innerAdapter);
@@ -309,15 +141,13 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                         recyclerView.AddItemDecoration(contentPagePartSpaceItemDecoration);
                     }
 
-                    // Standard and scaled modes share the same spacing. Vertical modes alternate 5
-                    // dp after even and 10 dp after odd positions, so the positions run 0: 5, 1:
-                    // 10, 2: 5. Unknown modes throw.
-                    contentPagePartSpaceItemDecoration.HorizontalSpaceProvider = subPosition => contentPagePart.DisplayMode switch
+                    // Horizontal rows get a fixed spacing. Vertical rows alternate 5 dp after even
+                    // and 10 dp after odd positions, so the positions run 0: 5, 1: 10, 2: 5.
+                    // Unknown directions throw.
+                    contentPagePartSpaceItemDecoration.HorizontalSpaceProvider = subPosition => contentPagePart.Direction switch
                     {
-                        ContentPagePartDisplayMode.HorizontalStandard => (int)Context.DpToPx(10),
-                        ContentPagePartDisplayMode.VerticalStandard => subPosition % 2 == 0 ? (int)Context.DpToPx(5) : (int)Context.DpToPx(10),
-                        ContentPagePartDisplayMode.HorizontalScaled => (int)Context.DpToPx(10),
-                        ContentPagePartDisplayMode.VerticalScaled => subPosition % 2 == 0 ? (int)Context.DpToPx(5) : (int)Context.DpToPx(10),
+                        ContentPagePartDirection.Horizontal => (int)Context.DpToPx(10),
+                        ContentPagePartDirection.Vertical => subPosition % 2 == 0 ? (int)Context.DpToPx(5) : (int)Context.DpToPx(10),
                         _ => throw new ArgumentException(),
                     };
                 }
@@ -347,95 +177,18 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                 var layoutManager = recyclerView.GetLayoutManager() as RecyclerLinearLayoutManager;
 
-                layoutManager.PrefetchHandler = indexes =>
-                {
-                    // The watchlist uses the same prefetch, reuse and restore steps as content
-                    // rows, but with a fixed 10 dp spacing and no display modes.
-                    indexes.ToList().ForEach(index => watchlistPagePart.ContentItems.Load(index));
-                };
+                // The watchlist uses the same prefetch, reuse and restore steps as content rows, but
+                // with a fixed 10 dp spacing and no display modes.
+                layoutManager.PrefetchHandler = indexes => PrefetchWatchlistContentItems(watchlistPagePart, indexes);
 
                 var innerAdapter = new RecyclerViewAdapter(watchlistPagePart.ContentItems.Count)
                 {
                     ViewResourceProvider = subPosition => Resource.Layout.view_thumbnail,
-                    InitializationProvider = (subViewHolder, subPosition) =>
-                    {
-                        var textViewSubtitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_subtitle);
-
-                        // Watchlist and continue-watching tiles never show a subtitle, so it is
-                        // hidden once when the holder is created.
-                        textViewSubtitle.Visibility = ViewStates.Gone;
-
-                        var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-
-                        textViewBadge.BackgroundTintList = viewModel.Tenant.HighlightColor.ToColorStateList();
-
-                        var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                        frameLayoutBorder.BackgroundTintList = viewModel.Tenant.HighlightColor.ToColorStateList();
-                    },
-                    BindingProvider = (subViewHolder, subPosition) =>
-                    {
-                        var textViewTitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_title);
-
-                        if (!watchlistPagePart.ContentItems[subPosition].IsLoaded)
-                            return;
-
-                        var contentItem = watchlistPagePart.ContentItems[subPosition];
-
-                        textViewTitle.Text = contentItem.GetType() switch
-                        {
-                            ContentItemType.Video => contentItem.Title,
-                            ContentItemType.Channel => contentItem.Title,
-                            ContentItemType.Movie => contentItem.Title,
-                            ContentItemType.Series => contentItem.Title,
-                            ContentItemType.Person => contentItem.Title,
-                            ContentItemType.VideoList => contentItem.Title,
-                            _ => throw new ArgumentException(),
-                        };
-
-                        if (contentItem is VideoContentItem videoContentItem)
-                        {
-                            var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-                            var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                            if (watchStateById.ContainsKey(videoContentItem.Id))
-                            {
-                                textViewBadge.Visibility = watchStateById[videoContentItem.Id] ? ViewStates.Gone : ViewStates.Visible;
-
-                                frameLayoutBorder.Visibility = watchStateById[videoContentItem.Id] ? ViewStates.Visible : ViewStates.Gone;
-                            }
-                        }
-                    },
-                    UnbindingProvider = subViewHolder =>
-                    {
-                        var textViewTitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_title);
-                        var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-                        var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                        textViewTitle.Text = null;
-                        textViewBadge.Visibility = ViewStates.Gone;
-                        frameLayoutBorder.Visibility = ViewStates.Gone;
-                    },
-                    ClickedHandler = subViewHolder =>
-                    {
-                        var subPosition = subViewHolder.BindingAdapterPosition;
-
-                        if (watchlistPagePart.ContentItems[subPosition].IsLoaded)
-                            watchlistPagePart.ContentItems[subPosition].Target?.Execute();
-                        else
-                            return;
-                    },
-                    LongClickedHandler = subViewHolder =>
-                    {
-                        var subPosition = subViewHolder.BindingAdapterPosition;
-
-                        if (!watchlistPagePart.ContentItems[subPosition].IsLoaded)
-                            return false;
-
-                        watchlistPagePart.ContentItems[subPosition].LongPressTarget?.Execute();
-
-                        return true;
-                    },
+                    InitializationProvider = (subViewHolder, subViewResource) => InitializeWatchlistContentItem(subViewHolder),
+                    BindingProvider = (subViewHolder, subPosition) => BindWatchlistContentItem(watchlistPagePart, subViewHolder, subPosition),
+                    UnbindingProvider = UnbindWatchlistContentItem,
+                    ClickedHandler = subViewHolder => WatchlistContentItemClicked(watchlistPagePart, subViewHolder),
+                    LongClickedHandler = subViewHolder => WatchlistContentItemLongClicked(watchlistPagePart, subViewHolder),
                 };
 
                 recyclerView.SetAdapter(innerAdapter);
@@ -476,91 +229,16 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                 var layoutManager = recyclerView.GetLayoutManager() as RecyclerLinearLayoutManager;
 
-                layoutManager.PrefetchHandler = indexes =>
-                {
-                    indexes.ToList().ForEach(index => continueWatchingPagePart.ContentItems.Load(index));
-                };
+                layoutManager.PrefetchHandler = indexes => PrefetchContinueWatchingContentItems(continueWatchingPagePart, indexes);
 
                 var innerAdapter = new RecyclerViewAdapter(continueWatchingPagePart.ContentItems.Count)
                 {
                     ViewResourceProvider = subPosition => Resource.Layout.view_thumbnail,
-                    InitializationProvider = (subViewHolder, subPosition) =>
-                    {
-                        var textViewSubtitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_subtitle);
-
-                        textViewSubtitle.Visibility = ViewStates.Gone;
-
-                        var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-
-                        textViewBadge.BackgroundTintList = viewModel.Tenant.HighlightColor.ToColorStateList();
-
-                        var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                        frameLayoutBorder.BackgroundTintList = viewModel.Tenant.HighlightColor.ToColorStateList();
-                    },
-                    BindingProvider = (subViewHolder, subPosition) =>
-                    {
-                        var textViewTitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_title);
-
-                        if (!continueWatchingPagePart.ContentItems[subPosition].IsLoaded)
-                            return;
-
-                        var contentItem = continueWatchingPagePart.ContentItems[subPosition];
-
-                        textViewTitle.Text = contentItem.GetType() switch
-                        {
-                            ContentItemType.Video => contentItem.Title,
-                            ContentItemType.Channel => contentItem.Title,
-                            ContentItemType.Movie => contentItem.Title,
-                            ContentItemType.Series => contentItem.Title,
-                            ContentItemType.Person => contentItem.Title,
-                            ContentItemType.VideoList => contentItem.Title,
-                            _ => throw new ArgumentException(),
-                        };
-
-                        if (contentItem is VideoContentItem videoContentItem)
-                        {
-                            var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-                            var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                            if (watchStateById.ContainsKey(videoContentItem.Id))
-                            {
-                                textViewBadge.Visibility = watchStateById[videoContentItem.Id] ? ViewStates.Gone : ViewStates.Visible;
-
-                                frameLayoutBorder.Visibility = watchStateById[videoContentItem.Id] ? ViewStates.Visible : ViewStates.Gone;
-                            }
-                        }
-                    },
-                    UnbindingProvider = subViewHolder =>
-                    {
-                        var textViewTitle = subViewHolder.GetView<TextView>(Resource.Id.text_view_title);
-                        var textViewBadge = subViewHolder.GetView<TextView>(Resource.Id.text_view_badge);
-                        var frameLayoutBorder = subViewHolder.GetView<FrameLayout>(Resource.Id.frame_layout_border);
-
-                        textViewTitle.Text = null;
-                        textViewBadge.Visibility = ViewStates.Gone;
-                        frameLayoutBorder.Visibility = ViewStates.Gone;
-                    },
-                    ClickedHandler = subViewHolder =>
-                    {
-                        var subPosition = subViewHolder.BindingAdapterPosition;
-
-                        if (continueWatchingPagePart.ContentItems[subPosition].IsLoaded)
-                            continueWatchingPagePart.ContentItems[subPosition].Target?.Execute();
-                        else
-                            return;
-                    },
-                    LongClickedHandler = subViewHolder =>
-                    {
-                        var subPosition = subViewHolder.BindingAdapterPosition;
-
-                        if (!continueWatchingPagePart.ContentItems[subPosition].IsLoaded)
-                            return false;
-
-                        continueWatchingPagePart.ContentItems[subPosition].LongPressTarget?.Execute();
-
-                        return true;
-                    },
+                    InitializationProvider = (subViewHolder, subViewResource) => InitializeContinueWatchingContentItem(subViewHolder),
+                    BindingProvider = (subViewHolder, subPosition) => BindContinueWatchingContentItem(continueWatchingPagePart, subViewHolder, subPosition),
+                    UnbindingProvider = UnbindContinueWatchingContentItem,
+                    ClickedHandler = subViewHolder => ContinueWatchingContentItemClicked(continueWatchingPagePart, subViewHolder),
+                    LongClickedHandler = subViewHolder => ContinueWatchingContentItemLongClicked(continueWatchingPagePart, subViewHolder),
                 };
 
                 recyclerView.SetAdapter(innerAdapter);
@@ -853,19 +531,19 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                 switch (headingPagePart.HeadingSize)
                 {
-                    case HeadingSize.H1:
+                    case HeadingSize.Large:
                         // The TextSize setter takes scaled pixels, so headings follow the user's
-                        // font size setting. H1 and H2 are medium weight, and H3 is regular.
+                        // font size setting. Large and Medium are medium weight, and Small is regular.
                         textViewHeading.TextSize = 30;
                         textViewHeading.Typeface = Typeface.Create("sans-serif-medium", TypefaceStyle.Normal);
                         break;
 
-                    case HeadingSize.H2:
+                    case HeadingSize.Medium:
                         textViewHeading.TextSize = 20;
                         textViewHeading.Typeface = Typeface.Create("sans-serif-medium", TypefaceStyle.Normal);
                         break;
 
-                    case HeadingSize.H3:
+                    case HeadingSize.Small:
                         textViewHeading.TextSize = 14;
                         textViewHeading.Typeface = Typeface.Create("sans-serif", TypefaceStyle.Normal);
                         break;
@@ -898,44 +576,15 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                 var layoutManager = recyclerView.GetLayoutManager() as RecyclerLinearLayoutManager;
 
-                layoutManager.PrefetchHandler = indexes =>
-                {
-                    indexes.ToList().ForEach(index => genresPagePart.Genres.Load(index));
-                };
+                layoutManager.PrefetchHandler = indexes => PrefetchGenres(genresPagePart, indexes);
 
                 var innerAdapter = new RecyclerViewAdapter(genresPagePart.Genres.Count)
                 {
                     ViewResourceProvider = subPosition => Resource.Layout.view_avatar,
-                    InitializationProvider = (subViewHolder, subPosition) => { },
-                    BindingProvider = (subViewHolder, subPosition) =>
-                    {
-                        var textViewAvatar = subViewHolder.GetView<TextView>(Resource.Id.text_view_avatar);
-
-                        // Genres show only their title. Unloaded genres stay blank until their
-                        // range loads.
-                        if (!genresPagePart.Genres[subPosition].IsLoaded)
-                            return;
-
-                        var contentItem = genresPagePart.Genres[subPosition];
-
-                        textViewAvatar.Text = contentItem.Title;
-                    },
-                    UnbindingProvider = subViewHolder =>
-                    {
-                        var textViewAvatar = subViewHolder.GetView<TextView>(Resource.Id.text_view_avatar);
-
-                        textViewAvatar.Text = null;
-                    },
-                    ClickedHandler = subViewHolder =>
-                    {
-                        var subPosition = subViewHolder.BindingAdapterPosition;
-
-                        // Tapping a genre that is still loading does nothing.
-                        if (genresPagePart.Genres[subPosition].IsLoaded)
-                            genresPagePart.Genres[subPosition].Target?.Execute();
-                        else
-                            return;
-                    }
+                    InitializationProvider = (subViewHolder, subViewResource) => InitializeGenre(subViewHolder),
+                    BindingProvider = (subViewHolder, subPosition) => BindGenre(genresPagePart, subViewHolder, subPosition),
+                    UnbindingProvider = UnbindGenre,
+                    ClickedHandler = subViewHolder => GenreClicked(genresPagePart, subViewHolder)
                 };
 
                 recyclerView.SetAdapter(innerAdapter);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PrileFen.App.Android.Common.Fragments.Content;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Services.Imaging;
 using PrileFen.App.Android.Common.Services.Navigation;
@@ -15,6 +14,7 @@ using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.Button;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using PrileFen.App.Android.Common.Services;
 using Android.Content;
 using Android.Graphics;
@@ -139,13 +139,13 @@ namespace PrileFen.App.Android.Common.Fragments.Main {
                 } else {
                     PagePart pagePart = viewModel.PageParts[position];
                     if (pagePart is ContentPagePart contentPagePart) {
-                        QueueLoadingAction(() => { contentPagePart.ContentItems.LoadAsync(0, contentPagePart.ContentItems.Count); });
+                        QueueLoadingAction(() => { foreach (int index in Enumerable.Range(0, contentPagePart.ContentItems.Count)) contentPagePart.ContentItems.Load(index); });
                     } else if (pagePart is WatchlistPagePart watchlistPagePart) {
-                        QueueLoadingAction(() => { watchlistPagePart.ContentItems.LoadAsync(0, watchlistPagePart.ContentItems.Count); });
+                        QueueLoadingAction(() => { foreach (int index in Enumerable.Range(0, watchlistPagePart.ContentItems.Count)) watchlistPagePart.ContentItems.Load(index); });
                     } else if (pagePart is ContinueWatchingPagePart continueWatchingPagePart) {
-                        QueueLoadingAction(() => { continueWatchingPagePart.ContentItems.LoadAsync(0, continueWatchingPagePart.ContentItems.Count); });
+                        QueueLoadingAction(() => { foreach (int index in Enumerable.Range(0, continueWatchingPagePart.ContentItems.Count)) continueWatchingPagePart.ContentItems.Load(index); });
                     } else if (pagePart is GenresPagePart genresPagePart) {
-                        QueueLoadingAction(() => { genresPagePart.Genres.LoadAsync(0, genresPagePart.Genres.Count); });
+                        QueueLoadingAction(() => { foreach (int index in Enumerable.Range(0, genresPagePart.Genres.Count)) genresPagePart.Genres.Load(index); });
                     }
                 }
             }
@@ -260,24 +260,24 @@ namespace PrileFen.App.Android.Common.Fragments.Main {
         }
 
         /// <summary>
-        /// Picks the inner item layout for a content section's display mode. Slider and snap slider
-        /// share one layout, and every column and grid mode uses the thumbnail. An unknown mode
+        /// Picks the inner item layout for a content section's display mode. Slider and small slider
+        /// share one layout, and the thumbnail and cover modes use the thumbnail. An unknown mode
         /// throws a bad request service exception, so new display modes have to be added here.
         /// </summary>
         private int GetContentItemViewResource(ContentPagePart contentPagePart, int position) {
             switch (contentPagePart.DisplayMode) {
                 case ContentPagePartDisplayMode.Slider:
-                case ContentPagePartDisplayMode.SnapSlider:
+                case ContentPagePartDisplayMode.SmallSlider:
                     return PrileFen.App.Android.Common.Resource.Layout.view_slider;
                 case ContentPagePartDisplayMode.SmoothSlider:
                     return PrileFen.App.Android.Common.Resource.Layout.view_smooth_slider;
-                case ContentPagePartDisplayMode.Grid:
-                case ContentPagePartDisplayMode.ThreeColumns:
-                case ContentPagePartDisplayMode.FourColumns:
-                case ContentPagePartDisplayMode.TwoColumns:
+                case ContentPagePartDisplayMode.Thumbnail:
+                case ContentPagePartDisplayMode.PortraitCover:
+                case ContentPagePartDisplayMode.LandscapeCover:
+                case ContentPagePartDisplayMode.TeaserThumbnail:
                     return PrileFen.App.Android.Common.Resource.Layout.view_thumbnail;
-                case ContentPagePartDisplayMode.Grouped:
-                    // Grouped mode puts one thumbnail at the start of each group of three:
+                case ContentPagePartDisplayMode.ImageBox:
+                    // Image box mode puts one thumbnail at the start of each group of three:
                     // positions 0, 3 and 6 get a thumbnail, and 1, 2, 4 and 5 get a bottom summary
                     // box.
                     if (position % 3 == 0) {
@@ -286,7 +286,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main {
                         return PrileFen.App.Android.Common.Resource.Layout.view_bottom_summary_box;
                     }
                 default:
-                    throw new ServiceException(ServiceExceptionKind.BadRequest, "Display mode not supported.");
+                    throw new ServiceException(ServiceExceptionKind.Validation, "Display mode not supported.");
             }
         }
 

@@ -83,11 +83,11 @@ public partial class PageFragment : Fragment
             // visibility the holder had before.
             switch (displayMode)
             {
-                case ContentPagePartDisplayMode.FullscreenSlider:
+                case ContentPagePartDisplayMode.Slider:
                     ImageViewCompat.SetImageTintList(imageViewIconPlayTriangle, viewModel.Page.HighlightColor.ToColorStateList());
                     frameLayoutIcon.Visibility = ViewStates.Visible;
                     break;
-                case ContentPagePartDisplayMode.ContinueWatchingList:
+                case ContentPagePartDisplayMode.SmallSlider:
                     frameLayoutIcon.Visibility = ViewStates.Gone;
                     break;
             }
@@ -101,9 +101,9 @@ public partial class PageFragment : Fragment
             // The video box width is derived from the tile height and the fixed aspect ratio. For
             // example, a height of 540 px at 16:9 gives 960 px.
             var mediaWidth = (int)(itemHeight * videoAspectRatio);
-            // Video is used only for fullscreen sliders that have a video URI and whose video box
+            // Video is used only for sliders that have a video URI and whose video box
             // is narrower than the list. A wider box falls back to the static image.
-            if (contentPagePart.DisplayMode == ContentPagePartDisplayMode.FullscreenSlider && item.VideoUri != null && mediaWidth < recyclerView.Width)
+            if (contentPagePart.DisplayMode == ContentPagePartDisplayMode.Slider && item.VideoUri != null && mediaWidth < recyclerView.Width)
             {
                 cardView.SetBackgroundColor(this.GetColor(Resource.Color.black));
                 linearLayoutGradient.Background = Context!.GetDrawable(Resource.Drawable.vertical_gradient_black);
@@ -273,17 +273,17 @@ public partial class PageFragment : Fragment
                 loadingViewAction.SetIsLoading(false, false);
                 switch (contentPagePart.DisplayMode)
                 {
-                    case ContentPagePartDisplayMode.OverviewList:
+                    case ContentPagePartDisplayMode.TeaserThumbnail:
                         textViewOuterTitle.Visibility = ViewStates.Visible;
                         // A single space, not null, keeps the outer title one line tall while the
-                        // item loads. The overview row then keeps its height when the real title
-                        // arrives.
+                        // item loads. The teaser thumbnail row then keeps its height when the real
+                        // title arrives.
                         textViewOuterTitle.Text = " ";
                         break;
-                    case ContentPagePartDisplayMode.GenericList:
-                    case ContentPagePartDisplayMode.JobList:
-                    case ContentPagePartDisplayMode.FilmographyList:
-                    case ContentPagePartDisplayMode.SeriesList:
+                    case ContentPagePartDisplayMode.Thumbnail:
+                    case ContentPagePartDisplayMode.PortraitCover:
+                    case ContentPagePartDisplayMode.LandscapeCover:
+                    case ContentPagePartDisplayMode.ImageBox:
                         // These modes never show the outer title, so it stays hidden for
                         // placeholders too.
                         textViewOuterTitle.Visibility = ViewStates.Gone;
@@ -291,8 +291,8 @@ public partial class PageFragment : Fragment
                         break;
                 }
                 imagingService.UnloadImage(this, imageView);
-                // The overlay view is unloaded as well, because filmography and job tiles put an
-                // image in it that a reused holder would otherwise keep.
+                // The overlay view is unloaded as well, because landscape and portrait cover tiles
+                // put an image in it that a reused holder would otherwise keep.
                 imagingService.UnloadImage(this, imageViewOverlay);
                 return;
             }
@@ -319,9 +319,9 @@ public partial class PageFragment : Fragment
             loadingViewAction.SetIsLoading(item.IsChangingState ?? false, true);
             switch (contentPagePart.DisplayMode)
             {
-                // Overview tiles show only the title under the image and load the thumbnail
+                // Teaser thumbnail tiles show only the title under the image and load the thumbnail
                 // without a focal point.
-                case ContentPagePartDisplayMode.OverviewList:
+                case ContentPagePartDisplayMode.TeaserThumbnail:
                     linearLayoutGradient.Visibility = ViewStates.Gone;
                     textViewHeader.Visibility = ViewStates.Gone;
                     textViewHeader.Text = null;
@@ -334,7 +334,7 @@ public partial class PageFragment : Fragment
                     imageViewOverlay.Visibility = ViewStates.Gone;
                     imagingService.LoadImage(item.ThumbnailImage, (double)itemWidth, (double)itemHeight, this, imageView, true);
                     break;
-                case ContentPagePartDisplayMode.GenericList:
+                case ContentPagePartDisplayMode.Thumbnail:
                     linearLayoutGradient.Visibility = ViewStates.Visible;
                     textViewHeader.Visibility = ViewStates.Visible;
                     textViewHeader.Text = item.ShortTitle;
@@ -342,14 +342,14 @@ public partial class PageFragment : Fragment
                     textViewOuterTitle.Text = null;
                     textViewTitle.Visibility = ViewStates.Gone;
                     textViewTitle.Text = null;
-                    // Generic lists use the teaser as the subtitle, while series lists below use
+                    // Thumbnails use the teaser as the subtitle, while image boxes below use
                     // the short metadata summary. Either is hidden when blank.
                     textViewSubtitle.Visibility = !string.IsNullOrWhiteSpace(item.Teaser) ? ViewStates.Visible : ViewStates.Gone;
                     textViewSubtitle.Text = item.Teaser;
                     imageViewOverlay.Visibility = ViewStates.Gone;
                     imagingService.LoadImage(item.ThumbnailImage, itemWidth, itemHeight, this, imageView, item.ThumbnailImage?.FocalPoint?.X, item.ThumbnailImage?.FocalPoint?.Y, true);
                     break;
-                case ContentPagePartDisplayMode.SeriesList:
+                case ContentPagePartDisplayMode.ImageBox:
                     linearLayoutGradient.Visibility = ViewStates.Visible;
                     textViewHeader.Visibility = ViewStates.Visible;
                     textViewHeader.Text = item.ShortTitle;
@@ -362,10 +362,10 @@ public partial class PageFragment : Fragment
                     imageViewOverlay.Visibility = ViewStates.Gone;
                     imagingService.LoadImage(item.ThumbnailImage, itemWidth, itemHeight, this, imageView, item.ThumbnailImage?.FocalPoint?.X, item.ThumbnailImage?.FocalPoint?.Y, true);
                     break;
-                // Filmography tiles use the landscape cover and job tiles use the portrait cover.
+                // Landscape cover tiles use the landscape cover and portrait cover tiles the portrait cover.
                 // Each loads the cover's own overlay image into the overlay view, and all text is
                 // hidden.
-                case ContentPagePartDisplayMode.FilmographyList:
+                case ContentPagePartDisplayMode.LandscapeCover:
                     linearLayoutGradient.Visibility = ViewStates.Gone;
                     textViewHeader.Visibility = ViewStates.Gone;
                     textViewHeader.Text = null;
@@ -379,7 +379,7 @@ public partial class PageFragment : Fragment
                     imagingService.LoadImage(item.LandscapeCoverImage, (double)itemWidth, (double)itemHeight, this, imageView, true);
                     imagingService.LoadImage(item.LandscapeCoverImage?.OverlayImage, (double)itemWidth, (double)itemHeight, this, imageViewOverlay, true);
                     break;
-                case ContentPagePartDisplayMode.JobList:
+                case ContentPagePartDisplayMode.PortraitCover:
                     linearLayoutGradient.Visibility = ViewStates.Gone;
                     textViewHeader.Visibility = ViewStates.Gone;
                     textViewHeader.Text = null;

@@ -5,6 +5,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Services.Navigation;
 using PrileFen.App.Android.Common.Services.Vod;
@@ -332,9 +333,9 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
             // The overlay follows IsChangingState, which the long-press menu sets, so a tile that
             // is rebound mid-change still shows progress. A null flag counts as not loading.
-            loadingView.SetIsLoading(contentItem.IsChangingState ?? false, isCancellable: true);
+            loadingView.SetIsLoading(contentItem.IsChangingState ?? false, true);
 
-            imagingService.LoadImage(contentItem.ThumbnailImage, width, height, this, imageView, optimizeSize: true);
+            imagingService.LoadImage(contentItem.ThumbnailImage, width, height, this, imageView, true);
         }
 
         /// <summary>

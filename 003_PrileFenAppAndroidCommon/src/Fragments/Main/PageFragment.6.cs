@@ -4,6 +4,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using PrileFen.App.Android.Common.Application;
@@ -18,7 +19,6 @@ using PrileFen.App.Common.Services.Storage;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.Genres;
 using PrileFen.App.Common.Services.Vod.Pages;
-using PrileFen.App.Common.Services.Vod.Products;
 using PrileFen.App.Android.Common.Views;
 using Google.Android.Material.BottomSheet;
 using Range = PrileFen.App.Common.Services.Range;
@@ -540,33 +540,6 @@ namespace PrileFen.App.Android.Common.Fragments.Main
         private void RefreshSwiped(object sender, EventArgs e)
         {
             Task.Run(async () => { await LoadPageAsync(); });
-        }
-
-        private async Task LoadPageAsync()
-        {
-            await viewModel.LoadPageAsync(default)
-                .ContinueWith(async (task) =>
-                {
-                    ActivityIndicatorState activityIndicatorState;
-                    try
-                    {
-                        // Any failure while loading is mapped to Normal, so the loading view is
-                        // hidden instead of staying up.
-                        activityIndicatorState = await task;
-                    }
-                    catch (Exception)
-                    {
-                        activityIndicatorState = ActivityIndicatorState.Normal;
-                    }
-
-                    Activity!.RunOnUiThread(delegate
-                    {
-                        // The whole outer list is rebuilt, because a reload can change which parts
-                        // the page has.
-                        adapter.NotifyDataSetChanged();
-                        loadingView.SetIsLoading(activityIndicatorState == ActivityIndicatorState.Loading);
-                    });
-                });
         }
 
         public override void OnCreate(Bundle? savedInstanceState)

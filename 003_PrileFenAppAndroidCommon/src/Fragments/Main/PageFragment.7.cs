@@ -4,6 +4,7 @@ using Android.Widget;
 using AndroidX.Activity;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using PrileFen.App.Android.Common.Application;
@@ -107,7 +108,7 @@ public partial class PageFragment : Fragment
                     }
                     // Only these two display modes scroll horizontally with their own listener,
                     // and the outer scroll tells them to re-evaluate their items.
-                    case ContentPagePart { DisplayMode: ContentPagePartDisplayMode.Watchlist or ContentPagePartDisplayMode.ContinueWatching }:
+                    case WatchlistPagePart or ContinueWatchingPagePart:
                     {
                         var childView = layoutManager.FindViewByPosition(i);
                         if (childView is not null)

@@ -2,12 +2,10 @@ using AndroidX.Fragment.App;
 using AndroidX.Navigation;
 using AndroidX.Navigation.Fragment;
 using AndroidX.RecyclerView.Widget;
-using AndroidX.ViewPager2.Widget;
 using Android.Views;
 using Android.Widget;
 using PrileFen.App.Android.Common.Recycling;
 using PrileFen.App.Android.Common.Views;
-using PrileFen.App.Common.Services.Images;
 using PrileFen.App.Common.Services.Vod;
 using PrileFen.App.Common.Services.Vod.Videos;
 using PrileFen.App.Android.Common.ViewModels.Main;
@@ -74,7 +72,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 // is null and the refresh is skipped while the view model keeps the loaded data.
                 View?.Post(() =>
                 {
-                    OnViewCreatedOrPageLoaded();
+                    ShowPageParts();
                 });
             }
             catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.NotFound)
@@ -85,7 +83,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 viewModel.SavedInnerLayoutManagerStates.Clear();
                 View?.Post(() =>
                 {
-                    OnViewCreatedOrPageLoaded();
+                    ShowPageParts();
                 });
             }
             #pragma warning restore CA1416
@@ -100,13 +98,59 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                         return;
                     }
 
-                    navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, e, onButtonClicked: async () =>
+                    navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, e, retryAction: async () =>
                     {
                         // Retrying calls the whole load again, so handlers are detached and the
                         // tenant check runs again before the page is fetched.
                         await LoadPageAsync();
                     });
                 });
+            }
+        }
+
+        /// <summary>
+        /// Runs after a watchlist add or removal succeeded. The item that was marked as changing
+        /// now has the other watchlist state and is idle again, and its row is drawn again.
+        /// </summary>
+        private void OnOutdatedWatchlistIemRemoved(PagePart pagePart)
+        {
+            foreach (IContentItem contentItem in GetContentItems(pagePart).Where(c => c?.IsChangingState == true))
+            {
+                contentItem.IsOnWatchlist = !contentItem.IsOnWatchlist;
+                contentItem.IsChangingState = false;
+            }
+
+            NotifyPagePartChanged(pagePart);
+        }
+
+        /// <summary>
+        /// Runs after a removal from continue watching succeeded. The row reloads on the change,
+        /// which drops the item; until then the item is idle again.
+        /// </summary>
+        private void OnOutdatedContinueWatchingItemRemoved(PagePart pagePart)
+        {
+            foreach (IContentItem contentItem in GetContentItems(pagePart).Where(c => c?.IsChangingState == true))
+            {
+                contentItem.IsChangingState = false;
+            }
+
+            NotifyPagePartChanged(pagePart);
+        }
+
+        private static LazyList<IContentItem> GetContentItems(PagePart pagePart) => pagePart switch
+        {
+            ContentPagePart contentPagePart => contentPagePart.ContentItems,
+            WatchlistPagePart watchlistPagePart => watchlistPagePart.ContentItems,
+            ContinueWatchingPagePart continueWatchingPagePart => continueWatchingPagePart.ContentItems,
+            _ => new LazyList<IContentItem>(),
+        };
+
+        private void NotifyPagePartChanged(PagePart pagePart)
+        {
+            var position = viewModel.PageParts.IndexOf(pagePart);
+            if (innerAdapters.ContainsKey(position))
+            {
+                innerAdapters[position].NotifyChanged(GetContentItems(pagePart).Count);
             }
         }
 
@@ -131,11 +175,11 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                     OnOutdatedContinueWatchingItemRemoved(pagePart);
                 });
             }
-            catch
+            catch (ServiceException e)
             {
                 View?.Post(() =>
                 {
-                    navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, AlertBoxType.Alert, Resource.String.text_alert_message_resource_could_not_be_edited, Resource.String.text_possible_cause_wlan_connectivity_problems, onButtonClicked: async () =>
+                    navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, e, retryAction: async () =>
                     {
                         // Retry repeats the same removal for the same item and part, with no limit
                         // on attempts.
@@ -185,13 +229,13 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                     OnOutdatedWatchlistIemRemoved(pagePart);
                 });
             }
-            catch
+            catch (ServiceException e)
             {
                 View?.Post(() =>
                 {
-                    // Any exception, including ones unrelated to connectivity, leads to the same
-                    // watchlist alert with a retry.
-                    navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, AlertBoxType.Alert, Resource.String.text_alert_message_watchlist_could_not_be_edited, Resource.String.text_possible_cause_wlan_connectivity_problems, onButtonClicked: async () =>
+                    // Any service failure, including ones unrelated to connectivity, leads to the
+                    // alert for its kind with a retry.
+                    navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, e, retryAction: async () =>
                     {
                         await UpdateWatchlistAsync(contentItem, pagePart);
                     });
@@ -235,11 +279,11 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                     OnOutdatedWatchlistIemRemoved(pagePart);
                 });
             }
-            catch
+            catch (ServiceException e)
             {
                 View?.Post(() =>
                 {
-                    navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, AlertBoxType.Alert, Resource.String.text_alert_message_watchlist_could_not_be_edited, Resource.String.text_possible_cause_wlan_connectivity_problems, onButtonClicked: async () =>
+                    navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, e, retryAction: async () =>
                     {
                         await RemoveFromWatchlistAsync(contentItem, pagePart);
                     });

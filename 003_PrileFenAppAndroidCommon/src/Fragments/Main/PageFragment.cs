@@ -8,7 +8,6 @@ using AndroidX.Activity.Result;
 using AndroidX.Activity.Result.Contract;
 using AndroidX.AppCompat.Widget;
 using AndroidX.Fragment.App;
-using AndroidX.MediaRouter.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using Bumptech.Glide;
@@ -20,7 +19,6 @@ using PrileFen.App.Android.Common.Services.Navigation;
 using PrileFen.App.Android.Common.Services.Vod;
 using PrileFen.App.Android.Common.ViewModels.Main;
 using PrileFen.App.Android.Common.Views;
-using PrileFen.App.Common.BusinessLogic;
 using PrileFen.App.Common.Services;
 using PrileFen.App.Common.Services.Localization;
 using PrileFen.App.Common.Services.Storage;
@@ -56,33 +54,33 @@ public partial class PageFragment : Fragment
     private BackPressedCallback backPressedCallback;
 
     /// <summary>
-    /// Errors from the view model are shown as a prompt and not rethrown, so callers can fire and
-    /// forget this task. The same pattern applies to the two removal methods below.
+    /// Errors are shown as an alert and not rethrown, so callers can fire and forget this task. The
+    /// same pattern applies to the two removal methods below.
     /// </summary>
     private async Task AddToWatchlistAsync(PagePart pagePart, IContentItem contentItem)
     {
-        try { await viewModel.AddToWatchlistAsync(contentItem); }
-        catch (Exception exception)
+        try { await UpdateWatchlistAsync(contentItem, pagePart); }
+        catch (ServiceException exception)
         {
-            navigationService.DisplayPrompt(new NotificationPrompt(exception, localizationService.Get("ExceptionHandling:ExceptionHeading"), localizationService.Get("ExceptionHandling:ExceptionMessage"), localizationService.Get("ExceptionHandling:ExceptionConfirmation")));
+            View?.Post(() => navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, exception));
         }
     }
 
     private async Task RemoveFromWatchlistAsync(PagePart pagePart, IContentItem contentItem)
     {
-        try { await viewModel.RemoveFromWatchlistAsync(contentItem); }
-        catch (Exception exception)
+        try { await RemoveFromWatchlistAsync(contentItem, pagePart); }
+        catch (ServiceException exception)
         {
-            navigationService.DisplayPrompt(new NotificationPrompt(exception, localizationService.Get("ExceptionHandling:ExceptionHeading"), localizationService.Get("ExceptionHandling:ExceptionMessage"), localizationService.Get("ExceptionHandling:ExceptionConfirmation")));
+            View?.Post(() => navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, exception));
         }
     }
 
     private async Task RemoveFromContinueWatchingAsync(PagePart pagePart, IContentItem contentItem)
     {
-        try { await viewModel.RemoveFromContinueWatchingAsync(contentItem); }
-        catch (Exception exception)
+        try { await UpdateContinueWatchingStateAsync(contentItem, pagePart); }
+        catch (ServiceException exception)
         {
-            navigationService.DisplayPrompt(new NotificationPrompt(exception, localizationService.Get("ExceptionHandling:ExceptionHeading"), localizationService.Get("ExceptionHandling:ExceptionMessage"), localizationService.Get("ExceptionHandling:ExceptionConfirmation")));
+            View?.Post(() => navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, exception));
         }
     }
 
@@ -125,38 +123,38 @@ public partial class PageFragment : Fragment
     {
         switch (contentPagePart.DisplayMode)
         {
-            case ContentPagePartDisplayMode.Poster:
-            case ContentPagePartDisplayMode.PosterRound:
-            case ContentPagePartDisplayMode.PosterSquare:
+            case ContentPagePartDisplayMode.Slider:
+            case ContentPagePartDisplayMode.SmoothSlider:
+            case ContentPagePartDisplayMode.ImageBox:
                 // one item per row
                 return 1;
             case ContentPagePartDisplayMode.Thumbnail:
-            case ContentPagePartDisplayMode.Card:
+            case ContentPagePartDisplayMode.TeaserThumbnail:
                 // responsive columns by display width (e.g. (1) 2, 3, 4, 5)
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(480)) return Math.Max(1, Math.Floor((double)(GetRowWidth() + GetInterItemSpacing()) / (Resources!.DisplayMetrics!.DpToPx(140) + GetInterItemSpacing()))); // width (< 480 dp) / width (140 dp) + half space
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(720)) return 2;
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(960)) return 3;
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(1200)) return 4;
                 return 5;
-            case ContentPagePartDisplayMode.Avatar:
+            case ContentPagePartDisplayMode.PortraitCover:
                 // responsive columns by display width (e.g. (1) 2, 3, 4, 5, 6)
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(480)) return Math.Max(1, Math.Floor((double)(GetRowWidth() + GetInterItemSpacing()) / (Resources!.DisplayMetrics!.DpToPx(100) + GetInterItemSpacing()))); // width (< 480 dp) / width (100 dp) + half space
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(720)) return 3;
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(960)) return 4;
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(1200)) return 5;
                 return 6;
-            case ContentPagePartDisplayMode.Overlay:
+            case ContentPagePartDisplayMode.LandscapeCover:
                 // responsive columns by display width (e.g. 1.5, 2, 3)
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(720)) return Math.Min(1.5, contentPagePart.ContentItems.Count);
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(960)) return Math.Min(2, contentPagePart.ContentItems.Count);
                 return Math.Min(3, contentPagePart.ContentItems.Count);
-            case ContentPagePartDisplayMode.Stage:
+            case ContentPagePartDisplayMode.SmallSlider:
                 // responsive columns by display width (e.g. 1.5, 2.5, 3.5, 4.5)
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(720)) return 1.5;
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(960)) return 2.5;
                 if (recyclerView.Width < Resources!.DisplayMetrics!.DpToPx(1200)) return 3.5;
                 return 4.5;
-            default: throw new ServiceException(ServiceExceptionKind.InvalidOperation, "Display mode not supported.");
+            default: throw new ServiceException(ServiceExceptionKind.Validation, "Display mode not supported.");
         }
     }
 
@@ -200,7 +198,7 @@ public partial class PageFragment : Fragment
     private int GetRowItemsWidth(ContentPagePart contentPagePart) => GetRowWidth() - GetRowInterItemSpacings(contentPagePart);
 
     /// <summary>
-    /// For example, a Stage row 1000 px wide with 15 px spacing and 2.5 items per row has 985 px
+    /// For example, a SmallSlider row 1000 px wide with 15 px spacing and 2.5 items per row has 985 px
     /// left after 1 gap, giving (int)(985 / 2.5) = 394 px per item.
     /// </summary>
     private int GetItemWidth(ContentPagePart contentPagePart) => (int)(GetRowItemsWidth(contentPagePart) / GetItemsPerRow(contentPagePart));
@@ -230,32 +228,32 @@ public partial class PageFragment : Fragment
     private int GetAvatarItemHeight() => (int)(GetAvatarItemWidth() + Resources!.DisplayMetrics!.DpToPx(4) + Resources!.DisplayMetrics!.GetTextHeight(14));
 
     /// <summary>
-    /// The ratio is width divided by height, so a larger value gives a flatter item. Posters at
-    /// 10:3 are wide strips, and Avatar at 0.7 is taller than it is wide.
+    /// The ratio is width divided by height, so a larger value gives a flatter item. Sliders at
+    /// 10:3 are wide strips, and PortraitCover at 0.7 is taller than it is wide.
     /// </summary>
     private double GetAspectRatio(ContentPagePart contentPagePart)
     {
         switch (contentPagePart.DisplayMode)
         {
-            case ContentPagePartDisplayMode.Poster:
-            case ContentPagePartDisplayMode.PosterRound:
+            case ContentPagePartDisplayMode.Slider:
+            case ContentPagePartDisplayMode.SmoothSlider:
                 return 10.0 / 3.0; // 10:3
-            case ContentPagePartDisplayMode.PosterSquare:
+            case ContentPagePartDisplayMode.ImageBox:
                 return 20.0 / 3.0; // 20:3
             case ContentPagePartDisplayMode.Thumbnail:
-            case ContentPagePartDisplayMode.Overlay:
-            case ContentPagePartDisplayMode.Card:
+            case ContentPagePartDisplayMode.LandscapeCover:
+            case ContentPagePartDisplayMode.TeaserThumbnail:
                 return 16.0 / 9.0; // 320 / 180 = 16 / 9
-            case ContentPagePartDisplayMode.Avatar:
+            case ContentPagePartDisplayMode.PortraitCover:
                 return 70.0 / 100.0; // 70 / 100
-            case ContentPagePartDisplayMode.Stage:
+            case ContentPagePartDisplayMode.SmallSlider:
                 return 1.0; // 1:1
-            default: throw new ServiceException(ServiceExceptionKind.InvalidOperation, "Display mode not supported.");
+            default: throw new ServiceException(ServiceExceptionKind.Validation, "Display mode not supported.");
         }
     }
 
     /// <summary>
-    /// Poster heights have a minimum, so on narrow screens a poster can be taller than its aspect
+    /// Slider heights have a minimum, so on narrow screens a slider can be taller than its aspect
     /// ratio implies. For example, 300 px wide at 10:3 gives 90 px, which is raised to 260 dp.
     /// </summary>
     private int GetItemHeight(ContentPagePart contentPagePart)
@@ -264,20 +262,20 @@ public partial class PageFragment : Fragment
         int height = (int)(GetItemWidth(contentPagePart) / GetAspectRatio(contentPagePart));
         switch (contentPagePart.DisplayMode)
         {
-            case ContentPagePartDisplayMode.Poster:
-            case ContentPagePartDisplayMode.PosterRound:
+            case ContentPagePartDisplayMode.Slider:
+            case ContentPagePartDisplayMode.SmoothSlider:
                 return (int)Math.Max(Resources!.DisplayMetrics!.DpToPx(260), height); // at least 260 dp
-            case ContentPagePartDisplayMode.PosterSquare:
+            case ContentPagePartDisplayMode.ImageBox:
                 return (int)Math.Max(Resources!.DisplayMetrics!.DpToPx(180), height); // at least 180 dp
             case ContentPagePartDisplayMode.Thumbnail:
-            case ContentPagePartDisplayMode.Stage:
-            case ContentPagePartDisplayMode.Avatar:
-            case ContentPagePartDisplayMode.Overlay:
+            case ContentPagePartDisplayMode.SmallSlider:
+            case ContentPagePartDisplayMode.PortraitCover:
+            case ContentPagePartDisplayMode.LandscapeCover:
                 return height;
-            case ContentPagePartDisplayMode.Card:
-                // Cards reserve one line of 14 size text below the image for the caption.
+            case ContentPagePartDisplayMode.TeaserThumbnail:
+                // Teaser thumbnails reserve one line of 14 size text below the image for the caption.
                 return height + (int)Resources!.DisplayMetrics!.GetTextHeight(14); // item height + text height
-            default: throw new ServiceException(ServiceExceptionKind.InvalidOperation, "Display mode not supported.");
+            default: throw new ServiceException(ServiceExceptionKind.Validation, "Display mode not supported.");
         }
     }
 
@@ -297,7 +295,7 @@ public partial class PageFragment : Fragment
 
     /// <summary>
     /// The view type returned here is the layout id, and InitializePagePart branches on that same
-    /// id, so the two methods must agree. Poster modes map to the snap layout, which is what gives
+    /// id, so the two methods must agree. Slider and image box modes map to the snap layout, which is what gives
     /// them paging behaviour.
     /// </summary>
     private int GetPagePartViewResource(int position)
@@ -306,14 +304,14 @@ public partial class PageFragment : Fragment
         {
             case ContentPagePart: return ((ContentPagePart)viewModel.PageParts[position]).DisplayMode switch
             {
-                ContentPagePartDisplayMode.Poster => Resource.Layout.view_page_part_snap_content,
-                ContentPagePartDisplayMode.PosterRound => Resource.Layout.view_page_part_snap_content,
-                ContentPagePartDisplayMode.PosterSquare => Resource.Layout.view_page_part_snap_content,
+                ContentPagePartDisplayMode.Slider => Resource.Layout.view_page_part_snap_content,
+                ContentPagePartDisplayMode.SmoothSlider => Resource.Layout.view_page_part_snap_content,
+                ContentPagePartDisplayMode.ImageBox => Resource.Layout.view_page_part_snap_content,
                 ContentPagePartDisplayMode.Thumbnail => Resource.Layout.view_page_part_content,
-                ContentPagePartDisplayMode.Stage => Resource.Layout.view_page_part_content,
-                ContentPagePartDisplayMode.Card => Resource.Layout.view_page_part_content,
-                ContentPagePartDisplayMode.Avatar => Resource.Layout.view_page_part_content,
-                ContentPagePartDisplayMode.Overlay => Resource.Layout.view_page_part_content,
+                ContentPagePartDisplayMode.SmallSlider => Resource.Layout.view_page_part_content,
+                ContentPagePartDisplayMode.TeaserThumbnail => Resource.Layout.view_page_part_content,
+                ContentPagePartDisplayMode.PortraitCover => Resource.Layout.view_page_part_content,
+                ContentPagePartDisplayMode.LandscapeCover => Resource.Layout.view_page_part_content,
                 _ => Resource.Layout.view_page_part_content,
             };
             case WatchlistPagePart: return Resource.Layout.view_page_part_watchlist;
@@ -361,7 +359,7 @@ public partial class PageFragment : Fragment
             // adjust padding and snapping
             if (viewResource == Resource.Layout.view_page_part_snap_content)
             {
-                // PagerSnapHelper stops each swipe on one item, which suits posters shown one per
+                // PagerSnapHelper stops each swipe on one item, which suits sliders shown one per
                 // row.
                 new PagerSnapHelper().AttachToRecyclerView(recyclerView); // center item after swipe
                 // The side padding is reduced by half a gap so that, with the half gaps the

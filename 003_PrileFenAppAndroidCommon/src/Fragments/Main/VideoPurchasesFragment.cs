@@ -434,7 +434,7 @@ public class VideoPurchasesFragment : Fragment
         {
             viewModel.Tenant ??= await vodService.GetTenantAsync();
 
-            var videoPurchasesSortOrder = VideoPurchaseSortOrder.OldestFirst;
+            var videoPurchasesSortOrder = VideoPurchaseSortOrder.PurchaseDate;
             if (await storageService.HasValueAsync("VideoPurchaseSortOrder"))
                 videoPurchasesSortOrder = (VideoPurchaseSortOrder)await storageService.GetValueAsync<int>("VideoPurchaseSortOrder");
 
@@ -462,7 +462,7 @@ public class VideoPurchasesFragment : Fragment
                 loadingView.SetIsLoading(false, true);
             });
         }
-        catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.ContentNotAvailable)
+        catch (ServiceException exception) when (exception.Kind == ServiceExceptionKind.NotFound)
         {
             // When content is not available, the screen is cleared to an empty list. The empty
             // label stays hidden and the service-unavailable panel is shown instead.

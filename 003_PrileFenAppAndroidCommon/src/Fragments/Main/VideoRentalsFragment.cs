@@ -9,6 +9,7 @@ using Google.Android.Material.BottomSheet;
 using Google.Android.Material.Button;
 using AndroidX.Fragment.App;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using PrileFen.App.Android.Common.Application;
@@ -460,7 +461,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 if (viewModel.Tenant == null)
                     viewModel.Tenant = await vodService.GetTenantAsync();
 
-                var sortOrder = VideoRentalSortOrder.ExpirationDateTime;
+                var sortOrder = VideoRentalSortOrder.RentalDate;
                 var includeExpiredRentals = true;
 
                 // Stored preferences override the defaults of expiration order with expired
@@ -493,7 +494,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                     loadingView.SetIsLoading(false, true);
                 });
             }
-            catch (ServiceException e) when (e.Kind == ServiceExceptionKind.NotAvailable)
+            catch (ServiceException e) when (e.Kind == ServiceExceptionKind.ServiceUnavailable)
             {
                 // An empty list clears the grid and the retry panel takes its place. The time
                 // stamp is not set, so the next resume loads again.

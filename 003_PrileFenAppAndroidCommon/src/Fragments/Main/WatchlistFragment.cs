@@ -312,7 +312,7 @@ public class WatchlistFragment : Fragment
             }
             
             // Without a stored preference the list is sorted ascending by short title.
-            WatchlistSortOrder watchlistSortOrder = WatchlistSortOrder.AscendingByShortTitle;
+            WatchlistSortOrder watchlistSortOrder = WatchlistSortOrder.Title;
             if (await this.storageService.HasValueAsync("WatchlistSortOrder"))
                 watchlistSortOrder = (WatchlistSortOrder)await this.storageService.GetValueAsync<int>("WatchlistSortOrder");
 
@@ -343,7 +343,7 @@ public class WatchlistFragment : Fragment
                 this.loadingView.SetIsLoading(false, true);
             });
         }
-        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.CredentialsInvalid)
+        catch (ServiceException e) when (e.Kind == ServiceExceptionKind.PermissionDenied)
         {
             // With invalid credentials the list is replaced with an empty one, so the grid shows
             // nothing behind the unavailable notice.

@@ -138,7 +138,7 @@ public class NavigationService {
     /// <summary>
     /// The title is stored only for page targets and is ignored for every other kind.
     /// </summary>
-    public Bundle GetBundle(Target target, string title) {
+    public Bundle GetBundle(Target target, string title = null) {
         Bundle bundle = new();
         switch (target) {
             case MovieTarget movieTarget:
