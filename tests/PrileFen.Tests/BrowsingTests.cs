@@ -1,4 +1,5 @@
 using AndroidHost;
+using VodServer;
 using Xunit;
 
 namespace PrileFen.Tests
@@ -35,5 +36,97 @@ namespace PrileFen.Tests
             host.WaitForText("*item_downloads");
             Assert.Null(host.Find("tab_layout_library"));
         }
+
+        [Fact]
+        public void LandingPageShowsEveryPartKindOfTheSeed()
+        {
+            using var backend = Backend.Start();
+            var host = new Host().SignedIn();
+
+            foreach (var text in new[]
+            {
+                "New: The Last Night Train", "banner-night-train",               // banner
+                "Highlights", "Every boat brings something back.",               // slider
+                "Continue watching", "Low Tide",                                 // continue watching
+                "Just added", "m-comet-CoverPortrait",                           // heading, portrait covers
+                "My watchlist", "Award Winners",                                 // watchlist
+                "Documentary",                                                   // genres
+                "New in the kids' corner.", "Visit the kids' corner",            // info box
+                "All films", "Summer of the Comet",                              // thumbnails
+                "Drama and suspense", "m-night-train-CoverLandscape",            // landscape covers
+                "m-lighthouse-trailer/manifest.mpd", "Watch the trailer.",       // video
+                "Award winners", "Series", "Little Explorers",
+            })
+            {
+                host.WaitForText(text);
+            }
+        }
+
+        [Fact]
+        public void PullToRefreshShowsWhatChangedOnTheBackend()
+        {
+            using var backend = Backend.Start();
+            var host = new Host().SignedIn();
+            host.WaitForText("Continue watching");
+
+            // Everything watched so far is done with on another device
+            Anna(backend).Progress.Clear();
+            host.Refresh("recycler_view");
+
+            Assert.True(host.WaitFor(() => !host.Screen().Contains("Continue watching")), host.Screen());
+            host.WaitForText("New: The Last Night Train");
+        }
+
+        [Fact]
+        public void ContextMenuOfATileChangesWatchlistAndContinueWatching()
+        {
+            using var backend = Backend.Start();
+            var host = new Host().SignedIn();
+            host.WaitForText("Every boat brings something back.");
+            host.Settle();
+
+            // Highlights (row 1), first tile: The Last Night Train
+            host.Item("recycler_view", "1/0", longPress: true);
+            host.WaitForText("Show details");
+            host.Tap("linear_layout_add_to_watchlist");
+            Assert.True(host.WaitFor(() => Anna(backend).Watchlist.Any(e => e.Id == "m-night-train")));
+            host.WaitForText("\"The Last Night Train\"");
+
+            // The same tile now offers the removal
+            host.Item("recycler_view", "1/0", longPress: true);
+            host.Tap("linear_layout_remove_from_watchlist");
+            Assert.True(host.WaitFor(() => Anna(backend).Watchlist.All(e => e.Id != "m-night-train")));
+
+            // Continue watching (row 2), first tile: The Lighthouse Keeper
+            host.Item("recycler_view", "2/0", longPress: true);
+            host.Tap("linear_layout_remove_from_continue_watching");
+            Assert.True(host.WaitFor(() => !Anna(backend).Progress["m-lighthouse"].InContinueWatching));
+            host.WaitForText("recycler_view  RecyclerView  1 items");
+        }
+
+        [Fact]
+        public void CallToActionOpensItsPageAndBackReturns()
+        {
+            using var backend = Backend.Start();
+            var host = new Host().SignedIn();
+            host.WaitForText("Visit the kids' corner");
+
+            host.Tap("button_action");
+            host.WaitForText("\"Visit the kids' corner\"  up:");
+            host.WaitForText("For the little ones");
+
+            host.Back();
+            host.WaitForText("New: The Last Night Train");
+
+            // A page of the home tabs returns to the landing page on back
+            host.Item("tab_layout_home", 1);
+            host.WaitForText("Kids' corner");
+            host.Back();
+            host.WaitForText("tabs: 0:*Start");
+            host.WaitForText("New: The Last Night Train");
+        }
+
+        private static User Anna(Backend backend) =>
+            backend.State.Seed.Tenants.First(t => t.Id == "library-north").Users.First(u => u.UserName == "anna@north.library.example");
     }
 }

@@ -26,7 +26,7 @@ public class PageRootFragment : Fragment
         {
             // Search and back both go through the root nav host, not this screen's child host, so
             // they leave this page screen.
-            Activity.FindNavController(Resource.Id.nav_host_fragment_root)
+            Navigation.FindNavController(Activity, Resource.Id.nav_host_fragment_root)
                 .TryNavigate(Resource.Id.action_page_root_to_search);
             return;
         }
@@ -34,7 +34,7 @@ public class PageRootFragment : Fragment
 
     private void CloseClicked(object? sender, EventArgs e)
     {
-        Activity.FindNavController(Resource.Id.nav_host_fragment_root).NavigateUp();
+        Navigation.FindNavController(Activity, Resource.Id.nav_host_fragment_root).NavigateUp();
     }
 
     public override void OnCreate(Bundle? savedInstanceState)
