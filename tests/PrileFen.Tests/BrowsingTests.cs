@@ -126,6 +126,32 @@ namespace PrileFen.Tests
             host.WaitForText("New: The Last Night Train");
         }
 
+        [Fact]
+        public void SeeAllListsTheItemsOfARowOrOfAGenre()
+        {
+            using var backend = Backend.Start();
+            var host = new Host().SignedIn();
+            host.WaitForText("All films");
+            host.Settle();
+
+            // The header of "All films", a row with a filter
+            host.Tap("view_selection");
+            host.WaitForText("\"All films\"  up:");
+            host.WaitForText("item_filter \"Filter\", item_cast");
+            foreach (var title in new[] { "Paper Kites", "Summer of the Comet", "The Last Night Train", "The Lighthouse Keeper", "The Quiet Forest", "Tin Bird" })
+            {
+                host.WaitForText("\"" + title + "\"");
+            }
+            host.Back();
+            host.WaitForText("Documentary");
+
+            // A genre of the genres row: Thriller
+            host.Item("recycler_view", "6/2");
+            host.WaitForText("\"Thriller\"  up:");
+            host.WaitForText("RecyclerView  1 items");
+            host.WaitForText("\"The Last Night Train\"");
+        }
+
         private static User Anna(Backend backend) =>
             backend.State.Seed.Tenants.First(t => t.Id == "library-north").Users.First(u => u.UserName == "anna@north.library.example");
     }

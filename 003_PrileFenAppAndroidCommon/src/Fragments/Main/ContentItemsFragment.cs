@@ -915,7 +915,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 }
             }
             catch (ServiceException e) when (
-                e.Kind == PrileFen.App.Common.Services.ServiceExceptionKind.Offline)
+                e.Kind == PrileFen.App.Common.Services.ServiceExceptionKind.ServiceUnavailable)
             {
                 // Offline errors swap in an empty list so the grid shows nothing behind the retry
                 // panel. IsInitialized stays false, so OnResume tries loading again.
