@@ -142,7 +142,11 @@ namespace AndroidHost
             return null;
         }
 
-        private View Require(string id) => this.Find(id) ?? throw new ArgumentException("No view \"" + id + "\" on screen");
+        private View Require(string id) => this.Find(id) ?? this.ActionViewOf(id) ?? throw new ArgumentException("No view \"" + id + "\" on screen");
+
+        /// <summary>The view a menu item on screen shows in the toolbar (such as a search field).</summary>
+        private View ActionViewOf(string itemId) =>
+            this.VisibleMenus().SelectMany(m => m.Items).FirstOrDefault(i => ScreenPrinter.IdName(i.ItemId) == itemId && i.IsVisible)?.ActionView;
 
         public void Tap(string id)
         {

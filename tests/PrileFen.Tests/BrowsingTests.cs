@@ -152,6 +152,110 @@ namespace PrileFen.Tests
             host.WaitForText("\"The Last Night Train\"");
         }
 
+        [Fact]
+        public void FilterAppliedReloadsTheListAndClosedIsDiscarded()
+        {
+            using var backend = Backend.Start();
+            var host = OpenFilterOfAllFilms();
+
+            // Rows of the seed's filter: 1-4 the orders (Z to A at 4), 12-18 the genres (Comedy at
+            // 13, Drama at 15)
+            host.Item("recycler_view", 4);
+            host.Item("recycler_view", 13);
+            host.WaitForText("[x] \"Comedy\"");
+            host.Tap("button_apply");
+            host.WaitForText("RecyclerView  2 items");
+            var screen = host.Screen();
+            Assert.DoesNotContain("\"Tin Bird\"", screen);
+            Assert.True(screen.IndexOf("\"Summer of the Comet\"") < screen.IndexOf("\"Paper Kites\""), screen);
+
+            // Drama ticked, then the filter closed without applying
+            host.Menu("item_filter");
+            host.WaitForText("\"Youth Film Council\"");
+            host.Item("recycler_view", 15);
+            host.WaitForText("[x] \"Drama\"");
+            host.Tap("toolbar");
+            host.WaitForText("\"All films\"  up:");
+            host.WaitForText("RecyclerView  2 items");
+            host.Menu("item_filter");
+            host.WaitForText("[x] \"Comedy\"");
+            host.WaitForText("[ ] \"Drama\"");
+        }
+
+        [Fact]
+        public void FilterKeepsTheAgeRangeOrderedAndClearsAValue()
+        {
+            using var backend = Backend.Start();
+            var host = OpenFilterOfAllFilms();
+
+            // Entry n of an age drop-down is "n years" (entry 0: all)
+            host.Item("auto_complete_text_view_maximum", 6);
+            host.WaitForText("auto_complete_text_view_maximum  MaterialAutoCompleteTextView  \"6 years\"");
+            host.Item("auto_complete_text_view_minimum", 12);
+            host.WaitForText("auto_complete_text_view_maximum  MaterialAutoCompleteTextView  \"12 years\"");
+            host.Item("auto_complete_text_view_maximum", 3);
+            host.WaitForText("auto_complete_text_view_minimum  MaterialAutoCompleteTextView  \"3 years\"");
+
+            // Production country (row 43) picked, then cleared with its remove button
+            host.Item("recycler_view", 43);
+            host.WaitForText("\"Country\"");
+            host.Item("recycler_view", 2);
+            host.WaitForText("\"Germany\"");
+            host.Tap("button_remove");
+            Assert.True(host.WaitFor(() => !host.Screen().Contains("\"Germany\"")));
+        }
+
+        [Fact]
+        public void PickersSearchTheirListAndReturnThePick()
+        {
+            using var backend = Backend.Start();
+            var host = OpenFilterOfAllFilms();
+
+            // Audio language (row 21): a local search, case-insensitive
+            host.Item("recycler_view", 21);
+            host.WaitForText("\"German\"");
+            host.Type("item_search", "FR");
+            host.WaitForText("RecyclerView  1 items");
+            host.Item("recycler_view", 0);
+            host.WaitForText("\"Audio language\"");
+            host.WaitForText("\"French\"");
+
+            // Production country (row 43): a search with no hit leaves the list empty
+            host.Item("recycler_view", 43);
+            host.WaitForText("\"Germany\"");
+            host.Type("item_search", "xyz");
+            host.WaitForText("RecyclerView  0 items");
+            host.Type("item_search", "aus");
+            host.WaitForText("\"Austria\"");
+            host.Item("recycler_view", 0);
+            host.WaitForText("\"Production country\"");
+            host.WaitForText("\"Austria\"");
+
+            // Period (row 46): no search; back returns to the filter
+            host.Item("recycler_view", 46);
+            host.WaitForText("\"2020 - 2029\"");
+            host.Back();
+            host.WaitForText("\"Youth Film Council\"");
+            host.Item("recycler_view", 46);
+            host.WaitForText("\"2010 - 2019\"");
+            host.Item("recycler_view", 0);
+            host.WaitForText("\"Period\"");
+            host.WaitForText("\"2010 - 2019\"");
+        }
+
+        /// <summary>Signed in, the see-all list of "All films" with its filter open.</summary>
+        private static Host OpenFilterOfAllFilms()
+        {
+            var host = new Host().SignedIn();
+            host.WaitForText("All films");
+            host.Settle();
+            host.Tap("view_selection");
+            host.WaitForText("\"Tin Bird\"");
+            host.Menu("item_filter");
+            host.WaitForText("\"Youth Film Council\"");
+            return host;
+        }
+
         private static User Anna(Backend backend) =>
             backend.State.Seed.Tenants.First(t => t.Id == "library-north").Users.First(u => u.UserName == "anna@north.library.example");
     }

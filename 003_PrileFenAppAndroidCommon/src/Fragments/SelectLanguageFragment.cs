@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.OS;
 using Android.Views;
 using Android.Views.InputMethods;

@@ -21,7 +21,7 @@ namespace PrileFen.App.Android.Common.ViewModels
         public string ListenerInstanceId
         {
             get => GetValue<string>(nameof(ListenerInstanceId));
-            set => SetValue<string>(nameof(ListenerInstanceId), value);
+            set => SetValue(nameof(ListenerInstanceId), value);
         }
         public IEnumerable<DateRange> AvailableDateRanges
         {

@@ -450,7 +450,8 @@ namespace AndroidX.Fragment.App
 
         public Fragment PrimaryNavigationFragment { get; private set; }
 
-        public int BackStackEntryCount => this.backStack.Count;
+        /// <summary>In a NavHostFragment the navigator's entries count too: one per fragment destination above the first, as its FragmentNavigator keeps them.</summary>
+        public int BackStackEntryCount => this.backStack.Count + ((this.HostFragment as AndroidX.Navigation.Fragment.NavHostFragment)?.NavController?.FragmentBackStackEntryCount ?? 0);
 
         public bool IsDestroyed => this.HostState == FragmentState.Destroyed;
 

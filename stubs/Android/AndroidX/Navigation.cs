@@ -200,6 +200,8 @@ namespace AndroidX.Navigation
 
         internal OnBackPressedCallback BackCallback { get; set; }
 
+        internal int FragmentBackStackEntryCount => Math.Max(0, this.backStack.Count(e => e.Destination.NavigatorName == "fragment") - 1);
+
         public void AddOnDestinationChangedListener(IOnDestinationChangedListener listener) => this.listeners.Add(listener);
 
         public void RemoveOnDestinationChangedListener(IOnDestinationChangedListener listener) => this.listeners.Remove(listener);

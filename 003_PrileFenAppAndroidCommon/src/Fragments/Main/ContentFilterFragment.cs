@@ -34,7 +34,6 @@ using AndroidX.CoordinatorLayout.Widget;
 using PrileFen.App.Android.Common.Views;
 using AndroidX.Navigation;
 using AndroidX.Lifecycle;
-using AndroidX.ViewPager2.Widget;
 namespace PrileFen.App.Android.Common.Fragments.Main
 {
     public class ContentFilterFragment : Fragment, IFragmentResultListener
