@@ -1,4 +1,7 @@
+using Android.OS;
 using AndroidHost;
+using PrileFen.App.Android.Common;
+using PrileFen.App.Android.Common.Services;
 using VodServer;
 using Xunit;
 
@@ -241,6 +244,26 @@ namespace PrileFen.Tests
             host.Item("recycler_view", 0);
             host.WaitForText("\"Period\"");
             host.WaitForText("\"2010 - 2019\"");
+        }
+
+        [Fact]
+        public void LongTextReadsInTheTextDialogUntilClosed()
+        {
+            using var backend = Backend.Start();
+            var host = new Host().SignedIn();
+            host.WaitForText("New: The Last Night Train");
+
+            // Opened as the details screens open it for a synopsis or a biography
+            var arguments = new Bundle();
+            arguments.SetValue("Title", "The Lighthouse Keeper");
+            arguments.SetValue("Text", "One light, one winter, two people.");
+            AndroidX.Navigation.Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root).Navigate(Resource.Id.action_any_to_text, arguments);
+            host.WaitForText("toolbar  MaterialToolbar  \"The Lighthouse Keeper\"");
+            host.WaitForText("text_view  TextView  \"One light, one winter, two people.\"");
+
+            host.Tap("toolbar");
+            Assert.True(host.WaitFor(() => !host.Screen().Contains("== dialog")), host.Screen());
+            host.WaitForText("New: The Last Night Train");
         }
 
         /// <summary>Signed in, the see-all list of "All films" with its filter open.</summary>
