@@ -44,10 +44,20 @@ namespace AndroidHost
             this.Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
             this.Device.Application = this.Application;
             this.Application.OnCreate();
-            var launcher = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(Types)
-                .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true && typeof(Activity).IsAssignableFrom(t));
-            this.Device.Launch((Activity)Activator.CreateInstance(launcher));
+            this.Device.Launch((Activity)Activator.CreateInstance(Launcher));
+            this.Device.Loop.RunPending();
+        }
+
+        private static Type Launcher => AppDomain.CurrentDomain.GetAssemblies()
+            .SelectMany(Types)
+            .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true && typeof(Activity).IsAssignableFrom(t));
+
+        /// <summary>A link to the app opened elsewhere: the system starts the app's launcher activity with a view intent for it.</summary>
+        public void Open(string link)
+        {
+            var activity = (Activity)Activator.CreateInstance(Launcher);
+            activity.Intent = new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(link));
+            this.Device.Launch(activity);
             this.Device.Loop.RunPending();
         }
 
@@ -356,6 +366,9 @@ namespace AndroidHost
                     break;
                 case "restart":
                     this.Restart();
+                    break;
+                case "open":
+                    this.Open(Argument(1));
                     break;
                 case "show":
                     break;

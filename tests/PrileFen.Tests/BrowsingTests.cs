@@ -266,6 +266,32 @@ namespace PrileFen.Tests
             host.WaitForText("New: The Last Night Train");
         }
 
+        [Fact]
+        public void LinkToAPageOpensItAndAnUnknownLinkShowsTheMainScreen()
+        {
+            using var backend = Backend.Start();
+            var host = new Host().SignedIn();
+            host.WaitForText("New: The Last Night Train");
+
+            // By the page's URI id
+            host.Open("https://north.library.example/pages/kids-corner");
+            host.WaitForText("up: @drawable/abc_ic_ab_back_material");
+            host.WaitForText("Kids' corner");
+            host.Back();
+            host.WaitForText("tabs: 0:*Start");
+            host.WaitForText("New: The Last Night Train");
+
+            host.Open("https://north.library.example/nothing/here");
+            host.WaitForText("tabs: 0:*Start");
+            host.WaitForText("New: The Last Night Train");
+
+            // A page the tenant does not have is an empty page, not an error
+            host.Open("https://north.library.example/pages/missing");
+            host.WaitForText("up: @drawable/abc_ic_ab_back_material");
+            host.WaitForText("RecyclerView  0 items");
+            Assert.Null(host.Find("button1"));
+        }
+
         /// <summary>Signed in, the see-all list of "All films" with its filter open.</summary>
         private static Host OpenFilterOfAllFilms()
         {
