@@ -57,7 +57,8 @@ namespace PrileFen.Tests
                 "New in the kids' corner.", "Visit the kids' corner",            // info box
                 "All films", "Summer of the Comet",                              // thumbnails
                 "Drama and suspense", "m-night-train-CoverLandscape",            // landscape covers
-                "m-lighthouse-trailer/manifest.mpd", "Watch the trailer.",       // video
+                "playing http://127.0.0.1:5080/streams/m-lighthouse-trailer/", // video, playing in view
+                "Watch the trailer.", "\"More\"",
                 "Award winners", "Series", "Little Explorers",
             })
             {

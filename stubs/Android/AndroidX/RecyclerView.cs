@@ -30,6 +30,8 @@ namespace AndroidX.RecyclerView.Widget
 
         private bool layoutPending;
 
+        private int laidOutCount;
+
         public RecyclerView(Context context) : base(context)
         {
         }
@@ -185,6 +187,15 @@ namespace AndroidX.RecyclerView.Widget
             var state = new State(count);
             this.layoutManager.OnLayoutChildren(new Recycler(), state);
             this.layoutManager.OnLayoutCompleted(state);
+            // As on Android, a layout that changes the visible range calls the scroll listeners with 0, 0.
+            if (count != this.laidOutCount)
+            {
+                this.laidOutCount = count;
+                foreach (var listener in this.scrollListeners.ToList())
+                {
+                    listener.OnScrolled(this, 0, 0);
+                }
+            }
         }
 
         private void Bind(int position)
