@@ -41,6 +41,21 @@ namespace PrileFen.Tests
         }
 
         [Fact]
+        public void MainScreenOffersOnlyWhatTheTenantHas()
+        {
+            using var backend = Backend.Start();
+            var tenant = backend.State.Seed.Tenants.First(t => t.Id == "library-north");
+            tenant.Features.RemoveAll(f => f is "Watchlist" or "Purchases" or "Rentals");
+            tenant.Navigation["primary"] = new System.Text.Json.Nodes.JsonArray();
+            var host = new Host().SignedIn();
+
+            // Only the landing page: no tab strip, the home item named after it; no library
+            host.WaitForText("menu: *item_home \"Start\", item_downloads \"Downloads\"");
+            host.WaitForText("New: The Last Night Train");
+            Assert.Null(host.Find("tab_layout_home"));
+        }
+
+        [Fact]
         public void LandingPageShowsEveryPartKindOfTheSeed()
         {
             using var backend = Backend.Start();
@@ -282,9 +297,13 @@ namespace PrileFen.Tests
             host.WaitForText("tabs: 0:*Start");
             host.WaitForText("New: The Last Night Train");
 
-            host.Open("https://north.library.example/nothing/here");
-            host.WaitForText("tabs: 0:*Start");
-            host.WaitForText("New: The Last Night Train");
+            // Neither an unknown link nor the home page's own link is a link to a target
+            foreach (var link in new[] { "https://north.library.example/nothing/here", "https://north.library.example/pages/home" })
+            {
+                host.Open(link);
+                host.WaitForText("tabs: 0:*Start");
+                host.WaitForText("New: The Last Night Train");
+            }
 
             // A page the tenant does not have is an empty page, not an error
             host.Open("https://north.library.example/pages/missing");
