@@ -44,10 +44,20 @@ namespace AndroidHost
             this.Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
             this.Device.Application = this.Application;
             this.Application.OnCreate();
-            var launcher = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(Types)
-                .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true && typeof(Activity).IsAssignableFrom(t));
-            this.Device.Launch((Activity)Activator.CreateInstance(launcher));
+            this.Device.Launch((Activity)Activator.CreateInstance(Launcher));
+            this.Device.Loop.RunPending();
+        }
+
+        private static Type Launcher => AppDomain.CurrentDomain.GetAssemblies()
+            .SelectMany(Types)
+            .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true && typeof(Activity).IsAssignableFrom(t));
+
+        /// <summary>A link to the app opened elsewhere: the system starts the app's launcher activity with a view intent for it.</summary>
+        public void Open(string link)
+        {
+            var activity = (Activity)Activator.CreateInstance(Launcher);
+            activity.Intent = new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(link));
+            this.Device.Launch(activity);
             this.Device.Loop.RunPending();
         }
 
@@ -122,6 +132,12 @@ namespace AndroidHost
         }
 
         private static bool IsModal(View root) => root.RootView != null && !(root.Context is Activity activity && (activity as IWindowContent).ContentView == root);
+
+        private static View FindVisible(View view, string id)
+        {
+            var number = 1;
+            return FindVisible(view, id, ref number);
+        }
 
         private static View FindVisible(View view, string id, ref int number)
         {
@@ -199,9 +215,24 @@ namespace AndroidHost
             }
         }
 
-        public void Item(string listId, int position, bool longPress = false)
+        public void Item(string listId, int position, bool longPress = false) => this.Item(this.Require(listId), listId, position, longPress);
+
+        /// <summary>Item n of a list; "n/m" is item m of the list with the same id inside item n (a row of a list of rows).</summary>
+        public void Item(string listId, string path, bool longPress = false)
         {
-            switch (this.Require(listId))
+            var list = this.Require(listId);
+            var positions = path.Split('/').Select(int.Parse).ToArray();
+            foreach (var position in positions.Take(positions.Length - 1))
+            {
+                var holder = (list as AndroidX.RecyclerView.Widget.RecyclerView)?.FindViewHolderForAdapterPosition(position) ?? throw new ArgumentException(listId + " has no item " + position);
+                list = FindVisible(holder.ItemView, listId) ?? throw new ArgumentException("Item " + position + " of " + listId + " holds no " + listId);
+            }
+            this.Item(list, listId, positions[positions.Length - 1], longPress);
+        }
+
+        private void Item(View view, string listId, int position, bool longPress)
+        {
+            switch (view)
             {
                 case AndroidX.RecyclerView.Widget.RecyclerView list:
                     var holder = list.FindViewHolderForAdapterPosition(position) ?? throw new ArgumentException(listId + " has no item " + position);
@@ -327,10 +358,10 @@ namespace AndroidHost
                     this.Submit(Argument(1));
                     break;
                 case "item":
-                    this.Item(Argument(1), int.Parse(Argument(2)));
+                    this.Item(Argument(1), Argument(2));
                     break;
                 case "itemlong":
-                    this.Item(Argument(1), int.Parse(Argument(2)), true);
+                    this.Item(Argument(1), Argument(2), true);
                     break;
                 case "menu":
                     this.Menu(Argument(1));
@@ -346,6 +377,9 @@ namespace AndroidHost
                     break;
                 case "restart":
                     this.Restart();
+                    break;
+                case "open":
+                    this.Open(Argument(1));
                     break;
                 case "show":
                     break;

@@ -28,6 +28,20 @@ namespace PrileFen.Tests
 
         public VodState State => (VodState)this.app.Services.GetService(typeof(VodState));
 
+        /// <summary>Reads the backend's kept state between two requests (it handles one at a time).</summary>
+        public T Read<T>(Func<VodState, T> read)
+        {
+            this.State.Gate.Wait();
+            try
+            {
+                return read(this.State);
+            }
+            finally
+            {
+                this.State.Gate.Release();
+            }
+        }
+
         public static Backend Start()
         {
             var app = VodServerApp.Build("http://127.0.0.1:0");

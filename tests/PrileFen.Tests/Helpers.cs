@@ -1,6 +1,6 @@
-// Test helpers: a signed-in app (signed in through the app's own library, then restarted, as a
-// user who signed in earlier starts it again), and opening a screen through the app's global
-// navigation actions the way a tile tap does.
+// Test helpers: a signed-in app (signed in through the app's own library once the welcome screen
+// shows, as its sign-in screen would, then started again, so the splash screen leads to the main
+// screen), and opening a screen through the app's global navigation actions the way a tile tap does.
 using Android.OS;
 using AndroidHost;
 using PrileFen.App.Android.Common.Application;
@@ -13,25 +13,34 @@ namespace PrileFen.Tests
 {
     public static class Helpers
     {
-        public static void SignedIn(this Host host, string brand, string user, string password)
+        public static Host SignedIn(this Host host, string brand = "001", string user = "anna@north.library.example", string password = "anna-pass")
         {
             host.Start(brand);
+            // The welcome screen has run its first-run check, so the next start goes straight on.
+            host.WaitForText("image bitmap");
+            host.Settle();
             var vodService = ((AndroidApplication)host.Application).Services.Get<VodService>();
+            // Off the UI thread: the library's awaits must not wait for a queue nobody pumps here.
             Task.Run(async () =>
             {
                 var signIn = await vodService.Authentication.GetSignInAsync();
                 await vodService.Authentication.SignInAsync(signIn.Browserless.First(), user, password);
             }).GetAwaiter().GetResult();
             host.Restart();
+            host.WaitFor(() => RootNavigation(host).CurrentDestination?.Id == Resource.Id.fragment_main);
             host.Settle();
+            return host;
         }
+
+        public static AndroidX.Navigation.NavController RootNavigation(this Host host) =>
+            AndroidX.Navigation.Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root);
 
         /// <summary>Navigates with a global action (e.g. action_any_to_movie) and an id argument.</summary>
         public static void Open(this Host host, int actionId, string key, string id)
         {
             var bundle = new Bundle();
             bundle.SetValue(key, id);
-            AndroidX.Navigation.Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root).TryNavigate(actionId, bundle);
+            host.RootNavigation().TryNavigate(actionId, bundle);
             host.Settle();
         }
     }

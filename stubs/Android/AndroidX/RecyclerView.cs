@@ -30,6 +30,8 @@ namespace AndroidX.RecyclerView.Widget
 
         private bool layoutPending;
 
+        private int laidOutCount;
+
         public RecyclerView(Context context) : base(context)
         {
         }
@@ -185,6 +187,15 @@ namespace AndroidX.RecyclerView.Widget
             var state = new State(count);
             this.layoutManager.OnLayoutChildren(new Recycler(), state);
             this.layoutManager.OnLayoutCompleted(state);
+            // As on Android, a layout that changes the visible range calls the scroll listeners with 0, 0.
+            if (count != this.laidOutCount)
+            {
+                this.laidOutCount = count;
+                foreach (var listener in this.scrollListeners.ToList())
+                {
+                    listener.OnScrolled(this, 0, 0);
+                }
+            }
         }
 
         private void Bind(int position)
@@ -575,24 +586,6 @@ namespace AndroidX.Core.Widget
         }
     }
 
-    public static class ImageViewCompat
-    {
-        public static void SetImageTintList(Android.Widget.ImageView view, Android.Content.Res.ColorStateList tintList) => view.SetImageTintList(tintList);
-    }
-}
-
-namespace AndroidX.Core.View
-{
-    public static class MenuItemCompat
-    {
-        public static void SetIconTintList(Android.Views.IMenuItem item, Android.Content.Res.ColorStateList tintList)
-        {
-            if (item is Android.Views.MenuItem menuItem)
-            {
-                menuItem.IconTintList = tintList;
-            }
-        }
-    }
 }
 
 namespace AndroidX.CoordinatorLayout.Widget

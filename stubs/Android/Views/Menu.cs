@@ -81,7 +81,7 @@ namespace Android.Views
 
         public Drawable Icon { get; private set; }
 
-        public ColorStateList IconTintList { get; set; }
+        public Android.Content.Res.ColorStateList IconTintList { get; set; }
 
         public View ActionView { get; private set; }
 

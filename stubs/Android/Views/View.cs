@@ -31,6 +31,9 @@ namespace Android.Views
 
         private ViewPropertyAnimator animator;
 
+        /// <summary>The UI queue of the device the view lives on.</summary>
+        private readonly UiLoop loop = Device.Current.Loop;
+
         public View(Context context)
         {
             this.Context = context;
@@ -373,11 +376,11 @@ namespace Android.Views
 
         public bool PerformHapticFeedback(FeedbackConstants feedback) => true;
 
-        /// <summary>Queues the action on the UI thread; a disposed view (its peer released) throws, as bound calls do.</summary>
+        /// <summary>Posts to the UI queue of the device the view was made on; a disposed view has no peer to post with.</summary>
         public bool Post(Action action)
         {
             ObjectDisposedException.ThrowIf(this.IsDisposed, this);
-            Device.Current.Loop.Enqueue(action);
+            this.loop.Enqueue(action);
             return true;
         }
 
@@ -385,7 +388,8 @@ namespace Android.Views
 
         public bool PostDelayed(Action action, long delayMilliseconds)
         {
-            Device.Current.Loop.EnqueueDelayed(action, delayMilliseconds);
+            ObjectDisposedException.ThrowIf(this.IsDisposed, this);
+            this.loop.EnqueueDelayed(action, delayMilliseconds);
             return true;
         }
 

@@ -128,7 +128,7 @@ namespace Android.Widget
 
         public ImeAction ImeOptions { get; set; }
 
-        public float TextSize { get; private set; } = 14f;
+        public float TextSize { get; set; } = 14f;
 
         public IMovementMethod MovementMethod { get; set; }
 
