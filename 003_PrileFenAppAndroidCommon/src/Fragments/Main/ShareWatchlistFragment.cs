@@ -25,6 +25,7 @@ using Android.App;
 using Android.OS;
 using _Microsoft.Android.Resource.Designer;
 using AndroidX.Navigation;
+using Navigation = AndroidX.Navigation.Navigation;
 using PrileFen.App.Common.Services.Localization;
 
 namespace PrileFen.App.Android.Common.Fragments.Main;
@@ -96,7 +97,7 @@ public class ShareWatchlistFragment : DialogFragment
     {
         this.shareButton.Enabled                  = false;
         this.updatePublishingStateButton.Enabled      = false;
-        this.updatePublishingStateLoadingView.SetIsLoading(isLoading: true, isInline: true);
+        this.updatePublishingStateLoadingView.SetIsLoading(true, animated: true);
 
         // The service call runs off the UI thread; every view change after it is marshalled back
         // with View.Post, so nothing here may touch views directly.
@@ -142,7 +143,7 @@ public class ShareWatchlistFragment : DialogFragment
                 // exception leaves them disabled and the small spinner running.
                 shareButton!.Enabled = true;
                 updatePublishingStateButton!.Enabled = true;
-                updatePublishingStateLoadingView.SetIsLoading(isLoading: false, isInline: true);
+                updatePublishingStateLoadingView.SetIsLoading(false, animated: true);
             });
         }
         catch (ServiceException e)
@@ -157,7 +158,7 @@ public class ShareWatchlistFragment : DialogFragment
 
                 shareButton!.Enabled = true;
                 updatePublishingStateButton!.Enabled = true;
-                updatePublishingStateLoadingView.SetIsLoading(isLoading: false, isInline: true);
+                updatePublishingStateLoadingView.SetIsLoading(false, animated: true);
             });
         }
     }
@@ -236,7 +237,7 @@ public class ShareWatchlistFragment : DialogFragment
                     // state.
                     shareButton!.SupportBackgroundTintList = viewModel.Tenant!.HighlightColor.ToDisabledColorStateList(this.GetColor(Resource.Color.button_background_disabled));
 
-                    loadingView.SetIsLoading(isLoading: false, isInline: true);
+                    loadingView.SetIsLoading(false, animated: true);
                 });
             }
         }
@@ -496,14 +497,14 @@ public class ShareWatchlistFragment : DialogFragment
             // Reached when the dialog is resumed with data already loaded; the full-page loader is
             // hidden straight away.
             this.navigationService.FreeAllViewResources();
-            loadingView.SetIsLoading(isLoading: false, isInline: false);
+            loadingView.SetIsLoading(false, animated: false);
         }
         else
         {
             // The load starts on a worker thread and the loader is shown at once; the posted
             // result hides it again only when the first load completes.
             _ = Task.Run(async () => await this.LoadPublishingStateAsync());
-            loadingView.SetIsLoading(isLoading: true, isInline: false);
+            loadingView.SetIsLoading(true, animated: false);
         }
     }
 
