@@ -568,6 +568,7 @@ public class VideoPurchasesFragment : Fragment
             BindingProvider = (viewHolder, position) => BindVideo(viewHolder, position),
             UnbindingProvider = viewHolder => UnbindVideo(viewHolder),
             ClickedHandler = (viewHolder) => VideoClicked(viewHolder),
+            LongClickedHandler = (viewHolder) => VideoLongClicked(viewHolder),
         };
 
         recyclerView.SetAdapter(adapter);

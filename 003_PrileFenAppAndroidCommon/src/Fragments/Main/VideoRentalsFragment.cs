@@ -586,7 +586,8 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 InitializationProvider = (viewHolder, viewResource) => InitializeVideo(viewHolder),
                 BindingProvider = (viewHolder, position) => BindVideo(viewHolder, position),
                 UnbindingProvider = viewHolder => UnbindVideo(viewHolder),
-                ClickedHandler = viewHolder => VideoClicked(viewHolder)
+                ClickedHandler = viewHolder => VideoClicked(viewHolder),
+                LongClickedHandler = viewHolder => VideoLongClicked(viewHolder)
             };
             recyclerView.SetAdapter(adapter);
             recyclerView.AddItemDecoration(new SpaceItemDecoration()
