@@ -419,6 +419,7 @@ namespace Google.Android.Material.Navigation
                     new MenuInflater(context).Inflate(menuRes, this.menu);
                     this.SelectedItemId = this.menu.Items.FirstOrDefault()?.ItemId ?? 0;
                     this.menu.SetSelectionHandler(this.Select);
+                    this.menu.SetCheckedHandler(this.Check);
                 }
             }
         }
@@ -457,6 +458,16 @@ namespace Google.Android.Material.Navigation
         public ColorStateList ItemIconTintList { get; set; }
 
         public ColorStateList ItemTextColor { get; set; }
+
+        /// <summary>The bar's items are checked one at a time (as the app does on its own); the checked one is selected.</summary>
+        private void Check(IMenuItem item)
+        {
+            this.SelectedItemId = item.ItemId;
+            foreach (var each in this.menu.Items.Where(i => i != item && i.IsChecked))
+            {
+                each.SetChecked(false);
+            }
+        }
 
         private bool Select(IMenuItem item)
         {

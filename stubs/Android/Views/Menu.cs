@@ -91,6 +91,9 @@ namespace Android.Views
         /// <summary>Who hears the selection: the toolbar, navigation bar or activity that shows the menu.</summary>
         internal Func<IMenuItem, bool> Selected { get; set; }
 
+        /// <summary>Who hears the item being checked: a navigation bar, whose items are checked one at a time.</summary>
+        internal Action<IMenuItem> Checked { get; set; }
+
         public IMenuItem SetTitle(string title)
         {
             this.Title = title;
@@ -114,6 +117,10 @@ namespace Android.Views
         public IMenuItem SetChecked(bool @checked)
         {
             this.IsChecked = @checked;
+            if (@checked)
+            {
+                this.Checked?.Invoke(this);
+            }
             return this;
         }
 
@@ -176,6 +183,15 @@ namespace Android.Views
             foreach (var item in this.items)
             {
                 item.Selected = handler;
+            }
+        }
+
+        /// <summary>Routes every item's being checked to the given handler.</summary>
+        internal void SetCheckedHandler(Action<IMenuItem> handler)
+        {
+            foreach (var item in this.items)
+            {
+                item.Checked = handler;
             }
         }
     }
