@@ -93,7 +93,17 @@ namespace AndroidHost
                         text.Append(' ', depth * 2).Append("[" + position + "] ").AppendLine(Describe(listView.GetChildAt(position)) ?? string.Empty);
                     }
                     break;
-                case AndroidX.AppCompat.Widget.SearchView:
+                case AndroidX.AppCompat.Widget.SearchView search:
+                    // Only its suggestions drop-down ("list"), one numbered row per suggestion.
+                    foreach (var suggestions in search.Children.OfType<ListView>().Where(l => l.Visibility == ViewStates.Visible))
+                    {
+                        text.Append(' ', depth * 2).AppendLine(IdName(suggestions.Id) + "  suggestions");
+                        for (var position = 0; position < suggestions.ChildCount; position++)
+                        {
+                            text.Append(' ', depth * 2 + 2).AppendLine("[" + position + "]");
+                            this.PrintView(text, suggestions.GetChildAt(position), depth + 2);
+                        }
+                    }
                     break;
                 case ViewGroup group:
                     foreach (var child in group.Children)
@@ -113,7 +123,11 @@ namespace AndroidHost
             {
                 case AndroidX.AppCompat.Widget.Toolbar toolbar:
                     parts.Add(Quote(toolbar.Title));
-                    if (toolbar.NavigationIcon != null)
+                    if (toolbar.ExpandedItem != null)
+                    {
+                        parts.Add("up: collapse " + IdName(toolbar.ExpandedItem.ItemId));
+                    }
+                    else if (toolbar.NavigationIcon != null)
                     {
                         parts.Add("up: " + toolbar.NavigationIcon.Describe());
                     }

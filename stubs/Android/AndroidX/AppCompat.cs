@@ -238,6 +238,20 @@ namespace Android.Widget
             }
         }
 
+        /// <summary>Rows made by an adapter (a drop-down's entries); a tap on row n is item click n.</summary>
+        internal void SetRows(IEnumerable<View> rows, Action<int> clicked)
+        {
+            this.RemoveAllViews();
+            this.itemClicked = clicked;
+            var position = 0;
+            foreach (var row in rows)
+            {
+                var index = position++;
+                row.Click += (_, _) => this.PerformItemClick(index);
+                this.AddView(row);
+            }
+        }
+
         public bool PerformItemClick(int position)
         {
             if (this.CheckedItemPosition >= 0)
@@ -342,6 +356,7 @@ namespace AndroidX.AppCompat.Widget
                 {
                     item.SetActionView((Android.Views.View)Activator.CreateInstance(type, this.Context));
                 }
+                item.ActionViewExpandedChanged = this.ActionViewExpandedChanged;
             }
             this.menu.SetSelectionHandler(this.ItemSelected);
         }
@@ -361,9 +376,35 @@ namespace AndroidX.AppCompat.Widget
             return this.MenuItemClick != null && args.Handled;
         }
 
-        /// <summary>What tapping the navigation (up/close) icon does.</summary>
+        /// <summary>An expanded action view (a search field) stands in the toolbar, with a collapse button.</summary>
+        private void ActionViewExpandedChanged(Android.Views.MenuItem item)
+        {
+            if (item.IsActionViewExpanded)
+            {
+                (item.ActionView.Parent as ViewGroup)?.RemoveView(item.ActionView);
+                this.AddView(item.ActionView);
+            }
+            else
+            {
+                this.RemoveView(item.ActionView);
+            }
+            if (item.ActionView is SearchView searchView)
+            {
+                searchView.Iconified = !item.IsActionViewExpanded;
+            }
+        }
+
+        /// <summary>The expanded action view's item, whose collapse button shows while it is expanded.</summary>
+        public IMenuItem ExpandedItem => this.menu.Items.FirstOrDefault(i => i.IsActionViewExpanded);
+
+        /// <summary>What tapping the navigation (up/close) icon does; while an action view is expanded, its collapse button.</summary>
         public bool PerformNavigationClick()
         {
+            if (this.ExpandedItem != null)
+            {
+                this.ExpandedItem.CollapseActionView();
+                return true;
+            }
             if (this.NavigationClick == null)
             {
                 return false;
@@ -460,7 +501,40 @@ namespace AndroidX.AppCompat.Widget
 
         public bool SubmitButtonEnabled { get; set; }
 
-        public Java.Lang.Object SuggestionsAdapter { get; set; }
+        private AndroidX.CursorAdapter.Widget.CursorAdapter suggestionsAdapter;
+
+        private ListView suggestionsList;
+
+        /// <summary>The suggestions shown in the drop-down under the field (the platform's "list"), one row per cursor row.</summary>
+        public AndroidX.CursorAdapter.Widget.CursorAdapter SuggestionsAdapter
+        {
+            get => this.suggestionsAdapter;
+            set
+            {
+                if (this.suggestionsAdapter != null)
+                {
+                    this.suggestionsAdapter.Changed -= this.ShowSuggestions;
+                }
+                this.suggestionsAdapter = value;
+                if (value != null)
+                {
+                    value.Changed += this.ShowSuggestions;
+                }
+                this.ShowSuggestions(this, EventArgs.Empty);
+            }
+        }
+
+        private void ShowSuggestions(object sender, EventArgs e)
+        {
+            if (this.suggestionsList == null)
+            {
+                this.suggestionsList = new ListView(this.Context) { Id = Android.Resource.Id.List };
+                this.AddView(this.suggestionsList);
+            }
+            var rows = Enumerable.Range(0, this.suggestionsAdapter?.Count ?? 0).Select(p => this.suggestionsAdapter.GetView(p, null, this.suggestionsList)).ToList();
+            this.suggestionsList.SetRows(rows, this.PerformSuggestionClick);
+            this.suggestionsList.Visibility = rows.Count > 0 ? ViewStates.Visible : ViewStates.Gone;
+        }
 
         public void SetIconifiedByDefault(bool iconified) => this.Iconified = iconified;
 
@@ -514,5 +588,77 @@ namespace AndroidX.AppCompat.Widget
         }
 
         public Android.Content.Res.ColorStateList SupportBackgroundTintList { get; set; }
+    }
+}
+
+namespace AndroidX.CursorAdapter.Widget
+{
+    /// <summary>An adapter over a cursor: item n is the cursor moved to row n; the views it makes are bound from that row.</summary>
+    public abstract class CursorAdapter : Java.Lang.Object, IListAdapter
+    {
+        protected CursorAdapter(Context context, Android.Database.ICursor c, int flags)
+        {
+            this.Context = context;
+            this.Cursor = c;
+        }
+
+        internal event EventHandler Changed;
+
+        public Context Context { get; }
+
+        public Android.Database.ICursor Cursor { get; private set; }
+
+        public int Count => this.Cursor?.Count ?? 0;
+
+        public Java.Lang.Object GetItem(int position) => this.Cursor != null && this.Cursor.MoveToPosition(position) ? (Java.Lang.Object)this.Cursor : null;
+
+        /// <summary>Takes the new cursor (the old one is closed on Android) and tells the views showing the adapter.</summary>
+        public void ChangeCursor(Android.Database.ICursor cursor)
+        {
+            this.Cursor = cursor;
+            this.Changed?.Invoke(this, EventArgs.Empty);
+        }
+
+        public View GetView(int position, View convertView, ViewGroup parent)
+        {
+            this.Cursor.MoveToPosition(position);
+            var view = convertView ?? this.NewView(this.Context, this.Cursor, parent);
+            this.BindView(view, this.Context, this.Cursor);
+            return view;
+        }
+
+        public abstract View NewView(Context context, Android.Database.ICursor cursor, ViewGroup parent);
+
+        public abstract void BindView(View view, Context context, Android.Database.ICursor cursor);
+    }
+
+    /// <summary>Rows inflated from a layout; each "from" column's string goes into the TextView of the matching "to" id.</summary>
+    public class SimpleCursorAdapter : CursorAdapter
+    {
+        private readonly int layout;
+
+        private readonly string[] from;
+
+        private readonly int[] to;
+
+        public SimpleCursorAdapter(Context context, int layout, Android.Database.ICursor c, string[] from, int[] to, int flags) : base(context, c, flags)
+        {
+            this.layout = layout;
+            this.from = from;
+            this.to = to;
+        }
+
+        public override View NewView(Context context, Android.Database.ICursor cursor, ViewGroup parent) => LayoutInflater.From(context).Inflate(this.layout, parent, false);
+
+        public override void BindView(View view, Context context, Android.Database.ICursor cursor)
+        {
+            for (var index = 0; index < this.to.Length; index++)
+            {
+                if (view.FindViewById(this.to[index]) is TextView textView)
+                {
+                    textView.Text = cursor.GetString(cursor.GetColumnIndex(this.from[index])) ?? string.Empty;
+                }
+            }
+        }
     }
 }

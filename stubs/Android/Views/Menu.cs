@@ -30,6 +30,17 @@ namespace Android.Views
         IMenuItem SetIcon(Drawable icon);
         IMenuItem SetActionView(View view);
         IMenuItem SetShowAsAction(ShowAsAction actionEnum);
+        IMenuItem SetOnActionExpandListener(IMenuItemOnActionExpandListener listener);
+        bool ExpandActionView();
+        bool CollapseActionView();
+        bool IsActionViewExpanded { get; }
+    }
+
+    /// <summary>Hears an item's action view expand and collapse; returning false keeps it as it is.</summary>
+    public interface IMenuItemOnActionExpandListener : Android.Runtime.IJavaObject
+    {
+        bool OnMenuItemActionExpand(IMenuItem item);
+        bool OnMenuItemActionCollapse(IMenuItem item);
     }
 
     public interface IMenu : Android.Runtime.IJavaObject
@@ -138,6 +149,38 @@ namespace Android.Views
         }
 
         public IMenuItem SetShowAsAction(ShowAsAction actionEnum) => this;
+
+        private IMenuItemOnActionExpandListener actionExpandListener;
+
+        public bool IsActionViewExpanded { get; private set; }
+
+        /// <summary>The toolbar that shows the action view in its place while it is expanded.</summary>
+        internal Action<MenuItem> ActionViewExpandedChanged { get; set; }
+
+        public IMenuItem SetOnActionExpandListener(IMenuItemOnActionExpandListener listener)
+        {
+            this.actionExpandListener = listener;
+            return this;
+        }
+
+        public bool ExpandActionView() => this.SetActionViewExpanded(true);
+
+        public bool CollapseActionView() => this.SetActionViewExpanded(false);
+
+        private bool SetActionViewExpanded(bool expanded)
+        {
+            if (this.ActionView == null || this.IsActionViewExpanded == expanded)
+            {
+                return false;
+            }
+            if (this.actionExpandListener != null && !(expanded ? this.actionExpandListener.OnMenuItemActionExpand(this) : this.actionExpandListener.OnMenuItemActionCollapse(this)))
+            {
+                return false;
+            }
+            this.IsActionViewExpanded = expanded;
+            this.ActionViewExpandedChanged?.Invoke(this);
+            return true;
+        }
 
         /// <summary>What tapping the item does.</summary>
         public bool Perform() => this.IsVisible && this.IsEnabled && this.Selected != null && this.Selected(this);
