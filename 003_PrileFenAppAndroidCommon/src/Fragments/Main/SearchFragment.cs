@@ -45,6 +45,7 @@ using SearchView = AndroidX.AppCompat.Widget.SearchView;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 using SimpleCursorAdapter = AndroidX.CursorAdapter.Widget.SimpleCursorAdapter;
 using CursorAdapter = AndroidX.CursorAdapter.Widget.CursorAdapter;
+using Navigation = AndroidX.Navigation.Navigation;
 
 namespace PrileFen.App.Android.Common.Fragments.Main;
 
@@ -383,7 +384,7 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
     return this.recyclerView.Width >= this.Resources.DisplayMetrics.DpToPx(1200.0) ? 5 : 4;
   }
 
-  private int GetItemsPerRow(SearchResultPart searchResultPart) => searchResultPart.Kind == SearchResultsKind.Person ? this.GetAvatarItemsPerRow() : this.GetThumbnailItemsPerRow();
+  private int GetItemsPerRow(SearchResultPart searchResultPart) => searchResultPart.Kind == SearchResultsKind.Persons ? this.GetAvatarItemsPerRow() : this.GetThumbnailItemsPerRow();
 
   private int GetRowInterItemSpacings(SearchResultPart searchResultPart) => this.GetInterItemSpacing() * (this.GetItemsPerRow(searchResultPart) - 1);
 
@@ -398,14 +399,14 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
   /// <summary>
   /// Persons use square avatars. Every other kind uses 16:9 thumbnails.
   /// </summary>
-  private double GetAspectRatio(SearchResultPart searchResultPart) => searchResultPart.Kind == SearchResultsKind.Person ? 1.0 : 1.7777777777777777;
+  private double GetAspectRatio(SearchResultPart searchResultPart) => searchResultPart.Kind == SearchResultsKind.Persons ? 1.0 : 1.7777777777777777;
 
   /// <summary>
   /// The height is the image height plus room for one 14-unit text line, and avatars get another 4
   /// dp. For example, a 155 px thumbnail is 155 / 1.777… ≈ 87 px tall before the text line is
   /// added.
   /// </summary>
-  private int GetItemHeight(SearchResultPart searchResultPart) => searchResultPart.Kind == SearchResultsKind.Person ? (int) ((double) this.GetItemWidth(searchResultPart) / this.GetAspectRatio(searchResultPart) + this.Resources.DisplayMetrics.DpToPx(4.0) + this.Resources.DisplayMetrics.GetTextHeight(14.0)) : (int) ((double) this.GetItemWidth(searchResultPart) / this.GetAspectRatio(searchResultPart) + this.Resources.DisplayMetrics.GetTextHeight(14.0));
+  private int GetItemHeight(SearchResultPart searchResultPart) => searchResultPart.Kind == SearchResultsKind.Persons ? (int) ((double) this.GetItemWidth(searchResultPart) / this.GetAspectRatio(searchResultPart) + this.Resources.DisplayMetrics.DpToPx(4.0) + this.Resources.DisplayMetrics.GetTextHeight(14.0)) : (int) ((double) this.GetItemWidth(searchResultPart) / this.GetAspectRatio(searchResultPart) + this.Resources.DisplayMetrics.GetTextHeight(14.0));
 
   /// <summary>
   /// Position 0 is the filter row only when filters is non-null. Otherwise every position is a
@@ -514,7 +515,7 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
     view.SwapAdapter((RecyclerView.Adapter) new RecyclerViewAdapter(0), true);
   }
 
-  private int GetContentItemViewResource(SearchResultPart searchResultPart) => searchResultPart.Kind == SearchResultsKind.Person ? Resource.Layout.view_avatar : Resource.Layout.view_thumbnail;
+  private int GetContentItemViewResource(SearchResultPart searchResultPart) => searchResultPart.Kind == SearchResultsKind.Persons ? Resource.Layout.view_avatar : Resource.Layout.view_thumbnail;
 
   private void InitializeContentItem(RecyclerViewHolder viewHolder, int viewResource)
   {
@@ -993,7 +994,7 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
           this.toolbar.Menu.FindItem(Resource.Id.item_filter).SetVisible(this.viewModel.Filter != null);
         }));
       }
-      catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.TenantNotFound)
+      catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.NotFound)
       {
         this.viewModel.SearchResult = (SearchResult) null;
         this.viewModel.SearchResultParts = (IEnumerable<SearchResultPart>) new List<SearchResultPart>();
@@ -1109,7 +1110,7 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
         }));
       }
     }
-    catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.TenantNotFound)
+    catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.NotFound)
     {
       this.viewModel.SearchResult = (SearchResult) null;
       this.viewModel.SearchResultParts = (IEnumerable<SearchResultPart>) new List<SearchResultPart>();
