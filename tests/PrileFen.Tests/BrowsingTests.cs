@@ -312,6 +312,27 @@ namespace PrileFen.Tests
             Assert.Null(host.Find("button1"));
         }
 
+        [Fact]
+        public void TileAndLinkOpenTheirDetails()
+        {
+            using var backend = Backend.Start();
+            var host = new Host().SignedIn();
+            host.WaitForText("Every boat brings something back.");
+            host.Settle();
+
+            // Highlights (row 1), first tile: The Last Night Train
+            host.Item("recycler_view", "1/0");
+            host.WaitForText("text_view_title  TextView  \"The Last Night Train\"");
+            host.WaitForView("button_play");
+            host.Back();
+            host.WaitForText("tabs: 0:*Start");
+
+            // A link to a movie by its URI id
+            host.Open("https://north.library.example/movies/the-lighthouse-keeper");
+            host.WaitForText("text_view_title  TextView  \"The Lighthouse Keeper\"");
+            host.WaitForView("button_play");
+        }
+
         /// <summary>Signed in, the see-all list of "All films" with its filter open.</summary>
         private static Host OpenFilterOfAllFilms()
         {

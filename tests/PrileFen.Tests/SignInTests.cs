@@ -213,7 +213,7 @@ namespace PrileFen.Tests
         {
             int[] signedOut = { Resource.Id.fragment_splash, Resource.Id.fragment_welcome, Resource.Id.fragment_sign_in_root, Resource.Id.fragment_select_tenant_root };
             Assert.True(host.WaitFor(() => !Root(host).BackStack.Any(e => signedOut.Contains(e.Destination.Id))), host.Screen());
-            Assert.True(Root(host).CurrentDestination == null || Root(host).CurrentDestination.Id == Resource.Id.fragment_main);
+            Assert.Equal(Resource.Id.fragment_main, Root(host).CurrentDestination.Id);
         }
     }
 }
