@@ -3,7 +3,8 @@
 // to decode, so it knows a duration only when one is set for it). The download manager keeps its
 // downloads per database (for the whole host run, like the device's database), runs them one step
 // at a time to completion (progress is reported to its listeners) and honours stop reasons and
-// removal. Track selection offers one video, one audio and one text track.
+// removal. Track selection offers one video group (three bitrates), one audio and one text track; a
+// download request names the tracks selected (video: those within the selector's bitrate cap).
 using global::Android.App;
 using global::Android.Content;
 using global::Android.StandIn;
@@ -497,7 +498,7 @@ namespace Com.Google.Android.Exoplayer2.Trackselection
 
     public class MappingTrackSelector : TrackSelector
     {
-        /// <summary>What the renderers can play: one video, one audio and one text renderer with a track each.</summary>
+        /// <summary>What the renderers can play: one video renderer with three bitrates of a picture, one audio and one text renderer with a track each.</summary>
         public class MappedTrackInfo : Java.Lang.Object
         {
             private readonly int[] rendererTypes = { C.TrackTypeVideo, C.TrackTypeAudio, C.TrackTypeText };
@@ -509,7 +510,10 @@ namespace Com.Google.Android.Exoplayer2.Trackselection
                 var drm = protectedContent ? new Drm.DrmInitData() : null;
                 this.groups = new[]
                 {
-                    new Source.TrackGroupArray(new Source.TrackGroup(new Format { Id = "video", Bitrate = 2_000_000, Width = 1920, Height = 1080, SampleMimeType = "video/avc", DrmInitData = drm })),
+                    new Source.TrackGroupArray(new Source.TrackGroup(
+                        new Format { Id = "video-540", Bitrate = 1_200_000, Width = 960, Height = 540, SampleMimeType = "video/avc", DrmInitData = drm },
+                        new Format { Id = "video-720", Bitrate = 2_400_000, Width = 1280, Height = 720, SampleMimeType = "video/avc", DrmInitData = drm },
+                        new Format { Id = "video-1080", Bitrate = 6_000_000, Width = 1920, Height = 1080, SampleMimeType = "video/avc", DrmInitData = drm })),
                     new Source.TrackGroupArray(new Source.TrackGroup(new Format { Id = "audio", Bitrate = 128_000, Language = "en", SampleMimeType = "audio/mp4a-latm", DrmInitData = drm })),
                     new Source.TrackGroupArray(new Source.TrackGroup(new Format { Id = "text", Language = "en", SampleMimeType = "text/vtt" }))
                 };
@@ -622,18 +626,39 @@ namespace Com.Google.Android.Exoplayer2.Offline
 
     public class DownloadRequest : Java.Lang.Object
     {
-        public DownloadRequest(string id, global::Android.Net.Uri uri, byte[] data)
+        public DownloadRequest(string id, global::Android.Net.Uri uri, byte[] data, IList<StreamKey> streamKeys = null)
         {
             this.Id = id;
             this.Uri = uri;
             this.Data = data;
+            this.StreamKeys = streamKeys ?? new List<StreamKey>();
         }
+
+        /// <summary>The tracks to download (all of them when empty).</summary>
+        public IList<StreamKey> StreamKeys { get; }
 
         public string Id { get; }
 
         public global::Android.Net.Uri Uri { get; }
 
         public byte[] Data { get; }
+    }
+
+    /// <summary>A track of a period: its group (counted over all renderers) and its index in the group.</summary>
+    public class StreamKey : Java.Lang.Object
+    {
+        public StreamKey(int periodIndex, int groupIndex, int streamIndex)
+        {
+            this.PeriodIndex = periodIndex;
+            this.GroupIndex = groupIndex;
+            this.StreamIndex = streamIndex;
+        }
+
+        public int PeriodIndex { get; }
+
+        public int GroupIndex { get; }
+
+        public int StreamIndex { get; }
     }
 
     public class Download : Java.Lang.Object
@@ -693,9 +718,15 @@ namespace Com.Google.Android.Exoplayer2.Offline
             this.downloads = (List<Download>)global::Android.StandIn.Device.Current.SystemState.GetOrAdd("downloads:" + databaseProvider, _ => new List<Download>());
             this.DownloadIndex = new Index(this.downloads);
             var device = Device.Current;
+            var application = device.Application;
             this.clock = new Timer(_ =>
             {
-                if (this.HasWork)
+                // The clock ends with the app process that made the manager (a restart starts a new one).
+                if (Device.Current != device || device.Application != application)
+                {
+                    this.clock.Dispose();
+                }
+                else if (this.HasWork)
                 {
                     device.Loop.Enqueue(this.Step);
                 }
@@ -955,10 +986,13 @@ namespace Com.Google.Android.Exoplayer2.Offline
 
         private readonly bool protectedContent;
 
-        private DownloadHelper(MediaItem mediaItem, bool protectedContent)
+        private readonly Trackselection.DefaultTrackSelector.Parameters parameters;
+
+        private DownloadHelper(MediaItem mediaItem, bool protectedContent, Trackselection.DefaultTrackSelector.Parameters parameters)
         {
             this.mediaItem = mediaItem;
             this.protectedContent = protectedContent;
+            this.parameters = parameters;
         }
 
         public interface ICallback : global::Android.Runtime.IJavaObject
@@ -973,9 +1007,9 @@ namespace Com.Google.Android.Exoplayer2.Offline
 
         public static Trackselection.DefaultTrackSelector.Parameters GetDefaultTrackSelectorParameters(Context context) => new Trackselection.DefaultTrackSelector.Parameters();
 
-        public static DownloadHelper ForMediaItem(MediaItem mediaItem, Trackselection.DefaultTrackSelector.Parameters parameters, DefaultRenderersFactory renderersFactory, IDataSourceFactory dataSourceFactory) => new DownloadHelper(mediaItem, false);
+        public static DownloadHelper ForMediaItem(MediaItem mediaItem, Trackselection.DefaultTrackSelector.Parameters parameters, DefaultRenderersFactory renderersFactory, IDataSourceFactory dataSourceFactory) => new DownloadHelper(mediaItem, false, parameters);
 
-        public static DownloadHelper ForMediaItem(MediaItem mediaItem, Trackselection.DefaultTrackSelector.Parameters parameters, DefaultRenderersFactory renderersFactory, IDataSourceFactory dataSourceFactory, Drm.DefaultDrmSessionManager drmSessionManager) => new DownloadHelper(mediaItem, true);
+        public static DownloadHelper ForMediaItem(MediaItem mediaItem, Trackselection.DefaultTrackSelector.Parameters parameters, DefaultRenderersFactory renderersFactory, IDataSourceFactory dataSourceFactory, Drm.DefaultDrmSessionManager drmSessionManager) => new DownloadHelper(mediaItem, true, parameters);
 
         public void Prepare(ICallback callback)
         {
@@ -991,7 +1025,45 @@ namespace Com.Google.Android.Exoplayer2.Offline
 
         public void AddTrackSelectionForSingleRenderer(int periodIndex, int rendererIndex, Trackselection.DefaultTrackSelector.Parameters parameters, IList<Trackselection.DefaultTrackSelector.SelectionOverride> overrides) => this.Selections.Add((periodIndex, rendererIndex, overrides));
 
-        public DownloadRequest GetDownloadRequest(string id, byte[] data) => new DownloadRequest(id, global::Android.Net.Uri.Parse(this.mediaItem.Uri), data);
+        /// <summary>
+        /// The request names the selected tracks: a renderer's added overrides, else its default selection
+        /// (video: every track within the bitrate cap, or the lowest when none fits; others: the first track).
+        /// </summary>
+        public DownloadRequest GetDownloadRequest(string id, byte[] data)
+        {
+            var keys = new List<StreamKey>();
+            for (var period = 0; period < this.PeriodCount; period++)
+            {
+                var info = this.GetMappedTrackInfo(period);
+                var groupOffset = 0;
+                for (var renderer = 0; renderer < info.RendererCount; renderer++)
+                {
+                    var groups = info.GetTrackGroups(renderer);
+                    var overrides = this.Selections.Where(s => s.Period == period && s.Renderer == renderer).SelectMany(s => s.Overrides).ToList();
+                    for (var group = 0; group < groups.Length; group++)
+                    {
+                        var formats = Enumerable.Range(0, groups.Get(group).Length).Select(i => groups.Get(group).GetFormat(i)).ToList();
+                        IEnumerable<int> tracks;
+                        if (overrides.Count > 0)
+                        {
+                            tracks = overrides.Where(o => o.GroupIndex == group).SelectMany(o => o.Tracks);
+                        }
+                        else if (info.GetRendererType(renderer) == C.TrackTypeVideo)
+                        {
+                            var fitting = Enumerable.Range(0, formats.Count).Where(i => formats[i].Bitrate <= this.parameters.MaxVideoBitrate).ToList();
+                            tracks = fitting.Count > 0 ? fitting : new[] { Enumerable.Range(0, formats.Count).OrderBy(i => formats[i].Bitrate).First() };
+                        }
+                        else
+                        {
+                            tracks = new[] { 0 };
+                        }
+                        keys.AddRange(tracks.Distinct().Select(track => new StreamKey(period, groupOffset + group, track)));
+                    }
+                    groupOffset += groups.Length;
+                }
+            }
+            return new DownloadRequest(id, global::Android.Net.Uri.Parse(this.mediaItem.Uri), data, keys);
+        }
 
         public void Release()
         {

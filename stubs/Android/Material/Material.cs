@@ -419,6 +419,11 @@ namespace Google.Android.Material.Navigation
                     new MenuInflater(context).Inflate(menuRes, this.menu);
                     this.SelectedItemId = this.menu.Items.FirstOrDefault()?.ItemId ?? 0;
                     this.menu.SetSelectionHandler(this.Select);
+                    foreach (var item in this.menu.Items)
+                    {
+                        // Checking an item from code selects it, as the bar's menu presenter does.
+                        item.CheckedChanged = this.Checked;
+                    }
                 }
             }
         }
@@ -457,6 +462,15 @@ namespace Google.Android.Material.Navigation
         public ColorStateList ItemIconTintList { get; set; }
 
         public ColorStateList ItemTextColor { get; set; }
+
+        private void Checked(global::Android.Views.MenuItem item)
+        {
+            this.SelectedItemId = item.ItemId;
+            foreach (var each in this.menu.Items.Where(i => i != item && i.IsChecked))
+            {
+                each.SetChecked(false);
+            }
+        }
 
         private bool Select(IMenuItem item)
         {

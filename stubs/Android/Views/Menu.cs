@@ -114,8 +114,15 @@ namespace Android.Views
         public IMenuItem SetChecked(bool @checked)
         {
             this.IsChecked = @checked;
+            if (@checked)
+            {
+                this.CheckedChanged?.Invoke(this);
+            }
             return this;
         }
+
+        /// <summary>Who hears that the item was checked: a navigation bar, whose menu checks one item at a time.</summary>
+        internal Action<MenuItem> CheckedChanged { get; set; }
 
         public IMenuItem SetCheckable(bool checkable)
         {
