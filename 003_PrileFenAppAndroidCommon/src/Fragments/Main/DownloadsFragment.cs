@@ -574,7 +574,9 @@ namespace PrileFen.App.Android.Common.Fragments.Main
             RecyclerGridLayoutManager layoutManager = new RecyclerGridLayoutManager(this.Activity, 1) { ItemPrefetchEnabled = false };
             recyclerView.SetLayoutManager(layoutManager);
 
-            adapter = new RecyclerViewAdapter(downloadsService.Downloads.Count)
+            // Rows are bound with the tenant's colour, so the list starts empty until the tenant
+            // is loaded; ContentLoaded and OnResume then set the count.
+            adapter = new RecyclerViewAdapter(viewModel.IsInitialized ? downloadsService.Downloads.Count : 0)
             {
                 ViewResourceProvider = new Func<int, int>((position) =>
                 {
