@@ -197,12 +197,10 @@ namespace AndroidHost
                     parts.Add((exo.IsPlaying ? "playing " : "paused ") + exo.CurrentMediaItem + " at " + exo.CurrentPosition / 1000 + "s" + (exo.Duration > 0 ? " of " + exo.Duration / 1000 + "s" : string.Empty));
                     break;
                 default:
-                    if (id == null || view is ViewGroup && !IsLoading(view))
+                    // A plain container or view shows only when it can be tapped or is loading.
+                    if (id == null || !view.Clickable && !view.LongClickable && !IsLoading(view))
                     {
-                        if (id == null)
-                        {
-                            return null;
-                        }
+                        return null;
                     }
                     break;
             }
