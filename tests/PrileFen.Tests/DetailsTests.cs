@@ -18,7 +18,6 @@ namespace PrileFen.Tests
             return host;
         }
 
-        private static User User(Backend backend, string name) => backend.State.Seed.Tenants[0].Users.First(u => u.UserName.StartsWith(name + "@"));
 
         private static string Text(Host host, string id) => ((TextView)host.WaitForView(id)).Text;
 
@@ -53,7 +52,7 @@ namespace PrileFen.Tests
         {
             using var backend = Backend.Start();
             var host = SignedIn();
-            var watchlist = User(backend, "anna").Watchlist;
+            var watchlist = backend.User("anna@").Watchlist;
 
             host.Open(Resource.Id.action_any_to_movie, "IdOrUriId", "m-lighthouse");
             host.Tap("button_watchlist");
@@ -138,7 +137,7 @@ namespace PrileFen.Tests
             host.WaitFor(() => false, 2500);
             host.Back();
 
-            var anna = User(backend, "anna");
+            var anna = backend.User("anna@");
             Assert.True(host.WaitFor(() => anna.EventCounts.GetValueOrDefault("Playback") > 0 && anna.Progress["m-lighthouse"].Value > 0.35));
             Assert.NotNull(host.WaitForView("button_play"));
         }
@@ -216,7 +215,7 @@ namespace PrileFen.Tests
         public void NextEpisodeIsOfferedAtTheCredits()
         {
             using var backend = Backend.Start();
-            User(backend, "anna").Progress["e-harbour-1-2"] = new Progress { Value = 0.97, Updated = DateTime.UtcNow };
+            backend.User("anna@").Progress["e-harbour-1-2"] = new Progress { Value = 0.97, Updated = DateTime.UtcNow };
             var host = SignedIn();
             host.Open(Resource.Id.action_any_to_episode, "EpisodeIdOrUriId", "e-harbour-1-2");
 

@@ -19,7 +19,6 @@ namespace PrileFen.Tests
             return host;
         }
 
-        private static User User(Backend backend, string name) => backend.State.Seed.Tenants[0].Users.First(u => u.UserName.StartsWith(name + "@"));
 
         private static DownloadsService Downloads(Host host) => ((AndroidApplication)host.Application).Services.Get<DownloadsService>();
 
@@ -91,7 +90,7 @@ namespace PrileFen.Tests
         {
             using var backend = Backend.Start();
             var host = SignedIn("ben");
-            var rental = User(backend, "ben").Rentals.Single();
+            var rental = backend.User("ben@").Rentals.Single();
             host.Open(Resource.Id.action_any_to_movie, "IdOrUriId", "m-night-train");
             host.WaitForView("button_download");
 
@@ -213,7 +212,7 @@ namespace PrileFen.Tests
             StartDownload(host, "m-lighthouse");
             WaitUntilDownloaded(host);
             // The night train's rental ends in a few seconds, so its download expires soon after it finishes.
-            var rental = User(backend, "anna").Rentals.First(r => r.Video == "m-night-train");
+            var rental = backend.User("anna@").Rentals.First(r => r.Video == "m-night-train");
             var expiry = DateTime.UtcNow.AddSeconds(9);
             backend.Read(_ => rental.Started = expiry.AddHours(-rental.PeriodHours));
             host.Back();

@@ -3,6 +3,7 @@
 // screen), and opening a screen through the app's global navigation actions the way a tile tap does.
 using Android.OS;
 using AndroidHost;
+using Xunit;
 using PrileFen.App.Android.Common.Application;
 using PrileFen.App.Android.Common.Services;
 using PrileFen.App.Android.Common.Services.Navigation;
@@ -31,6 +32,51 @@ namespace PrileFen.Tests
             host.Settle();
             return host;
         }
+
+        /// <summary>Brand 001 from its start to the list of sign-in methods (the first-run intro closed on the way).</summary>
+        public static Host OpenSignInMethods(this Host host)
+        {
+            host.Start("001");
+            host.WaitForView("button_close");
+            host.Tap("button_close");
+            host.WaitForView("button_proceed");
+            host.Tap("button_proceed");
+            host.WaitForText("Library account");
+            return host;
+        }
+
+        /// <summary>Fills in the user name and password form and taps sign in.</summary>
+        public static void SignIn(this Host host, string userName, string password)
+        {
+            host.WaitForView("text_input_edit_text_user_name");
+            host.Type("text_input_edit_text_user_name", userName);
+            host.Type("text_input_edit_text_password", password);
+            host.Tap("button_sign_in");
+        }
+
+        /// <summary>What the main screen's profile button does, once the main screen shows.</summary>
+        public static void ShowProfile(this Host host)
+        {
+            host.WaitFor(() => RootNavigation(host).CurrentDestination?.Id == Resource.Id.fragment_main);
+            // The button is enabled once the main screen has loaded its tenant.
+            Assert.True(host.WaitFor(() =>
+            {
+                try
+                {
+                    host.Menu("item_profile");
+                    return true;
+                }
+                catch (Exception exception) when (exception is InvalidOperationException or ArgumentException)
+                {
+                    return false;
+                }
+            }), host.Screen());
+            host.WaitForText("Sign out");
+        }
+
+        /// <summary>A user of brand 001's tenant in the backend's seed, by the start of the user name.</summary>
+        public static VodServer.User User(this Backend backend, string userNameStart) =>
+            backend.State.Seed.Tenants[0].Users.First(u => u.UserName.StartsWith(userNameStart, StringComparison.Ordinal));
 
         public static AndroidX.Navigation.NavController RootNavigation(this Host host) =>
             AndroidX.Navigation.Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root);

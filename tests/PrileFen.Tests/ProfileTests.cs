@@ -20,11 +20,11 @@ namespace PrileFen.Tests
         public void SignOutLeadsToTheWelcomeScreenAlsoAfterARestart()
         {
             using var backend = Backend.Start();
-            var host = OpenSignInMethods();
+            var host = new Host().OpenSignInMethods();
             host.Item("recycler_view", 0);
-            SignIn(host, "anna@north.library.example", "anna-pass");
+            host.SignIn("anna@north.library.example", "anna-pass");
             WaitUntilSignedIn(host);
-            ShowProfile(host);
+            host.ShowProfile();
 
             host.Tap("button");
             host.WaitForText("Do you want to sign out?");
@@ -42,11 +42,11 @@ namespace PrileFen.Tests
         public void ProfileMenuFollowsTheProfileAndReloadsAfterSigningInAgain()
         {
             using var backend = Backend.Start();
-            User(backend, "10002000").ReauthenticationRequired = true;
-            var host = OpenSignInMethods();
+            backend.User("10002000").ReauthenticationRequired = true;
+            var host = new Host().OpenSignInMethods();
             SignInOnTheProviderPage(host);
             WaitUntilSignedIn(host);
-            ShowProfile(host);
+            host.ShowProfile();
             Assert.Equal("Sign in again", ((TextView)host.Find("button")).Text);
             Assert.DoesNotContain("Change e-mail address", host.Screen());
             Assert.DoesNotContain("Change password", host.Screen());
@@ -56,7 +56,7 @@ namespace PrileFen.Tests
 
             Assert.True(host.WaitFor(() => (host.Find("button") as TextView)?.Text == "Sign out"), host.Screen());
             Assert.Contains("Edit profile", host.Screen());
-            Assert.False(User(backend, "10002000").ReauthenticationRequired);
+            Assert.False(backend.User("10002000").ReauthenticationRequired);
             Open(host, "Accessibility");
             host.WaitForText("VIEW dat=https://north.library.example/accessibility");
         }
@@ -95,7 +95,7 @@ namespace PrileFen.Tests
             host.Tap("button_update_profile");
 
             host.WaitForText("Your profile was saved.");
-            var anna = User(backend, "anna@");
+            var anna = backend.User("anna@");
             Assert.Equal(("Anna Berg", "AT", "de"), (anna.Name, anna.Country, anna.CorrespondenceLanguage));
         }
 
@@ -117,7 +117,7 @@ namespace PrileFen.Tests
             SignInAgain(host, "ben@north.library.example", "ben-pass");
 
             host.WaitForText("Your PIN was saved.");
-            Assert.Equal(("5678", 16), (User(backend, "ben@").Pin, User(backend, "ben@").PinStartingAge));
+            Assert.Equal(("5678", 16), (backend.User("ben@").Pin, backend.User("ben@").PinStartingAge));
         }
 
         [Fact]
@@ -133,7 +133,7 @@ namespace PrileFen.Tests
             SignInAgain(host, "ben@north.library.example", "ben-pass");
 
             host.WaitForText("Your PIN was saved.");
-            Assert.Null(User(backend, "ben@").Pin);
+            Assert.Null(backend.User("ben@").Pin);
             Assert.Null(host.Find("button_remove_pin"));
         }
 
@@ -156,7 +156,7 @@ namespace PrileFen.Tests
             host.Tap("button_update_user_name");
 
             host.WaitForText("Your e-mail address was changed.");
-            Assert.NotNull(User(backend, "anna.weber@"));
+            Assert.NotNull(backend.User("anna.weber@"));
         }
 
         [Fact]
@@ -180,7 +180,7 @@ namespace PrileFen.Tests
 
             host.WaitForText("Your password was changed.");
             Assert.Equal("", ((TextView)host.Find("text_input_edit_text_new_password")).Text);
-            Assert.Equal("new-pass", User(backend, "anna@").Password);
+            Assert.Equal("new-pass", backend.User("anna@").Password);
         }
 
         [Fact]
@@ -321,7 +321,7 @@ namespace PrileFen.Tests
             host.Restart();
             host.Settle();
             Assert.False(host.Device.IsNightMode);
-            ShowProfile(host);
+            host.ShowProfile();
             Open(host, "App settings");
             host.WaitForText("Recently added");
             var screen = host.Screen();
@@ -351,7 +351,8 @@ namespace PrileFen.Tests
                 var signIn = (await vodService.Authentication.GetSignInAsync()).Browserless.First();
                 await vodService.Authentication.SignInAsync(signIn, userName, password);
             }).GetAwaiter().GetResult();
-            ShowProfile(host);
+            host.Restart();
+            host.ShowProfile();
             return host;
         }
 
@@ -360,13 +361,6 @@ namespace PrileFen.Tests
         {
             var root = Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root);
             Assert.True(host.WaitFor(() => !root.BackStack.Any(e => e.Destination.Id == Resource.Id.fragment_welcome)), host.Screen());
-        }
-
-        /// <summary>What the main screen's profile button does.</summary>
-        private static void ShowProfile(Host host)
-        {
-            Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root).Navigate(Resource.Id.fragment_profile_root);
-            host.WaitForText("Sign out");
         }
 
         /// <summary>Taps the row of the list that shows the text.</summary>
@@ -388,19 +382,6 @@ namespace PrileFen.Tests
             host.Settle();
         }
 
-        /// <summary>Brand 001 from its start to the list of sign-in methods.</summary>
-        private static Host OpenSignInMethods()
-        {
-            var host = new Host();
-            host.Start("001");
-            host.WaitForView("button_close");
-            host.Tap("button_close");
-            host.WaitForView("button_proceed");
-            host.Tap("button_proceed");
-            host.WaitForText("Library account");
-            return host;
-        }
-
         /// <summary>The provider's web page, which signs its session user in.</summary>
         private static void SignInOnTheProviderPage(Host host)
         {
@@ -410,23 +391,13 @@ namespace PrileFen.Tests
             host.Tap("button_sign_in");
         }
 
-        private static void SignIn(Host host, string userName, string password)
-        {
-            host.WaitForView("text_input_edit_text_user_name");
-            host.Type("text_input_edit_text_user_name", userName);
-            host.Type("text_input_edit_text_password", password);
-            host.Tap("button_sign_in");
-        }
-
         /// <summary>The sign-in the profile opens: the library account's form.</summary>
         private static void SignInAgain(Host host, string userName, string password)
         {
             host.WaitForText("Library account");
             host.Item("recycler_view", 0);
-            SignIn(host, userName, password);
+            host.SignIn(userName, password);
         }
 
-        private static User User(Backend backend, string userNameStart) =>
-            backend.State.Seed.Tenants[0].Users.SingleOrDefault(u => u.UserName.StartsWith(userNameStart, StringComparison.Ordinal));
     }
 }

@@ -14,7 +14,7 @@ namespace PrileFen.Tests
             using var backend = Backend.Start();
             var host = OpenSignInForm();
 
-            SignIn(host, "anna@north.library.example", "anna-pass");
+            host.SignIn("anna@north.library.example", "anna-pass");
 
             AssertOnMain(host);
             host.Restart();
@@ -47,12 +47,12 @@ namespace PrileFen.Tests
             using var backend = Backend.Start();
             var host = OpenSignInForm();
 
-            SignIn(host, "anna@north.library.example", "wrong");
+            host.SignIn("anna@north.library.example", "wrong");
             host.WaitForText("Signing in did not work.");
             host.Tap("button1");
             Assert.True(host.Find("button_sign_in").Enabled);
 
-            SignIn(host, "clara@north.library.example", "clara-pass");
+            host.SignIn("clara@north.library.example", "clara-pass");
             host.WaitForText("This account is locked.");
             host.Tap("button1");
             Assert.Contains(Root(host).BackStack, e => e.Destination.Id == Resource.Id.fragment_sign_in_root);
@@ -65,7 +65,7 @@ namespace PrileFen.Tests
             var host = OpenSignInForm();
             var david = backend.State.Seed.Tenants.Single(t => t.Id == "library-north").Users.Single(u => u.UserName.StartsWith("david"));
 
-            SignIn(host, "david@north.library.example", "david-pass");
+            host.SignIn("david@north.library.example", "david-pass");
             host.WaitForText("Terms of use");
             host.Tap("button2");
             Assert.True(host.Find("button_sign_in").Enabled);
@@ -82,7 +82,7 @@ namespace PrileFen.Tests
         public void WebPageSignInCompletesWithTheRedirectTheProviderSends()
         {
             using var backend = Backend.Start();
-            var host = OpenSignInMethods();
+            var host = new Host().OpenSignInMethods();
 
             host.Item("recycler_view", 2);
             host.WaitForText("Sign in on the City ID page.");
@@ -121,7 +121,7 @@ namespace PrileFen.Tests
             host.WaitForText("School ID");
             host.Item("recycler_view", 0);
             host.WaitForView("text_input_edit_text_user_name");
-            SignIn(host, "tom", "tom-pass");
+            host.SignIn("tom", "tom-pass");
             AssertOnMain(host);
         }
 
@@ -146,7 +146,7 @@ namespace PrileFen.Tests
             using var backend = Backend.Start();
             var host = OpenSignInForm();
             var eva = backend.State.Seed.Tenants.Single(t => t.Id == "library-north").Users.Single(u => u.UserName.StartsWith("eva"));
-            SignIn(host, "eva@north.library.example", "eva-pass");
+            host.SignIn("eva@north.library.example", "eva-pass");
             AssertOnMain(host);
             Assert.True(eva.ReauthenticationRequired);
 
@@ -161,7 +161,7 @@ namespace PrileFen.Tests
             host.WaitForText("Library account");
             host.Item("recycler_view", 0);
             host.WaitForView("text_input_edit_text_user_name");
-            SignIn(host, "eva@north.library.example", "eva-pass");
+            host.SignIn("eva@north.library.example", "eva-pass");
 
             Assert.True(host.WaitFor(() => listener.Keys.Count == 1), host.Screen());
             Assert.False(eva.ReauthenticationRequired);
@@ -176,39 +176,16 @@ namespace PrileFen.Tests
 
         private static NavController Root(Host host) => Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root);
 
-        /// <summary>Brand 001 from its start to the list of sign-in methods (the first-run intro closed on the way).</summary>
-        private static Host OpenSignInMethods()
-        {
-            var host = new Host();
-            host.Start("001");
-            host.WaitForView("button_close");
-            host.Tap("button_close");
-            host.WaitForView("button_proceed");
-            host.Tap("button_proceed");
-            host.WaitForText("Library account");
-            return host;
-        }
-
         /// <summary>The user name and password form of the library account.</summary>
         private static Host OpenSignInForm()
         {
-            var host = OpenSignInMethods();
+            var host = new Host().OpenSignInMethods();
             host.Item("recycler_view", 0);
             host.WaitForView("text_input_edit_text_user_name");
             return host;
         }
 
-        private static void SignIn(Host host, string userName, string password)
-        {
-            host.Type("text_input_edit_text_user_name", userName);
-            host.Type("text_input_edit_text_password", password);
-            host.Tap("button_sign_in");
-        }
-
-        /// <summary>
-        /// Signed in: the navigation left the welcome screen and its sign-in dialogs for the main
-        /// destination (while MainFragment is not in the build, the back stack ends empty).
-        /// </summary>
+        /// <summary>Signed in: the navigation left the welcome screen and its sign-in dialogs for the main screen.</summary>
         private static void AssertOnMain(Host host)
         {
             int[] signedOut = { Resource.Id.fragment_splash, Resource.Id.fragment_welcome, Resource.Id.fragment_sign_in_root, Resource.Id.fragment_select_tenant_root };

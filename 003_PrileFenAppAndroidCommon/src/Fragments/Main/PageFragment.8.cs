@@ -61,19 +61,33 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 // Handlers were detached from the old parts above, so replacing PageParts here
                 // cannot leave stale lists raising events into this fragment; only the new list is
                 // subscribed.
-                viewModel.Page = await vodService.Pages.GetPageAsync(viewModel.IdOrUriId);
-                viewModel.PageParts = viewModel.Page.Parts;
-                viewModel.PageParts.RangeLoaded += PagePartsRangeLoaded;
-                // Saved inner layout states belong to the previous parts, so they are dropped
-                // whenever the parts are replaced, whether the page loaded or was not found.
-                viewModel.SavedInnerLayoutManagerStates.Clear();
-                viewModel.LastInitializedDateTime = DateTime.UtcNow;
-                // The UI refresh is posted to the view's thread; if the view is already gone, View
-                // is null and the refresh is skipped while the view model keeps the loaded data.
-                View?.Post(() =>
+                var page = await vodService.Pages.GetPageAsync(viewModel.IdOrUriId);
+                void ReplaceParts()
                 {
-                    ShowPageParts();
-                });
+                    viewModel.Page = page;
+                    viewModel.PageParts = page.Parts;
+                    viewModel.PageParts.RangeLoaded += PagePartsRangeLoaded;
+                    // Saved inner layout states belong to the previous parts, so they are dropped
+                    // whenever the parts are replaced, whether the page loaded or was not found.
+                    viewModel.SavedInnerLayoutManagerStates.Clear();
+                    viewModel.LastInitializedDateTime = DateTime.UtcNow;
+                }
+                // The parts are replaced on the view's thread, where the list binds them, and the
+                // UI refreshed there; if the view is already gone, the view model still keeps the
+                // loaded data.
+                var view = View;
+                if (view is null)
+                {
+                    ReplaceParts();
+                }
+                else
+                {
+                    view.Post(() =>
+                    {
+                        ReplaceParts();
+                        ShowPageParts();
+                    });
+                }
             }
             catch (ServiceException ex) when (ex.Kind == ServiceExceptionKind.NotFound)
             {
