@@ -386,7 +386,12 @@ namespace AndroidHost
                 default:
                     throw new ArgumentException("Unknown command " + words[0]);
             }
-            this.Settle();
+            // A user looks again after a moment, and waits a while longer for a spinner on screen.
+            this.Settle(1000);
+            if (this.WaitFor(() => !this.WindowRoots.SelectMany(ScreenPrinter.VisibleViews).Any(ScreenPrinter.IsLoading), 5000))
+            {
+                this.Settle();
+            }
             return this.Screen();
         }
 

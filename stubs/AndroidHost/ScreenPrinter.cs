@@ -216,7 +216,7 @@ namespace AndroidHost
             return (id ?? "-") + "  " + type + (parts.Count > 0 ? "  " + string.Join("  ", parts.Where(p => p.Length > 0)) : string.Empty);
         }
 
-        private static bool IsLoading(View view) => view.GetType().GetProperty("IsLoading")?.GetValue(view) is true;
+        public static bool IsLoading(View view) => view.GetType().GetProperty("IsLoading")?.GetValue(view) is true;
 
         private static string Menu(Android.Views.Menu menu, int selected = 0) =>
             menu.Items.Any(i => i.IsVisible)
