@@ -42,6 +42,13 @@ namespace PrileFen.App.Android.Common.Fragments.Main
         {
             var pagePart = viewModel.PageParts[position];
 
+            // Parts load on another thread, so this one may have arrived after the holder's layout
+            // was chosen. The range notification that follows binds it again with its own layout.
+            if (viewHolder.ItemViewType != GetPagePartViewResource(position))
+            {
+                return;
+            }
+
             if (pagePart is ContentPagePart contentPagePart)
             {
                 var textViewTitle = viewHolder.GetView<TextView>(Resource.Id.text_view_title);
