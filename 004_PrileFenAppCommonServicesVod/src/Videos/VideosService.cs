@@ -10,12 +10,10 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using System.Threading.Tasks.Dataflow;
 using MA = PrileFen.App.Common.Services.Vod.Models.Tenant.Artworks;
 using MB = PrileFen.App.Common.Services.Vod.Models.Tenant.BonusVideos;
 using MR = PrileFen.App.Common.Services.Vod.Models.Tenant.AgeRatings;
 using MT = PrileFen.App.Common.Services.Vod.Models.Tenant.Trailers;
-using MSG = PrileFen.App.Common.Services.Vod.Models.Tenant.Suggestions;
 using MV = PrileFen.App.Common.Services.Vod.Models.Tenant.Videos;
 
 namespace PrileFen.App.Common.Services.Vod.Videos
@@ -359,47 +357,6 @@ namespace PrileFen.App.Common.Services.Vod.Videos
         }
 
         /// <summary>
-        /// Loads the suggestions of a movie or an episode lazily, the same way as those of a
-        /// collection: six slots, filled by one request when any of them is asked for.
-        /// </summary>
-        private LazyList<IContentItem> GetSuggestions(Tenant tenant, string path)
-        {
-            var loadItems = default(ActionBlock<int>);
-            var suggestions = new LazyList<IContentItem>(6, (index) => loadItems.Post(index), new List<IContentItem>());
-
-            loadItems = new ActionBlock<int>(async (index) =>
-            {
-                if (index < 0 || index >= suggestions.Count || suggestions[index] != null)
-                    return;
-
-                try
-                {
-                    var accessToken = await vodService.Authentication.GetAccessTokenAsync().ConfigureAwait(false);
-
-                    var requestMessage = new HttpRequestMessage(HttpMethod.Get, vodService.Configuration.TenantApiUri + "/" + tenant.Id + path + "/suggestions" + "?take=6");
-                    requestMessage.Headers.Authorization = new AuthenticationHeaderValue(await vodService.Storage.GetValueAsync<string>("TokenType").ConfigureAwait(false), accessToken);
-                    requestMessage.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(vodService.Configuration.CurrentLanguage.ToLowerInvariant()));
-
-                    var responseMessage = await vodService.HttpClient.SendAsync(requestMessage).ConfigureAwait(false);
-                    responseMessage.EnsureSuccessStatusCode();
-
-                    var responseContent = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
-                    var responseModel = JsonConvert.DeserializeObject<List<MSG::Suggestion>>(responseContent);
-
-                    suggestions.SetCount(responseModel.Count());
-                    suggestions.SetRange(0, responseModel.Select(s => vodService.Suggestions.GetSuggestion(s, tenant.Features.Contains(Feature.Watchlist))));
-                }
-                catch
-                {
-                    // Any failure empties the list rather than surfacing an error.
-                    suggestions.SetCount(0);
-                }
-            });
-
-            return suggestions;
-        }
-
-        /// <summary>
         /// Sends one GET to the tenant API. Returns null for 204 No Content, and throws a
         /// ServiceException for any other status that is not a success.
         /// </summary>
@@ -449,7 +406,7 @@ namespace PrileFen.App.Common.Services.Vod.Videos
                 result.FurtherLinks = await GetFurtherLinksAsync(responseModel.ImdbUrl, responseModel.TmdbUrl, responseModel.FilmportalUrl, responseModel.FurtherLinks).ConfigureAwait(false);
 
                 if (tenant.Features.Contains(Feature.Suggestions))
-                    result.Suggestions = GetSuggestions(tenant, "/movies/" + result.Id);
+                    result.Suggestions = vodService.Suggestions.GetSuggestions(tenant, "/movies/" + result.Id);
 
                 return result;
             }
@@ -493,7 +450,7 @@ namespace PrileFen.App.Common.Services.Vod.Videos
                 result.FurtherLinks = await GetFurtherLinksAsync(responseModel.ImdbUrl ?? series?.ImdbUrl, series?.TmdbUrl, null, series?.FurtherLinks).ConfigureAwait(false);
 
                 if (tenant.Features.Contains(Feature.Suggestions))
-                    result.Suggestions = GetSuggestions(tenant, "/episodes/" + result.Id);
+                    result.Suggestions = vodService.Suggestions.GetSuggestions(tenant, "/episodes/" + result.Id);
 
                 return result;
             }
