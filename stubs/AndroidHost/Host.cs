@@ -173,7 +173,10 @@ namespace AndroidHost
             var view = this.Require(id);
             if (view is AndroidX.AppCompat.Widget.Toolbar toolbar)
             {
-                toolbar.PerformNavigationClick();
+                if (!toolbar.PerformNavigationClick())
+                {
+                    throw new InvalidOperationException(id + " shows no navigation icon");
+                }
             }
             else if (!view.PerformClick() && !view.Enabled)
             {

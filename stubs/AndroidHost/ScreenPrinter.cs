@@ -194,7 +194,8 @@ namespace AndroidHost
                     break;
                 case Com.Google.Android.Exoplayer2.UI.PlayerView player when player.Player != null:
                     var exo = player.Player;
-                    parts.Add((exo.IsPlaying ? "playing " : "paused ") + exo.CurrentMediaItem + " at " + exo.CurrentPosition / 1000 + "s" + (exo.Duration > 0 ? " of " + exo.Duration / 1000 + "s" : string.Empty));
+                    var cache = ((exo.MediaSource as Com.Google.Android.Exoplayer2.Source.DefaultMediaSourceFactory.Source)?.DataSourceFactory as Com.Google.Android.Exoplayer2.Upstream.Cache.CacheDataSource.Factory)?.Cache;
+                    parts.Add((exo.IsPlaying ? "playing " : "paused ") + exo.CurrentMediaItem + (cache != null ? " from the cache in " + cache.CacheDir.Name : string.Empty) + " at " + exo.CurrentPosition / 1000 + "s" + (exo.Duration > 0 ? " of " + exo.Duration / 1000 + "s" : string.Empty));
                     break;
                 default:
                     // A plain container or view shows only when it can be tapped or is loading.

@@ -49,6 +49,8 @@ namespace PrileFen.Tests
             Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();
             var address = new Uri(app.Urls.First());
             forwarder.Target = address;
+            forwarder.Slow = null;
+            forwarder.Requested.Clear();
             return new Backend(app, address);
         }
 
@@ -61,6 +63,12 @@ namespace PrileFen.Tests
             listener.Stop();
             forwarder.Target = new Uri("http://127.0.0.1:" + port);
         }
+
+        /// <summary>The paths of the requests sent to the backend, in order.</summary>
+        public IReadOnlyCollection<string> Requested => forwarder.Requested;
+
+        /// <summary>Requests whose path contains the text reach the backend a while later, as over a slow network.</summary>
+        public void Slow(string pathPart) => forwarder.Slow = pathPart;
 
         public void Dispose()
         {
@@ -77,7 +85,19 @@ namespace PrileFen.Tests
 
             public ICredentials Credentials { get; set; }
 
-            public Uri GetProxy(Uri destination) => this.Target;
+            public string Slow { get; set; }
+
+            public System.Collections.Concurrent.ConcurrentQueue<string> Requested { get; } = new();
+
+            public Uri GetProxy(Uri destination)
+            {
+                this.Requested.Enqueue(destination.AbsolutePath);
+                if (this.Slow != null && destination.AbsolutePath.Contains(this.Slow, StringComparison.Ordinal))
+                {
+                    Thread.Sleep(1000);
+                }
+                return this.Target;
+            }
 
             public bool IsBypassed(Uri host) => this.Target == null || host.Host != "127.0.0.1" || host.Port != 5080;
         }

@@ -260,26 +260,39 @@ namespace PrileFen.Tests
             host.Item("recycler_view", 0);
             host.WaitForText("\"Period\"");
             host.WaitForText("\"2010 - 2019\"");
+
+            // Audio description (row 24) closed without a pick, then English picked for subtitles (row 27)
+            host.Item("recycler_view", 24);
+            host.WaitForText("\"English\"");
+            host.Back();
+            host.WaitForText("\"Youth Film Council\"");
+            host.Item("recycler_view", 27);
+            host.WaitForText("\"English\"");
+            host.Type("item_search", "English");
+            host.WaitForText("RecyclerView  1 items");
+            host.Item("recycler_view", 0);
+            host.WaitForText("\"Subtitles\"");
+            var rows = (AndroidX.RecyclerView.Widget.RecyclerView)host.Find("recycler_view");
+            string Row(int position) => ScreenPrinter.VisibleViews(rows.FindViewHolderForAdapterPosition(position).ItemView).OfType<Android.Widget.TextView>().First().Text;
+            Assert.True(host.WaitFor(() => Row(27) == "English"), host.Screen());
+            Assert.Equal("Not set", Row(24));
         }
 
         [Fact]
-        public void LongTextReadsInTheTextDialogUntilClosed()
+        public void LongSynopsisReadsInTheTextDialogUntilClosed()
         {
             using var backend = Backend.Start();
             var host = new Host().SignedIn();
-            host.WaitForText("New: The Last Night Train");
+            host.Open(Resource.Id.action_any_to_movie, "IdOrUriId", "m-quiet-forest");
 
-            // Opened as the details screens open it for a synopsis or a biography
-            var arguments = new Bundle();
-            arguments.SetValue("Title", "The Lighthouse Keeper");
-            arguments.SetValue("Text", "One light, one winter, two people.");
-            AndroidX.Navigation.Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root).Navigate(Resource.Id.action_any_to_text, arguments);
-            host.WaitForText("toolbar  MaterialToolbar  \"The Lighthouse Keeper\"");
-            host.WaitForText("text_view  TextView  \"One light, one winter, two people.\"");
+            // The synopsis is cut after a few lines, and "more" opens it whole.
+            host.Tap("text_view_more");
+            host.WaitForText("toolbar  MaterialToolbar  \"The Quiet Forest\"  up: @drawable/abc_ic_clear_material");
+            host.WaitForText("the forest starts again around the gap it leaves behind.\"");
 
             host.Tap("toolbar");
             Assert.True(host.WaitFor(() => !host.Screen().Contains("== dialog")), host.Screen());
-            host.WaitForText("New: The Last Night Train");
+            host.WaitForView("text_view_more");
         }
 
         [Fact]

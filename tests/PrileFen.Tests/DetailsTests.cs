@@ -215,9 +215,9 @@ namespace PrileFen.Tests
         public void NextEpisodeIsOfferedAtTheCredits()
         {
             using var backend = Backend.Start();
-            backend.User("anna@").Progress["e-harbour-1-2"] = new Progress { Value = 0.97, Updated = DateTime.UtcNow };
+            backend.User("anna@").Progress["e-explorers-1-1"] = new Progress { Value = 0.97, Updated = DateTime.UtcNow };
             var host = SignedIn();
-            host.Open(Resource.Id.action_any_to_episode, "EpisodeIdOrUriId", "e-harbour-1-2");
+            host.Open(Resource.Id.action_any_to_episode, "EpisodeIdOrUriId", "e-explorers-1-1");
 
             host.Tap("button_play");
             host.WaitForView("list");
@@ -225,10 +225,16 @@ namespace PrileFen.Tests
             Player(host);
             Assert.Equal("Next episode", Text(host, "button_next_item"));
 
+            // The next episode's season arrives while its player is on top.
+            backend.Slow("/seasons/");
             host.Tap("button_next_item");
-            host.WaitForText("/streams/e-harbour-1-3/manifest.mpd");
+            host.WaitForText("/streams/e-explorers-1-2/manifest.mpd");
+            host.WaitFor(() => false, 3000);
             host.Back();
-            host.WaitForText("Season 1 · Episode 3 · The Storm");
+            host.WaitForText("Season 1 · Episode 2 · Down the River");
+            // The season's row lists its episodes again.
+            host.Settle();
+            Assert.Contains("\"Night Sky\"", host.Screen());
         }
 
         [Fact]

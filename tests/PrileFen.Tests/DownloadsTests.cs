@@ -265,22 +265,37 @@ namespace PrileFen.Tests
             Assert.True(host.WaitFor(() => download.StartPlaybackPosition >= 1000));
             var position = download.StartPlaybackPosition.Value;
 
-            // The download and its position come back when the app starts again.
+            // The download and its position come back when the app starts again; a series opens beside it.
             host.Restart();
             host.WaitForView("tab_layout_home");
             host.Settle();
+            host.Open(Resource.Id.action_any_to_episode, "SeriesIdOrUriId", "s-harbour");
+            host.WaitForText("Season 1 · Episode 2 · Low Tide");
+            host.Back();
+            host.WaitForView("bottom_navigation_view");
             host.Menu("item_downloads");
             host.WaitForText("*item_downloads");
             Assert.True(host.WaitFor(() => Text(host, "text_view_title") == "The Lighthouse Keeper"), host.Screen());
             Assert.Equal("Downloaded", Text(host, "text_view_subtitle"));
             Assert.True(host.WaitFor(() => FirstDownload(host)?.StartPlaybackPosition != null));
+
+            // Without the backend it plays its tracks from the downloads cache, with its licence.
+            Backend.Down();
             host.Item("recycler_view", 0);
             host.WaitForText("Continue watching?");
             host.Item("list", 0);
 
             Assert.True(host.WaitFor(() => host.Device.TopActivity is VideoPlayerActivity));
-            var player = (Com.Google.Android.Exoplayer2.UI.PlayerView)host.WaitForView("player_view");
-            Assert.True(player.Player.CurrentPosition >= position);
+            var player = ((Com.Google.Android.Exoplayer2.UI.PlayerView)host.WaitForView("player_view")).Player;
+            Assert.True(player.CurrentPosition >= position);
+            var source = (Com.Google.Android.Exoplayer2.Source.DefaultMediaSourceFactory.Source)player.MediaSource;
+            var cache = (Com.Google.Android.Exoplayer2.Upstream.Cache.CacheDataSource.Factory)source.DataSourceFactory;
+            Assert.Same(Downloads(host).InternalDownloadCache, cache.Cache);
+            Assert.True(cache.IsReadOnly);
+            download = FirstDownload(host);
+            Assert.Equal(download.DownloadRequest.StreamKeys, source.MediaItem.StreamKeys);
+            Assert.NotNull(download.License);
+            Assert.Equal(download.License, source.MediaItem.DrmKeySetId);
         }
 
         [Fact]

@@ -7,7 +7,9 @@ using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.Lifecycle;
 using Com.Google.Android.Exoplayer2;
+using Com.Google.Android.Exoplayer2.Source;
 using Com.Google.Android.Exoplayer2.UI;
+using Com.Google.Android.Exoplayer2.Upstream.Cache;
 using Google.Android.Material.Button;
 using PrileFen.App.Android.Common.Services;
 using PrileFen.App.Android.Common.Services.Downloads;
@@ -94,14 +96,30 @@ public class VideoPlayerActivity : AppCompatActivity, IPlayer.IListener
     {
         base.OnStart();
 
-        // A download plays from its own request, a stream from the address the backend gave
-        var uri = viewModel!.DownloadId != null
-            ? downloadsService!.Downloads.FirstOrDefault(d => d.Id == viewModel.DownloadId)?.DownloadRequest?.Uri?.ToString()
-            : viewModel.UriResult?.MpegDashUri ?? viewModel.UriResult?.HlsUri;
-
         player = new SimpleExoPlayer.Builder(this).Build();
         player.AddListener(this);
-        player.SetMediaItem(MediaItem.FromUri(uri));
+
+        // A download plays its request's tracks from the downloads cache of its storage, read-only,
+        // with its stored offline licence; a stream from the address the backend gave
+        var download = viewModel!.DownloadId != null ? downloadsService!.Downloads.FirstOrDefault(d => d.Id == viewModel.DownloadId) : null;
+        if (download?.DownloadRequest != null)
+        {
+            var cacheDataSourceFactory = new CacheDataSource.Factory()
+                .SetCache(download.IsExternal ? downloadsService!.ExternalDownloadCache : downloadsService!.InternalDownloadCache)
+                .SetCacheWriteDataSinkFactory(null);
+            var mediaItemBuilder = new MediaItem.Builder()
+                .SetUri(download.DownloadRequest.Uri)
+                .SetStreamKeys(download.DownloadRequest.StreamKeys);
+            if (download.License != null)
+            {
+                mediaItemBuilder.SetDrmUuid(C.WidevineUuid).SetDrmKeySetId(download.License);
+            }
+            player.SetMediaSource(new DefaultMediaSourceFactory(cacheDataSourceFactory).CreateMediaSource(mediaItemBuilder.Build()));
+        }
+        else
+        {
+            player.SetMediaItem(MediaItem.FromUri(viewModel.UriResult?.MpegDashUri ?? viewModel.UriResult?.HlsUri));
+        }
         player.SeekTo(viewModel.CurrentPlaybackPosition);
         player.PlayWhenReady = true;
         player.Prepare();

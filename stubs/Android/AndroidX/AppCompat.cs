@@ -283,6 +283,7 @@ namespace AndroidX.AppCompat.Widget
             if (attrs is LayoutAttributes attributes)
             {
                 this.Title = attributes.GetString("title");
+                this.SetNavigationIcon(attributes.GetResourceId("navigationIcon", "drawable"));
                 var menuRes = attributes.GetResourceId("menu", "menu");
                 if (menuRes != 0)
                 {
@@ -397,7 +398,7 @@ namespace AndroidX.AppCompat.Widget
         /// <summary>The expanded action view's item, whose collapse button shows while it is expanded.</summary>
         public IMenuItem ExpandedItem => this.menu.Items.FirstOrDefault(i => i.IsActionViewExpanded);
 
-        /// <summary>What tapping the navigation (up/close) icon does; while an action view is expanded, its collapse button.</summary>
+        /// <summary>What tapping the navigation (up/close) icon does, where one shows; while an action view is expanded, its collapse button.</summary>
         public bool PerformNavigationClick()
         {
             if (this.ExpandedItem != null)
@@ -405,7 +406,7 @@ namespace AndroidX.AppCompat.Widget
                 this.ExpandedItem.CollapseActionView();
                 return true;
             }
-            if (this.NavigationClick == null)
+            if (this.NavigationClick == null || this.NavigationIcon == null)
             {
                 return false;
             }

@@ -45,7 +45,52 @@ namespace Com.Google.Android.Exoplayer2
 
         public string MediaId { get; set; }
 
+        /// <summary>The tracks to play (all of them when empty).</summary>
+        public IList<Offline.StreamKey> StreamKeys { get; private set; } = new List<Offline.StreamKey>();
+
+        public Java.Util.UUID DrmUuid { get; private set; }
+
+        /// <summary>The offline licence's key set the DRM session is opened with.</summary>
+        public byte[] DrmKeySetId { get; private set; }
+
         public static MediaItem FromUri(string uri) => new MediaItem(uri);
+
+        public class Builder : Java.Lang.Object
+        {
+            private string uri;
+
+            private IList<Offline.StreamKey> streamKeys = new List<Offline.StreamKey>();
+
+            private Java.Util.UUID drmUuid;
+
+            private byte[] drmKeySetId;
+
+            public Builder SetUri(global::Android.Net.Uri uri)
+            {
+                this.uri = uri?.ToString();
+                return this;
+            }
+
+            public Builder SetStreamKeys(IList<Offline.StreamKey> streamKeys)
+            {
+                this.streamKeys = streamKeys ?? new List<Offline.StreamKey>();
+                return this;
+            }
+
+            public Builder SetDrmUuid(Java.Util.UUID uuid)
+            {
+                this.drmUuid = uuid;
+                return this;
+            }
+
+            public Builder SetDrmKeySetId(byte[] keySetId)
+            {
+                this.drmKeySetId = keySetId;
+                return this;
+            }
+
+            public MediaItem Build() => new MediaItem(this.uri) { StreamKeys = this.streamKeys, DrmUuid = this.drmUuid, DrmKeySetId = this.drmKeySetId };
+        }
 
         public static MediaItem FromUri(global::Android.Net.Uri uri) => new MediaItem(uri?.ToString());
 
@@ -343,6 +388,33 @@ namespace Com.Google.Android.Exoplayer2.Source
         }
     }
 
+    /// <summary>Makes a media source for an item that reads its data through the given data sources.</summary>
+    public class DefaultMediaSourceFactory : Java.Lang.Object, IMediaSourceFactory
+    {
+        private readonly IDataSourceFactory dataSourceFactory;
+
+        public DefaultMediaSourceFactory(IDataSourceFactory dataSourceFactory)
+        {
+            this.dataSourceFactory = dataSourceFactory;
+        }
+
+        public IMediaSource CreateMediaSource(MediaItem mediaItem) => new Source(mediaItem, this.dataSourceFactory);
+
+        /// <summary>The source kept as it was made: its item and where its data is read from.</summary>
+        public sealed class Source : Java.Lang.Object, IMediaSource
+        {
+            public Source(MediaItem mediaItem, IDataSourceFactory dataSourceFactory)
+            {
+                this.MediaItem = mediaItem;
+                this.DataSourceFactory = dataSourceFactory;
+            }
+
+            public MediaItem MediaItem { get; }
+
+            public IDataSourceFactory DataSourceFactory { get; }
+        }
+    }
+
     public class TrackGroup : Java.Lang.Object
     {
         private readonly Format[] formats;
@@ -436,13 +508,26 @@ namespace Com.Google.Android.Exoplayer2.Upstream.Cache
 
     public class CacheDataSource : Java.Lang.Object
     {
+        /// <summary>Reads from its cache; with no cache sink it only reads.</summary>
         public class Factory : Java.Lang.Object, IDataSourceFactory
         {
-            public Factory SetCache(SimpleCache cache) => this;
+            public SimpleCache Cache { get; private set; }
+
+            public bool IsReadOnly { get; private set; }
+
+            public Factory SetCache(SimpleCache cache)
+            {
+                this.Cache = cache;
+                return this;
+            }
 
             public Factory SetUpstreamDataSourceFactory(IDataSourceFactory factory) => this;
 
-            public Factory SetCacheWriteDataSinkFactory(Java.Lang.Object factory) => this;
+            public Factory SetCacheWriteDataSinkFactory(Java.Lang.Object factory)
+            {
+                this.IsReadOnly = factory == null;
+                return this;
+            }
         }
     }
 }

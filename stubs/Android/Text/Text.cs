@@ -205,17 +205,20 @@ namespace Android.Text
 
         private readonly int maxLines;
 
-        public TextLayout(StaticLayout layout, int maxLines)
+        private readonly bool ellipsized;
+
+        public TextLayout(StaticLayout layout, int maxLines, bool ellipsized)
         {
             this.layout = layout;
             this.maxLines = maxLines;
+            this.ellipsized = ellipsized;
         }
 
         public override int LineCount => Math.Min(this.layout.LineCount, this.maxLines);
 
         public override int Height => this.layout.Height * this.LineCount / Math.Max(1, this.layout.LineCount);
 
-        public int GetEllipsisCount(int line) => line == this.LineCount - 1 && this.layout.LineCount > this.maxLines ? 1 : 0;
+        public int GetEllipsisCount(int line) => this.ellipsized && line == this.LineCount - 1 && this.layout.LineCount > this.maxLines ? 1 : 0;
     }
 }
 

@@ -40,6 +40,8 @@ namespace Android.Widget
                 this.Hint = attributes.GetString("hint");
                 var maxLines = attributes.Get("maxLines");
                 this.MaxLines = maxLines == null ? int.MaxValue : int.Parse(maxLines, System.Globalization.CultureInfo.InvariantCulture);
+                var ellipsize = attributes.Get("ellipsize");
+                this.Ellipsize = ellipsize == null ? null : Enum.Parse<TextUtils.TruncateAt>(ellipsize, true);
                 var imeOptions = attributes.Get("imeOptions");
                 this.ImeOptions = imeOptions == null ? ImeAction.ImeNull : Enum.Parse<ImeAction>(imeOptions.Substring("action".Length), true);
             }
@@ -115,14 +117,14 @@ namespace Android.Widget
 
         public int LineCount => this.Layout.LineCount;
 
-        /// <summary>The text laid out at the view's width, cut to its maximum lines (the last one then ellipsized).</summary>
-        public new TextLayout Layout => new TextLayout(new StaticLayout(this.text, new TextPaint { TextSize = this.TextSize * this.Resources.DisplayMetrics.ScaledDensity }, this.Width, Android.Text.Layout.Alignment.AlignNormal, 1, 0, false), this.MaxLines);
+        /// <summary>The text laid out at the view's width, cut to its maximum lines (the last one then ellipsized, where an ellipsize is set).</summary>
+        public new TextLayout Layout => new TextLayout(new StaticLayout(this.text, new TextPaint { TextSize = this.TextSize * this.Resources.DisplayMetrics.ScaledDensity }, this.Width, Android.Text.Layout.Alignment.AlignNormal, 1, 0, false), this.MaxLines, this.Ellipsize != null);
 
         public Typeface Typeface { get; set; } = Typeface.Default;
 
         public GravityFlags Gravity { get; set; }
 
-        public TextUtils.TruncateAt Ellipsize { get; set; }
+        public TextUtils.TruncateAt? Ellipsize { get; set; }
 
         public InputTypes InputType { get; set; }
 

@@ -238,6 +238,11 @@ public partial class EpisodeFragment : AndroidX.Fragment.App.Fragment, IFragment
 
     private void DownloadsRangeLoaded(object sender, PrileFen.App.Common.Services.Range range)
     {
+        if (!viewModel.IsInitialized)
+        {
+            return;
+        }
+
         // The matching download is looked up on the calling thread, before posting, so the header
         // sees the new state when it rebinds.
         viewModel.Download = downloadsService.Downloads.FirstOrDefault(d => d.ContentItemId == viewModel.Episode.Id);

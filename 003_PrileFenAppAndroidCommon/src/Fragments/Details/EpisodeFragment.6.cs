@@ -279,6 +279,7 @@ public partial class EpisodeFragment : SupportFragment, IFragmentResultListener,
 			navigationService.FreeAllViewResources();
 
 			LoadItems();
+			adapter.NotifyChanged(items.Count());
 			// Downloads may have changed while the screen was away, so the matching download is
 			// looked up again by episode id.
 			viewModel.Download = downloadsService.Downloads.FirstOrDefault(d => d.ContentItemId == viewModel.Episode.Id);

@@ -200,6 +200,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
         private void BonusVideoClicked(RecyclerViewHolder viewHolder)
         {
             int position = viewHolder.BindingAdapterPosition;
+            // The tapped cell, kept for the redraw; position is shifted past the trailer cell below.
+            int cellPosition = position;
 
             if (viewModel.Movie.HasTrailer.Value && viewModel.Movie.IsTrailerActive.Value)
             {
@@ -296,7 +298,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         // BindBonusVideo, so the adapter's item count stays in line. For example,
                         // 3 bonus videos plus an active trailer gives 4.
                         int innerItemCount = viewModel.Movie.BonusVideos.Count() + (viewModel.Movie.HasTrailer.Value && viewModel.Movie.IsTrailerActive.Value ? 1 : 0);
-                        innerAdapter.NotifyChanged(innerItemCount, new PrileFen.App.Common.Services.Range(position, position));
+                        innerAdapter.NotifyChanged(innerItemCount, new PrileFen.App.Common.Services.Range(cellPosition, cellPosition));
 
                         // Playback starts off the UI thread.
                         Task.Run(async () =>
@@ -324,7 +326,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
                 var innerAdapter = innerAdapters[items.ToList().IndexOf(Item.BonusVideos)];
                 int innerItemCount = viewModel.Movie.BonusVideos.Count() + (viewModel.Movie.HasTrailer.Value && viewModel.Movie.IsTrailerActive.Value ? 1 : 0);
-                innerAdapter.NotifyChanged(innerItemCount, new PrileFen.App.Common.Services.Range(position, position));
+                innerAdapter.NotifyChanged(innerItemCount, new PrileFen.App.Common.Services.Range(cellPosition, cellPosition));
 
                 Task.Run(async () =>
                 {

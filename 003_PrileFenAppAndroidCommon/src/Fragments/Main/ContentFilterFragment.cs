@@ -740,6 +740,15 @@ namespace PrileFen.App.Android.Common.Fragments.Main
             var item = items.ElementAt(viewHolder.BindingAdapterPosition);
             var filter = viewModel.Filter;
 
+            // A picker closed without a result leaves its flag raised, so all flags are cleared
+            // before the tapped row raises its own.
+            viewModel.IsSelectingAudioLanguage = false;
+            viewModel.IsSelectingSubtitleLanguage = false;
+            viewModel.IsSelectingAudioDescriptionLanguage = false;
+            viewModel.IsSelectingClosedCaptionLanguage = false;
+            viewModel.IsSelectingProductionCountry = false;
+            viewModel.IsSelectingDate = false;
+
             switch (item)
             {
                 case Item.Order:
