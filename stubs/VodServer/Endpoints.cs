@@ -23,7 +23,6 @@ public static class Endpoints
     private sealed record PasswordBody(string OldPassword, string NewPassword);
     private sealed record PublishingBody(bool IsPublic);
 
-    private const int MaximumPinStartingAge = 18;
 
     private static readonly Regex EmailAddress = new(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 
@@ -349,21 +348,21 @@ public static class Endpoints
             availableCorrespondenceLanguageIsoCodes = c.Seed.CorrespondenceLanguages,
             correspondenceLanguageIsoCode = u.CorrespondenceLanguage,
             birthDate = u.BirthDate,
-            canChangePin = true,
+            canChangePin = u.CanChangePin,
             isPinSet = u.Pin != null,
-            maximumPinStartingAge = MaximumPinStartingAge,
+            maximumPinStartingAge = c.Tenant.MaximumPinStartingAge,
             pinStartingAge = u.Pin != null ? u.PinStartingAge : null,
             isReauthenticationRequired = u.ReauthenticationRequired,
-            isDeviceAuthorizationSupported = true,
+            isDeviceAuthorizationSupported = c.Tenant.DeviceAuthorization,
             account = new
             {
                 local = u.Provider != null ? null : new
                 {
                     userNameKind = c.Tenant.SignIn.Local.UserNameKind,
                     userName = u.UserName,
-                    canChangeUserName = true,
-                    canChangePassword = true,
-                    isUserNameVerified = true,
+                    canChangeUserName = u.CanChangeUserName,
+                    canChangePassword = u.CanChangePassword,
+                    isUserNameVerified = u.IsUserNameVerified,
                 },
             },
         };
@@ -390,7 +389,7 @@ public static class Endpoints
     private static async Task<object> UpdatePinAsync(Ctx c)
     {
         var update = await c.Body<PinBody>();
-        if ((update.NewPin != null && !Regex.IsMatch(update.NewPin, @"^\S{4,8}$")) || update.NewPinStartingAge is < 0 or > MaximumPinStartingAge)
+        if ((update.NewPin != null && !Regex.IsMatch(update.NewPin, @"^\S{4,8}$")) || update.NewPinStartingAge < 0 || update.NewPinStartingAge > c.Tenant.MaximumPinStartingAge)
         {
             throw new Fail(400);
         }

@@ -111,6 +111,8 @@ public sealed class TenantSeed
     public ContactSeed Contact;
     public JsonNode Navigation, FrequentlyAskedQuestions, AboutUs, Cooperations, PrivacyPolicy, TermsOfUse, Imprint, Newsletters;
     public List<User> Users;
+    public bool DeviceAuthorization = true;
+    public int MaximumPinStartingAge = 18;
 
     [JsonIgnore] public List<object> ContactMessages = new();
     [JsonIgnore] public Dictionary<string, HashSet<string>> NewsletterSubscribers = new();
@@ -254,6 +256,7 @@ public sealed class User
     public string UserName, Password, Name, Country = "DE", CorrespondenceLanguage = "en", Pin, Provider;
     public int? PinStartingAge;
     public bool Locked, TermsAccepted = true, ReauthenticationRequired;
+    public bool CanChangePin = true, CanChangeUserName = true, CanChangePassword = true, IsUserNameVerified = true;
     public DateTime? BirthDate;
     public List<Rental> Rentals = new();
     public List<Purchase> Purchases = new();

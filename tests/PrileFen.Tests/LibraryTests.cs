@@ -399,6 +399,20 @@ namespace PrileFen.Tests
             Assert.Equal(ServiceExceptionKind.NotFound, Fails(() => vod.ContinueWatching.RemoveMovieFromContinueWatchingAsync("m-lighthouse")));
         }
 
+        [Fact]
+        public void ContinueWatchingReloadsWhenUpdated()
+        {
+            var vod = App();
+            var part = LoadAll(Run(() => vod.Pages.GetPageAsync("home")).Parts).OfType<ContinueWatchingPagePart>().Single();
+            part.ContentItems.RangeLoaded += (s, e) => { };
+            Assert.Contains("The Lighthouse Keeper", LoadAll(part.ContentItems).Select(Title));
+
+            // Removed on another device
+            this.backend.Read(_ => this.User(Anna).Progress["m-lighthouse"].InContinueWatching = false);
+            vod.ContinueWatching.UpdateContinueWatching();
+            Assert.True(SpinWait.SpinUntil(() => part.ContentItems.Count == 1 && part.ContentItems[0]?.ShortTitle == "Low Tide", 10000));
+        }
+
         // Events
 
         [Fact]
@@ -465,6 +479,38 @@ namespace PrileFen.Tests
             Assert.Equal(DeviceVerificationResult.Failure, Run(() => vod.Authentication.VerifyDeviceAsync("XXXX-XXXX")));
             Assert.Equal(DeviceVerificationResult.Success, Run(() => vod.Authentication.VerifyDeviceAsync(userCode)));
             Assert.Equal(Anna, Assert.Single(this.backend.State.DeviceCodes.Values).VerifiedBy.UserName);
+        }
+
+        [Fact]
+        public void TelevisionSignsInWithTheCodeAPhoneVerifies()
+        {
+            this.backend.State.Auth.DeviceCodeInterval = 1;
+            var phone = App();
+            var television = new Host();
+            television.Start("001");
+            television.WaitForView("button_proceed");
+            var services = ((AndroidApplication)television.Application).Services;
+            services.Get<VodServiceOptions>().ClientKind = ClientKind.TelevisionApp;
+            var tv = services.Get<VodService>();
+
+            var signIn = Run(() => tv.Authentication.GetSignInAsync()).DeviceAuthorization;
+            var code = Run(() => tv.Authentication.SignInAsync(signIn));
+            Assert.False(code.Success);
+            Thread.Sleep(1100);
+            Assert.False(Run(() => tv.Authentication.SignInAsync(signIn)).Success);
+
+            Assert.Equal(DeviceVerificationResult.Success, Run(() => phone.Authentication.VerifyDeviceAsync(code.UserCode)));
+            Thread.Sleep(1100);
+            Assert.True(Run(() => tv.Authentication.SignInAsync(signIn)).Success);
+            Assert.Equal(Anna, Run(() => tv.Authentication.GetUserProfileAsync()).Account.Local.UserName);
+
+            // Another code that nobody verified stays pending.
+            var other = Run(() => tv.Authentication.GetSignInAsync()).DeviceAuthorization;
+            var otherCode = Run(() => tv.Authentication.SignInAsync(other));
+            Thread.Sleep(1100);
+            var poll = Run(() => tv.Authentication.SignInAsync(other));
+            Assert.False(poll.Success);
+            Assert.Equal(otherCode.UserCode, poll.UserCode);
         }
 
         // Static pages and forms

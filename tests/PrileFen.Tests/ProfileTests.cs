@@ -67,6 +67,16 @@ namespace PrileFen.Tests
             using var backend = Backend.Start();
             var host = OpenProfile("tom", "tom-pass", "002", "library-south");
             Assert.DoesNotContain("Cooperations", host.Screen());
+            // Tom's user name and password are kept by the library, which connects no devices and
+            // sets PINs up to age 16.
+            var screen = host.Screen();
+            Assert.DoesNotContain("Change user name", screen);
+            Assert.DoesNotContain("Change password", screen);
+            Assert.DoesNotContain("Connect a device", screen);
+            Open(host, "PIN");
+            var ages = (AutoCompleteTextView)host.WaitForView("auto_complete_text_view_pin_starting_age");
+            Assert.Equal(17, ages.Adapter.Count);
+            host.Back();
 
             Open(host, "App settings");
 

@@ -24,6 +24,15 @@ namespace PrileFen.Tests
             // Texts from the localization, colour from the tenant (seed: #1E6FD9)
             Assert.Equal("Get started", proceed.Text);
             Assert.Equal(Color.ParseColor("#1E6FD9"), ((ColorDrawable)proceed.Background).Color);
+
+            // The logo is rendered once and kept in the disk cache, where the next start reads it.
+            host.Restart();
+            host.WaitForText("image bitmap");
+            Assert.Single(backend.Requested, path => path.EndsWith(".svg"));
+            var cache = host.Device.CacheFolder;
+            Assert.True(File.Exists(System.IO.Path.Combine(cache, "journal")));
+            var key = File.ReadAllLines(System.IO.Path.Combine(cache, "journal")).Single().Split(' ')[0];
+            Assert.True(File.Exists(System.IO.Path.Combine(cache, key)), string.Join(", ", Directory.GetFiles(cache)));
         }
 
         [Fact]

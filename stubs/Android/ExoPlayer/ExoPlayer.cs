@@ -813,7 +813,7 @@ namespace Com.Google.Android.Exoplayer2.Offline
                 }
                 else if (this.HasWork)
                 {
-                    device.Loop.Enqueue(this.Step);
+                    device.Loop.EnqueueClock(this.Step);
                 }
             }, null, 1000, 1000);
         }
@@ -913,16 +913,18 @@ namespace Com.Google.Android.Exoplayer2.Offline
             this.Changed(id);
         }
 
-        public void ResumeDownloads()
-        {
-            this.DownloadsPaused = false;
-            this.listeners.ToList().ForEach(l => l.OnDownloadsPausedChanged(this, false));
-        }
+        public void ResumeDownloads() => this.SetDownloadsPaused(false);
 
-        public void PauseDownloads()
+        public void PauseDownloads() => this.SetDownloadsPaused(true);
+
+        /// <summary>The listeners hear of a change only.</summary>
+        private void SetDownloadsPaused(bool paused)
         {
-            this.DownloadsPaused = true;
-            this.listeners.ToList().ForEach(l => l.OnDownloadsPausedChanged(this, true));
+            if (this.DownloadsPaused != paused)
+            {
+                this.DownloadsPaused = paused;
+                this.listeners.ToList().ForEach(l => l.OnDownloadsPausedChanged(this, paused));
+            }
         }
 
         public void Release() => this.clock.Dispose();

@@ -14,6 +14,8 @@ namespace Android.StandIn
 
         private Thread thread;
 
+        private volatile bool isSettling;
+
         public bool IsUiThread => Thread.CurrentThread == this.thread;
 
         /// <summary>Time of the last piece of work run or posted.</summary>
@@ -56,6 +58,18 @@ namespace Android.StandIn
         {
             this.LastActivity = DateTime.UtcNow;
             this.queue.Add(action);
+        }
+
+        /// <summary>
+        /// A turn of a clock that stands for time passing (a download's progress). The time the host
+        /// takes to settle after a command is not the user's time: a turn that comes then is dropped.
+        /// </summary>
+        public void EnqueueClock(Action action)
+        {
+            if (!this.isSettling)
+            {
+                this.Enqueue(action);
+            }
         }
 
         public void EnqueueDelayed(Action action, long delayMilliseconds)
@@ -109,11 +123,19 @@ namespace Android.StandIn
 
         /// <summary>
         /// Runs queued work until nothing has been posted or run for the quiet time (background work
-        /// such as HTTP calls ends by posting back), or the time is up.
+        /// such as HTTP calls ends by posting back), or the time is up; clocks stand still meanwhile.
         /// </summary>
         public void PumpUntilQuiet(TimeSpan quiet, TimeSpan timeout)
         {
-            this.PumpUntil(() => this.queue.Count == 0 && DateTime.UtcNow - this.LastActivity > quiet, timeout);
+            this.isSettling = true;
+            try
+            {
+                this.PumpUntil(() => this.queue.Count == 0 && DateTime.UtcNow - this.LastActivity > quiet, timeout);
+            }
+            finally
+            {
+                this.isSettling = false;
+            }
         }
 
         private void Run(Action action)
