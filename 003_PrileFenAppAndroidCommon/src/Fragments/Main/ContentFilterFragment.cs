@@ -735,6 +735,17 @@ namespace PrileFen.App.Android.Common.Fragments.Main
         /// Handles taps on whole rows. Selection-style rows update the filter in place. Picker rows
         /// open another screen and wait for a fragment result.
         /// </summary>
+        /// <summary>Lowers every IsSelecting flag, so no picker result is applied to its field.</summary>
+        private void ClearSelectingFlags()
+        {
+            viewModel.IsSelectingAudioLanguage = false;
+            viewModel.IsSelectingSubtitleLanguage = false;
+            viewModel.IsSelectingAudioDescriptionLanguage = false;
+            viewModel.IsSelectingClosedCaptionLanguage = false;
+            viewModel.IsSelectingProductionCountry = false;
+            viewModel.IsSelectingDate = false;
+        }
+
         private void ItemClicked(RecyclerViewHolder viewHolder)
         {
             var item = items.ElementAt(viewHolder.BindingAdapterPosition);
@@ -742,12 +753,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
             // A picker closed without a result leaves its flag raised, so all flags are cleared
             // before the tapped row raises its own.
-            viewModel.IsSelectingAudioLanguage = false;
-            viewModel.IsSelectingSubtitleLanguage = false;
-            viewModel.IsSelectingAudioDescriptionLanguage = false;
-            viewModel.IsSelectingClosedCaptionLanguage = false;
-            viewModel.IsSelectingProductionCountry = false;
-            viewModel.IsSelectingDate = false;
+            ClearSelectingFlags();
 
             switch (item)
             {
@@ -1116,12 +1122,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                 // All flags are cleared after any result, so a later result cannot be applied to a
                 // field from an earlier pick.
-                viewModel.IsSelectingAudioLanguage = false;
-                viewModel.IsSelectingSubtitleLanguage = false;
-                viewModel.IsSelectingAudioDescriptionLanguage = false;
-                viewModel.IsSelectingClosedCaptionLanguage = false;
-                viewModel.IsSelectingProductionCountry = false;
-                viewModel.IsSelectingDate = false;
+                ClearSelectingFlags();
 
                 // Before initialization there is no adapter content to refresh. The rows are built
                 // from the updated filter when loading completes.
@@ -1142,12 +1143,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 
                 viewModel.Filter = filter;
 
-                viewModel.IsSelectingAudioLanguage = false;
-                viewModel.IsSelectingSubtitleLanguage = false;
-                viewModel.IsSelectingAudioDescriptionLanguage = false;
-                viewModel.IsSelectingClosedCaptionLanguage = false;
-                viewModel.IsSelectingProductionCountry = false;
-                viewModel.IsSelectingDate = false;
+                ClearSelectingFlags();
                 
                 if (viewModel.IsInitialized)
                 {
@@ -1168,12 +1164,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 
                 viewModel.Filter = filter;
 
-                viewModel.IsSelectingAudioLanguage = false;
-                viewModel.IsSelectingSubtitleLanguage = false;
-                viewModel.IsSelectingAudioDescriptionLanguage = false;
-                viewModel.IsSelectingClosedCaptionLanguage = false;
-                viewModel.IsSelectingProductionCountry = false;
-                viewModel.IsSelectingDate = false;
+                ClearSelectingFlags();
                 
                 if (viewModel.IsInitialized)
                 {
