@@ -4,6 +4,7 @@ using Android.Widget;
 using AndroidHost;
 using VodServer;
 using Xunit;
+using static PrileFen.Tests.Helpers;
 using Resource = PrileFen.App.Android.Common.Resource;
 
 namespace PrileFen.Tests
@@ -11,14 +12,6 @@ namespace PrileFen.Tests
     /// <summary>Details screens (movie, series/season/episode, collection, person) and playback, signed in on brand 001.</summary>
     public class DetailsTests
     {
-        private static Host SignedIn(string user = "anna", string password = null)
-        {
-            var host = new Host();
-            host.SignedIn("001", user + "@north.library.example", password ?? user + "-pass");
-            return host;
-        }
-
-
         private static string Text(Host host, string id) => ((TextView)host.WaitForView(id)).Text;
 
         private static string Player(Host host)

@@ -5,6 +5,7 @@ using PrileFen.App.Android.Common.Application;
 using PrileFen.App.Android.Common.Services.Downloads;
 using VodServer;
 using Xunit;
+using static PrileFen.Tests.Helpers;
 using Resource = PrileFen.App.Android.Common.Resource;
 
 namespace PrileFen.Tests
@@ -12,14 +13,6 @@ namespace PrileFen.Tests
     /// <summary>Downloads on brand 001: started from the details screens, managed and played in the downloads tab, kept across restarts.</summary>
     public class DownloadsTests
     {
-        private static Host SignedIn(string user = "anna")
-        {
-            var host = new Host();
-            host.SignedIn("001", user + "@north.library.example", user + "-pass");
-            return host;
-        }
-
-
         private static DownloadsService Downloads(Host host) => ((AndroidApplication)host.Application).Services.Get<DownloadsService>();
 
         /// <summary>The first entry of the app's downloads (read by index: the service edits the list on its own thread).</summary>

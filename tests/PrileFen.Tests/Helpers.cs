@@ -33,6 +33,9 @@ namespace PrileFen.Tests
             return host;
         }
 
+        /// <summary>A new device with brand 001 signed in as a library-north user of the seed (user@north.library.example, password user-pass).</summary>
+        public static Host SignedIn(string user = "anna") => new Host().SignedIn("001", user + "@north.library.example", user + "-pass");
+
         /// <summary>Brand 001 from its start to the list of sign-in methods (the first-run intro closed on the way).</summary>
         public static Host OpenSignInMethods(this Host host)
         {
