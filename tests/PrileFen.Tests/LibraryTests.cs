@@ -30,7 +30,8 @@ namespace PrileFen.Tests
         {
             var host = new Host();
             host.Start(brand);
-            host.WaitForView("button_proceed");
+            // The welcome screen, whether or not the first-run intro has opened over it yet.
+            host.WaitForText("button_proceed");
             var vod = ((AndroidApplication)host.Application).Services.Get<VodService>();
             if (user != null)
             {
@@ -488,7 +489,6 @@ namespace PrileFen.Tests
             var phone = App();
             var television = new Host();
             television.Start("001");
-            television.WaitForView("button_proceed");
             var services = ((AndroidApplication)television.Application).Services;
             services.Get<VodServiceOptions>().ClientKind = ClientKind.TelevisionApp;
             var tv = services.Get<VodService>();
