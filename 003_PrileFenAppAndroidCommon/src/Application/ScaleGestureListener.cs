@@ -12,14 +12,15 @@ namespace PrileFen.App.Android.Common.Application
         public override bool OnScaleBegin(ScaleGestureDetector detector)
         {
             // Returning true is what lets the detector go on to deliver OnScale and OnScaleEnd.
+            scaleFactor = 1.0;
             return true;
         }
 
         public override bool OnScale(ScaleGestureDetector detector)
         {
-            // Only the last step's factor is kept, not a running product, so the caller gets the
-            // scale change of the final step.
-            scaleFactor = detector.ScaleFactor;
+            // Each step's factor is multiplied into a running product, so the caller gets the
+            // scale change of the whole gesture.
+            scaleFactor *= detector.ScaleFactor;
             return true;
         }
 
