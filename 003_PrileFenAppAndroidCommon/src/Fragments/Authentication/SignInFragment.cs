@@ -796,7 +796,40 @@ namespace PrileFen.App.Android.Common.Fragments.Authentication
 
                 Task.Run(async () =>
                 {
-                    var result = await vodService!.Authentication.SignInAsync(viewModel!.BrowserBasedSignIn!, url);
+                    BrowserBasedSignInResult result;
+
+                    try
+                    {
+                        result = await vodService!.Authentication.SignInAsync(viewModel!.BrowserBasedSignIn!, url);
+                    }
+                    catch (ServiceException e)
+                    {
+                        // The page accepts a new redirect again, and retry loads the sign-in page
+                        // once more.
+                        View?.Post
+                        (
+                            () =>
+                            {
+                                webViewNavigationCancelled = new CancellationTokenSource();
+
+                                if (!IsResumed)
+                                {
+                                    return;
+                                }
+
+                                if (viewModel!.TenantGroup is not null)
+                                {
+                                    navigationService!.ShowAlert(this, viewModel!.TenantGroup.HighlightColor!, e, async () => await Task.Run(() => View?.Post(() => webView?.LoadUrl(viewModel!.BrowserBasedSignIn!.Uri!))));
+                                }
+                                else
+                                {
+                                    navigationService!.ShowAlert(this, viewModel!.Tenant!.HighlightColor!, e, async () => await Task.Run(() => View?.Post(() => webView?.LoadUrl(viewModel!.BrowserBasedSignIn!.Uri!))));
+                                }
+                            }
+                        );
+
+                        return;
+                    }
 
                     // The web page is hidden and the spinner shown, so only the terms dialog is on
                     // screen. Declining closes this screen instead of going back to the web page.
@@ -962,6 +995,9 @@ namespace PrileFen.App.Android.Common.Fragments.Authentication
 
                 webView.Dispose();
                 webView = null;
+
+                // A recreated view gets a new WebView, which must load the page again.
+                viewModel!.HasWebViewLoaded = false;
             }
 
             if (informationTextView is not null)
