@@ -102,9 +102,6 @@ public class WelcomeFragment : AndroidX.Fragment.App.Fragment, IFragmentResultLi
             // Check if view model is initialized
             if (!viewModel!.IsInitialized)
             {
-                // Update flag
-                viewModel!.IsInitialized = true;
-
                 // Run on UI thread
                 View?.Post(() =>
                 {
@@ -113,6 +110,9 @@ public class WelcomeFragment : AndroidX.Fragment.App.Fragment, IFragmentResultLi
                     {
                         return;
                     }
+
+                    // Update flag
+                    viewModel!.IsInitialized = true;
 
                     // Apply highlight color
                     if (viewModel!.TenantGroup != null)
@@ -149,9 +149,6 @@ public class WelcomeFragment : AndroidX.Fragment.App.Fragment, IFragmentResultLi
                             // Compare version code
                             if (firstRunVersionCode != acceptedFirstRunVersionCode)
                             {
-                                // Save first run version code
-                                await storageService!.SetValueAsync<int>("AcceptedFirstRunVersionCode", firstRunVersionCode);
-
                                 // Run on UI thread
                                 View?.Post(() =>
                                 {
@@ -160,6 +157,9 @@ public class WelcomeFragment : AndroidX.Fragment.App.Fragment, IFragmentResultLi
                                     {
                                         return;
                                     }
+
+                                    // Save first run version code
+                                    _ = storageService!.SetValueAsync<int>("AcceptedFirstRunVersionCode", firstRunVersionCode);
 
                                     // Navigate to first run fragment
                                     Navigation.FindNavController(Activity!, Resource.Id.nav_host_fragment_root)!.TryNavigate(Resource.Id.action_welcome_to_first_run);
