@@ -189,9 +189,9 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         {
                             offset += 1;
                         }
-                        // The range uses the video's index in the season's bonus list, so only
-                        // that one entry is rebound.
-                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo)));
+                        // The range uses the video's index in the season's bonus list, shifted by
+                        // the trailer slot when present, so only that one entry is rebound.
+                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0)));
                         // The two branches differ only in whether a start position is passed on.
                         if (initialPlaybackPosition.HasValue)
                         {
@@ -227,7 +227,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         {
                             offset += 1;
                         }
-                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo)));
+                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0)));
                         // The empty click handler only closes the dialog. The button colour is set
                         // after Show because the button exists only once the dialog is shown.
                         new MaterialAlertDialogBuilder(Activity)
@@ -252,7 +252,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         {
                             offset += 1;
                         }
-                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo)));
+                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0)));
                         new MaterialAlertDialogBuilder(Activity)
                             .SetTitle(localizationService.Get("Views:Dialog:PlaybackFailed:Title"))
                             .SetMessage(localizationService.Get("Views:Dialog:PlaybackFailed:Message"))
@@ -278,7 +278,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     {
                         offset += 1;
                     }
-                    adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo)));
+                    adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0)));
                     // The entry is redrawn before the alert, so the loading state is cleared even
                     // if the user leaves the alert open.
                     navigationService.ShowAlert(this, viewModel.Tenant.HighlightColor, e);
