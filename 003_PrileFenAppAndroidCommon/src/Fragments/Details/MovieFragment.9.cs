@@ -54,9 +54,14 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
                 case FailedVideoUriResult failedVideoUriResult:
                     switch (failedVideoUriResult.Reason)
                     {
-                        // Any other failure reason leaves the switch without a message. The flag
-                        // is still cleared only in this case, in the success case and in the catch
-                        // blocks.
+                        // Any other failure reason leaves the switch without a message, but the
+                        // flag is still cleared so the trailer can be started again.
+                        default:
+
+                            this.isStartingTrailer = false;
+
+                            break;
+
                         case FailedVideoUriResultReason.PinInvalid:
 
                             this.isStartingTrailer = false;
@@ -151,6 +156,12 @@ public partial class MovieFragment : Fragment, IFragmentResultListener
                 case FailedVideoUriResult failedVideoUriResult:
                     switch (failedVideoUriResult.Reason)
                     {
+                        default:
+
+                            this.startingBonusVideoId = null;
+
+                            break;
+
                         case FailedVideoUriResultReason.PinInvalid:
 
                             // Setting the Id to null is the bonus-clip counterpart of clearing
