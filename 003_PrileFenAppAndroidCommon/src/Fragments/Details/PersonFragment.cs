@@ -73,7 +73,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
         /// <summary>
         /// Runs off the UI thread via Task.Run. Only the service call happens here; item flags and
-        /// adapter updates are posted to the view so they change on the UI thread.
+        /// adapter updates are posted to the main looper so they change on the UI thread.
         /// </summary>
         private async Task AddToWatchlistAsync(ParticipationPart participationPart, IContentItem contentItem)
         {
@@ -91,10 +91,10 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     await vodService.Watchlist.AddSeriesToWatchlistAsync(series.Id);
                 }
 
-                // View is null once the view is destroyed, so nothing is posted. The flags are
-                // still set before the IsResumed check, so a paused screen shows the new state
-                // when it is rebound.
-                View?.Post(() =>
+                // Posted to the main looper, so the flags are also set after the view is
+                // destroyed. The flags are set before the IsResumed check, so a paused or
+                // recreated screen shows the new state when it is rebound.
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     contentItem.IsOnWatchlist = true;
                     contentItem.IsChangingState = false;
@@ -122,7 +122,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             {
                 // On failure the watchlist flag stays as it was and only the busy state is
                 // cleared, so the item can be tried again.
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     contentItem.IsChangingState = false;
 
@@ -162,7 +162,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
                 // Flag changes happen on the UI thread inside the post, not on the background
                 // task.
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     contentItem.IsOnWatchlist = false;
                     contentItem.IsChangingState = false;
@@ -186,7 +186,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             {
                 // On failure the watchlist flag is left unchanged; only the progress overlay is
                 // removed.
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     contentItem.IsChangingState = false;
 
@@ -407,7 +407,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         ClickedHandler = (linkViewHolder) => FurtherLinkClicked(linkViewHolder)
                     };
                     recylcerViewFurtherLinks.SetAdapter(linkAdapter);
-                    innerAdapters[position] = linkAdapter;
+                    innerAdapters[position - 1] = linkAdapter;
                     SpaceItemDecoration itemDecoration;
                     // View holders are reused, so an existing decoration is reused rather than
                     // stacking another one on each bind.
@@ -521,9 +521,9 @@ namespace PrileFen.App.Android.Common.Fragments.Details
         {
             if (viewHolder.ItemViewType == Resource.Layout.view_person_header)
             {
-                if (innerAdapters.ContainsKey(viewHolder.BindingAdapterPosition))
+                if (innerAdapters.ContainsKey(viewHolder.BindingAdapterPosition - 1))
                 {
-                    innerAdapters.Remove(viewHolder.BindingAdapterPosition);
+                    innerAdapters.Remove(viewHolder.BindingAdapterPosition - 1);
                 }
                 // Swapping in an empty adapter releases the link views and the closures over the
                 // old person.
@@ -532,16 +532,16 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             }
             else if (viewHolder.ItemViewType == Resource.Layout.view_participation_part)
             {
-                if (innerAdapters.ContainsKey(viewHolder.BindingAdapterPosition))
+                if (innerAdapters.ContainsKey(viewHolder.BindingAdapterPosition - 1))
                 {
-                    innerAdapters.Remove(viewHolder.BindingAdapterPosition);
+                    innerAdapters.Remove(viewHolder.BindingAdapterPosition - 1);
                 }
 
                 RecyclerView recyclerView = viewHolder.GetView<RecyclerView>(Resource.Id.recycler_view);
-                // Saved under the outer binding position so the same row restores its scroll on
+                // Saved under the part index so the same row restores its scroll on
                 // the next bind; LoadPersonDetailsAsync clears these states when a new person
                 // arrives.
-                viewModel.SavedInnerLayoutManagerStates[viewHolder.BindingAdapterPosition] = recyclerView.GetLayoutManager()!.OnSaveInstanceState()!;
+                viewModel.SavedInnerLayoutManagerStates[viewHolder.BindingAdapterPosition - 1] = recyclerView.GetLayoutManager()!.OnSaveInstanceState()!;
                 recyclerView.SwapAdapter(new RecyclerViewAdapter(0), true);
 
                 // The part index is the outer position minus one; the bounds check keeps a
@@ -755,7 +755,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         innerAdapters[viewModel.Person.ParticipationParts.IndexOf(participationPart)].NotifyChanged(participationPart.ContentItems.Count,
                             new Range(participationPart.ContentItems.IndexOf(contentItem), participationPart.ContentItems.IndexOf(contentItem)));
                         // The service call runs off the UI thread; its result comes back through
-                        // View.Post.
+                        // the main looper.
                         Task.Run(async () => await AddToWatchlistAsync(participationPart, contentItem));
                     };
                     bottomSheetLayout.FindViewById<TextView>(Resource.Id.text_view_add_to_watchlist)!.Text = localizationService.Get("Views:Dialog:ContentItemContextMenu:AddToWatchlistButton");
