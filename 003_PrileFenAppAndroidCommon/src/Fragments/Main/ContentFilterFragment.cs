@@ -1047,7 +1047,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
         
         /// <summary>
         /// The first resume starts loading the tenant. Later resumes, for example returning from a
-        /// picker, only rebind rows so that changes made meanwhile are shown.
+        /// picker, only rebuild and rebind rows so that changes made meanwhile are shown.
         /// </summary>
         public override void OnResume()
         {
@@ -1056,6 +1056,8 @@ namespace PrileFen.App.Android.Common.Fragments.Main
             if (viewModel.IsInitialized)
             {
                 navigationService.FreeAllViewResources();
+                LoadItems();
+                applyButton.SupportBackgroundTintList = viewModel.Tenant.HighlightColor.ToColorStateList();
                 // Full rebind, since results may have changed any single-value row while the
                 // screen was hidden.
                 adapter.NotifyChanged(items.Count());
