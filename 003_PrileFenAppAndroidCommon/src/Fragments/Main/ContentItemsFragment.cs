@@ -95,10 +95,9 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 }
 
                 // The service calls run on a pool thread through Task.Run, so the item flags and
-                // the adapter may only be touched after posting back to the view's UI thread. If
-                // the view is already gone, View is null and nothing is posted, so the flags keep
-                // their old values.
-                View?.Post(() =>
+                // the adapter may only be touched after posting back to the main thread. The
+                // flags are reset even if the view is already gone, because the item outlives it.
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     ((IContentItem)contentItem).IsOnWatchlist = true;
                     ((IContentItem)contentItem).IsChangingState = false;
@@ -121,7 +120,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
             catch
             {
                 // This mirrors the success path, but only IsChangingState is reset.
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     ((IContentItem)contentItem).IsChangingState = false;
 
@@ -173,7 +172,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                         .RemoveCollectionFromWatchlistAsync(collection.Id);
                 }
 
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     ((IContentItem)contentItem).IsOnWatchlist = false;
                     ((IContentItem)contentItem).IsChangingState = false;
@@ -192,7 +191,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
             }
             catch
             {
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     ((IContentItem)contentItem).IsChangingState = false;
 
@@ -1043,10 +1042,12 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 // resources cached for views elsewhere are released first.
                 navigationService.FreeAllViewResources();
 
-                // This pairs with the removal in OnDestroyView. The same view model can be resumed
-                // many times, so each resume must follow exactly one removal, or
+                // The same view model can be resumed many times without the view being destroyed,
+                // so the handler is removed first to keep exactly one subscription, or
                 // ContentItemsRangeLoaded would run more than once per page.
+                viewModel.ContentItems.RangeLoaded -= ContentItemsRangeLoaded;
                 viewModel.ContentItems.RangeLoaded += ContentItemsRangeLoaded;
+                adapter!.NotifyChanged(viewModel.ContentItems.Count);
 
                 toolbar!.Menu!.FindItem(Resource.Id.item_filter)!
                     .SetEnabled(viewModel.Filter != null);
