@@ -506,8 +506,9 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 // view.
                 viewModel.Tenant = await vodService.GetTenantAsync();
 
-                // The handler is added on every successful load. OnDestroyView removes it once,
-                // and so does OnResume when already initialized.
+                // Any earlier subscription is removed before adding, so one load or retry after
+                // another leaves a single handler, which OnDestroyView removes.
+                downloadsService.Downloads.RangeLoaded -= DownloadsRangeLoaded;
                 downloadsService.Downloads.RangeLoaded += DownloadsRangeLoaded;
 
                 // IsInitialized lives in the view model, so a recreated view skips the initial
@@ -674,6 +675,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                 // The view may have been rebuilt, so it subscribes again and rebinds with the
                 // current count. The loading view is hidden without animation.
+                downloadsService.Downloads.RangeLoaded -= DownloadsRangeLoaded;
                 downloadsService.Downloads.RangeLoaded += DownloadsRangeLoaded;
 
                 emptyTextView.Visibility = downloadsService.Downloads.Count > 0 ? ViewStates.Gone : ViewStates.Visible;
