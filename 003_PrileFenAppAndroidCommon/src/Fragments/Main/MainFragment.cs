@@ -675,12 +675,12 @@ public class MainFragment : Fragment, AndroidX.Fragment.App.IFragmentResultListe
             viewModel.Navigation = navigation.Primary;
             if (!viewModel.IsInitialized)
             {
-                viewModel.IsInitialized = true;
                 // This largely repeats the setup in OnCreateView for the case where the view was
                 // created before the tenant existed.
                 View?.Post(() =>
                 {
-                    if (!IsResumed) return;
+                    if (!IsResumed || viewModel.IsInitialized) return;
+                    viewModel.IsInitialized = true;
                     LoadMenus();
                     LoadLogoImage();
                     toolbar.Menu.FindItem(Resource.Id.item_profile).SetEnabled(true);
