@@ -280,6 +280,7 @@ public partial class PageFragment : Fragment
                 navigationService.FreeAllViewResources();
                 // Resubscribes here because OnDestroyView unsubscribes whenever an initialization
                 // time is set.
+                viewModel.PageParts.RangeLoaded -= PagePartsRangeLoaded;
                 viewModel.PageParts.RangeLoaded += PagePartsRangeLoaded;
                 serviceUnavailableLinearLayout!.Visibility = ViewStates.Gone;
                 swipeRefreshLayout!.Refreshing = false;
