@@ -158,7 +158,11 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
         // The outer list index of a result part is its index in SearchResultParts plus one when
         // the filter row occupies position 0. The range names a single item, from its index to
         // itself, so only that tile is rebound to show the new watchlist state.
-        this.innerAdapters[this.viewModel.SearchResultParts.ToList().IndexOf(searchResultPart) + (this.filters != null ? 1 : 0)].NotifyChanged(searchResultPart.ContentItems.Count(), new PrileFen.App.Common.Services.Range(searchResultPart.ContentItems.ToList().IndexOf(contentItem), searchResultPart.ContentItems.ToList().IndexOf(contentItem)));
+        var partIndex = this.viewModel.SearchResultParts.ToList().IndexOf(searchResultPart);
+        var itemIndex = searchResultPart.ContentItems.ToList().IndexOf(contentItem);
+        if (partIndex < 0 || itemIndex < 0 || !this.innerAdapters.TryGetValue(partIndex + (this.filters != null ? 1 : 0), out var innerAdapter))
+          return;
+        innerAdapter.NotifyChanged(searchResultPart.ContentItems.Count(), new PrileFen.App.Common.Services.Range(itemIndex, itemIndex));
       }));
     }
     catch
