@@ -116,9 +116,9 @@ public class ShareWatchlistFragment : DialogFragment
             // view model; OnCreateView rebuilds from it later.
             this.View?.Post(() =>
             {
-                // A posted callback can run after the dialog is paused or closed; touching the
-                // views then would act on a view being torn down.
-                if (!this.IsResumed) return;
+                // A posted callback can run after the view is destroyed; the view fields are null
+                // then and nothing is touched.
+                if (this.updatePublishingStateButton == null) return;
 
                 if (viewModel.PublicUri == null)
                 {
@@ -211,7 +211,7 @@ public class ShareWatchlistFragment : DialogFragment
 
                 this.View?.Post(() =>
                 {
-                    if (!this.IsResumed) return;
+                    if (this.loadingView == null) return;
 
                     if (viewModel.PublicUri == null)
                     {
@@ -261,13 +261,13 @@ public class ShareWatchlistFragment : DialogFragment
 
         if (IsFullscreen())
         {
-            // The animation is toggled by flag bits on the window attributes, so the same dialog
+            // The animation is a style resource id on the window attributes, so the same dialog
             // gets the full-screen animation only in full-screen mode.
-            dialog.Window!.Attributes!.WindowAnimations |= Resource.Style.FullscreenDialogAnimation;
+            dialog.Window!.Attributes!.WindowAnimations = Resource.Style.FullscreenDialogAnimation;
         }
-        else
+        else if (dialog.Window!.Attributes!.WindowAnimations == Resource.Style.FullscreenDialogAnimation)
         {
-            dialog.Window!.Attributes!.WindowAnimations &= ~Resource.Style.FullscreenDialogAnimation;
+            dialog.Window!.Attributes!.WindowAnimations = 0;
         }
 
         return dialog;
