@@ -607,6 +607,7 @@ public class WatchlistFragment : Fragment
             this.viewModel.Watchlist.RangeLoaded += this.WatchlistRangeLoaded;
             this.serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
             this.emptyTextView.Visibility = this.viewModel.Watchlist.Any() ? ViewStates.Gone : ViewStates.Visible;
+            this.adapter.NotifyChanged(this.viewModel.Watchlist.Count);
             this.swipeRefreshLayout.Refreshing = false;
             this.loadingView.SetIsLoading(false, false);
         }
