@@ -632,10 +632,11 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                     // Show alert message
                     navigationService.ShowAlert(this, viewModel.Tenant?.HighlightColor, e, LoadAppSettingsAsync);
                 });
+                return;
             }
 
-            // This runs after the try/catch, so the list is built and the loading view hidden
-            // whether or not loading succeeded.
+            // This runs only after loading succeeded, so the list is built and the loading view
+            // hidden once the settings are available.
             if (!viewModel.IsInitialized)
             {
                 viewModel.IsInitialized = true;
