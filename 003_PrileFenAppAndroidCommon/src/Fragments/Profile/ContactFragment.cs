@@ -116,7 +116,7 @@ public class ContactFragment : Fragment
         submitLoadingView.SetIsLoading(true, true);
 
         // The send runs off the UI thread; every widget update after it is posted back to the view
-        // and skipped unless the fragment is still resumed, because the view may have been
+        // and skipped once the view is gone, because the view may have been
         // destroyed meanwhile.
         Task.Run(async () => await SubmitContactFormAsync());
     }
@@ -160,7 +160,7 @@ public class ContactFragment : Fragment
 
             View?.Post(() =>
             {
-                if (!IsResumed)
+                if (View is null)
                 {
                     return;
                 }
@@ -196,7 +196,7 @@ public class ContactFragment : Fragment
             // still holds valid input.
             View?.Post(() =>
             {
-                if (!IsResumed)
+                if (View is null)
                 {
                     return;
                 }
@@ -227,13 +227,13 @@ public class ContactFragment : Fragment
             if (!viewModel.IsInitialized)
             {
                 // Set before the post so a second load started by a quick resume does not repeat
-                // the styling; if the post is skipped because the fragment is no longer resumed,
+                // the styling; if the post is skipped because the view is gone,
                 // the next OnCreateView applies it from the view model.
                 viewModel.IsInitialized = true;
 
                 View?.Post(() =>
                 {
-                    if (!IsResumed)
+                    if (View is null)
                     {
                         return;
                     }
