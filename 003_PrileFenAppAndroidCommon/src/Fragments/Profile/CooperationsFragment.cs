@@ -311,11 +311,12 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                     // then the update is dropped.
                     View?.Post(() =>
                     {
-                        // Skips the update if the fragment left the resumed state while loading.
-                        // The flag stays set, so the next OnResume takes the already-loaded path.
+                        // The list is always refreshed. The loading view is only hidden here if the
+                        // fragment is still resumed. The flag stays set, so the next OnResume takes
+                        // the already-loaded path.
+                        adapter?.NotifyChanged(viewModel.Cooperations.Count() > 0 ? (viewModel.Cooperations.Count() * 2 - 1) : 0);
                         if (IsResumed)
                         {
-                            adapter!.NotifyChanged(viewModel.Cooperations.Count() > 0 ? (viewModel.Cooperations.Count() * 2 - 1) : 0);
                             loadingView!.SetIsLoading(false, true);
                         }
                     });
