@@ -42,10 +42,10 @@ public class FrequentlyAskedQuestionFragment : Fragment
 
     private void InitializeItems()
     {
-        // Runs from a posted callback, which may arrive after the fragment paused or its view was
-        // destroyed; skipping then is fine because OnResume shows the data once IsInitialized is
+        // Runs from a posted callback, which may arrive after the fragment's view was destroyed;
+        // skipping then is fine because OnCreateView shows the data once IsInitialized is
         // set.
-        if (!IsResumed)
+        if (answerTextView == null || loadingView == null)
             return;
 
         answerTextView!.SetLinkTextColor(viewModel!.Tenant!.HighlightColor.ToColor());
