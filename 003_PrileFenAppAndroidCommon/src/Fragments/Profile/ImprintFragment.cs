@@ -443,6 +443,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 // When the view model is already loaded, for example after the view was rebuilt,
                 // the list is rebuilt from the stored data without fetching it again.
                 LoadItems();
+                adapter.NotifyChanged(items.Count());
                 loadingView.SetIsLoading(false, false);
             }
             else
