@@ -214,11 +214,12 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
             // by it.
             Task.Run(async () => await vodService.Events.SendActivityAsync());
 
-            // Once data is loaded, a resume only hides the loading view; otherwise it shows it and
-            // starts the load in the background.
+            // Once data is loaded, a resume refreshes the row count and hides the loading view;
+            // otherwise it shows it and starts the load in the background.
             if (viewModel.IsInitialized)
             {
                 navigationService.FreeAllViewResources();
+                adapter.NotifyChanged(viewModel.PrivacyPolicy.Count() > 0 ? viewModel.PrivacyPolicy.Count() * 2 - 1 : 0);
                 loadingView.SetIsLoading(false);
             }
             else
