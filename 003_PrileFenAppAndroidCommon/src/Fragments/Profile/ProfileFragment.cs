@@ -108,7 +108,7 @@ public class ProfileFragment: Fragment, IFragmentResultListener
 
 		// IsInitialized is set even after a failure with a known tenant, so OnResume later
 		// rebuilds the list instead of reloading.
-		if (!viewModel.IsInitialized)
+		if (!viewModel.IsInitialized && viewModel.Tenant != null)
 		{
 			viewModel.IsInitialized = true;
 
