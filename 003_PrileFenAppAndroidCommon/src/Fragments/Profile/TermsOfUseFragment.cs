@@ -249,11 +249,12 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
         await vodService.Events.SendActivityAsync();
       });
 
-      // A view model that is already loaded just hides the loader without animation; otherwise the
-      // loader shows and loading starts in the background.
+      // A view model that is already loaded refreshes the row count and hides the loader without
+      // animation; otherwise the loader shows and loading starts in the background.
       if (viewModel.IsInitialized)
       {
         navigationService.FreeAllViewResources();
+        adapter!.NotifyChanged(viewModel.TermsOfUse.Count() > 0 ? viewModel.TermsOfUse.Count() * 2 - 1 : 0);
         loadingView!.SetIsLoading(false, animated: false);
       }
       else
