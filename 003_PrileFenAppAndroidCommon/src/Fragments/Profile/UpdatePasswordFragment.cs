@@ -141,11 +141,10 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 var result = await vodService.Authentication.UpdatePasswordAsync(viewModel.PasswordUpdate);
 
                 // View is null once the view is destroyed, so the result is then dropped; the
-                // IsResumed check also skips updates while paused, which leaves the inputs
-                // disabled until the screen is rebuilt.
+                // View check also skips updates when the view is destroyed before the post runs.
                 View?.Post(() =>
                 {
-                    if (!IsResumed)
+                    if (View == null)
                     {
                         return;
                     }
