@@ -317,7 +317,10 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
             viewModel = this.GetViewModel<UpdatePinViewModel>(Arguments);
             // Starts with no pin entered and the profile's stored age. If the profile has no
             // stored age, 0 is used, which is the first entry in the list.
-            viewModel.PinUpdate = new PinUpdate { NewPinStartingAge = (viewModel.UserProfile.PinStartingAge ?? 0) };
+            if (!viewModel.IsInitialized)
+            {
+                viewModel.PinUpdate = new PinUpdate { NewPinStartingAge = (viewModel.UserProfile.PinStartingAge ?? 0) };
+            }
 
             // Sign in result listeners
             Activity.SupportFragmentManager.SetFragmentResultListener($"{viewModel.InstanceId}-SignedIn", this, this);
