@@ -208,9 +208,12 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 // The edit copy is reset from the stored profile on every load. This runs only
                 // while the view model is not yet initialized, so edits made in an earlier view of
                 // this screen are not overwritten.
-                viewModel.UserProfileUpdate.Name = viewModel.UserProfile.Name;
-                viewModel.UserProfileUpdate.CorrespondenceLanguage = viewModel.UserProfile.CorrespondenceLanguage;
-                viewModel.UserProfileUpdate.Country = viewModel.UserProfile.Country;
+                if (!viewModel.IsInitialized)
+                {
+                    viewModel.UserProfileUpdate.Name = viewModel.UserProfile.Name;
+                    viewModel.UserProfileUpdate.CorrespondenceLanguage = viewModel.UserProfile.CorrespondenceLanguage;
+                    viewModel.UserProfileUpdate.Country = viewModel.UserProfile.Country;
+                }
 
                 // The flag is set before the post, so the view model is marked initialized even if
                 // the UI update below is skipped. OnCreateView and OnResume then rebuild the UI
