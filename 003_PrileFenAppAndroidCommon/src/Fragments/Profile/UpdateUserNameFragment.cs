@@ -142,10 +142,9 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 // shown and the controls stay as they are.
                 this.View?.Post(() =>
                 {
-                    // Skips the UI update while paused or stopped, so a result that arrives in the
-                    // background is never shown and the controls are not re-enabled until the view
-                    // is recreated.
-                    if (!this.IsResumed)
+                    // Skips the UI update only once the view or activity is gone; a result that
+                    // arrives while paused or stopped is still shown and the controls re-enabled.
+                    if (this.View is null || this.Activity is null)
 
                     {
                         return;
