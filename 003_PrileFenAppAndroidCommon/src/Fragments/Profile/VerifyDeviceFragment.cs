@@ -106,9 +106,9 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 // dropped.
                 this.View?.Post(() =>
                 {
-                    // This skips the update once the fragment is paused or its view torn down,
-                    // because OnDestroyView disposes and nulls the fields used below.
-                    if (!this.IsResumed)
+                    // This skips the update once the view is torn down, because OnDestroyView
+                    // disposes and nulls the fields used below.
+                    if (this.verifyButton == null)
                     {
                         return;
                     }
