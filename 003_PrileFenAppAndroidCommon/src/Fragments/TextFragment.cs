@@ -65,15 +65,15 @@ public class TextFragment : DialogFragment
     {
         var dialog = base.OnCreateDialog(savedInstanceState);
 
-        // Adds the full-screen animation style only for the full-screen layout and clears it
-        // otherwise.
+        // Sets the full-screen animation style only for the full-screen layout and keeps the
+        // theme's default otherwise.
         if (IsFullscreen())
         {
-            dialog.Window.Attributes.WindowAnimations |= Resource.Style.FullscreenDialogAnimation;
+            dialog.Window.SetWindowAnimations(Resource.Style.FullscreenDialogAnimation);
         }
         else
         {
-            dialog.Window.Attributes.WindowAnimations &= ~Resource.Style.FullscreenDialogAnimation;
+            // The theme's default animation stays in place.
         }
 
         return dialog;
