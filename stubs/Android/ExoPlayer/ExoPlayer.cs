@@ -778,6 +778,7 @@ namespace Com.Google.Android.Exoplayer2.Offline
         Download Download { get; }
         bool MoveToFirst();
         bool MoveToNext();
+        void Close();
     }
 
     public interface IDownloadIndex : global::Android.Runtime.IJavaObject
@@ -1027,6 +1028,11 @@ namespace Com.Google.Android.Exoplayer2.Offline
             {
                 this.position++;
                 return this.position < this.downloads.Count;
+            }
+
+            public void Close()
+            {
+                this.downloads.Clear();
             }
         }
     }

@@ -402,6 +402,8 @@ namespace PrileFen.App.Android.Common.Services.Downloads
                     }
                 }
 
+                downloadCursor.Close();
+
                 if (this.ExternalDownloadManager != null)
                 {
                     downloadCursor = this.ExternalDownloadManager.DownloadIndex.GetDownloads();
@@ -437,6 +439,8 @@ namespace PrileFen.App.Android.Common.Services.Downloads
                             });
                         }
                     }
+
+                    downloadCursor.Close();
                 }
 
                 // This is posted after every UpdateDownload queued above, so the prune sees their
@@ -597,7 +601,7 @@ namespace PrileFen.App.Android.Common.Services.Downloads
 
             // The whole start sequence runs on the block. It includes network calls, licence and
             // thumbnail fetches, so other list actions wait until it ends.
-            this.downloadsActionBlock.Post(async () =>
+            Func<Task> startDownload = async () =>
             {
                 Download runningDownload = this.Downloads.FirstOrDefault(d => d.ContentItemId == contentItem.Id && d.State != DownloadState.Failed);
 
@@ -654,7 +658,7 @@ namespace PrileFen.App.Android.Common.Services.Downloads
 
                 // The helper is built and prepared on the fragment's UI thread. The result comes
                 // back through taskCompletionSource.
-                fragment.View?.Post(() =>
+                if (fragment.View?.Post(() =>
                 {
                     try
                     {
@@ -688,11 +692,14 @@ namespace PrileFen.App.Android.Common.Services.Downloads
 
                         helper.Prepare(downloadHelperCallback);
                     }
-                    catch (global::Android.Media.UnsupportedSchemeException)
+                    catch (System.Exception)
                     {
-                        taskCompletionSource.SetResult(false);
+                        taskCompletionSource.TrySetResult(false);
                     }
-                });
+                }) != true)
+                {
+                    taskCompletionSource.TrySetResult(false);
+                }
 
                 if (!await taskCompletionSource.Task)
                 {
@@ -768,7 +775,7 @@ namespace PrileFen.App.Android.Common.Services.Downloads
                     Id = Guid.NewGuid().ToString(),
                     IsExternal = downloadSettings.IsExternalStorageUsed,
                     ContentItemId = contentItem.Id,
-                    Runtime = contentItem.Runtime.Value,
+                    Runtime = contentItem.Runtime.GetValueOrDefault(),
                     Title = contentItem.ShortTitle,
                     IndicatorTitle = (contentItem.Indicator as TextIndicator)?.Title,
                     IndicatorSubtitle = (contentItem.Indicator as TextIndicator)?.Subtitle,
@@ -888,6 +895,18 @@ namespace PrileFen.App.Android.Common.Services.Downloads
                 // The helper is released only after its request has been built and sent.
                 helper.Release();
                 downloadTaskCompletionSource.SetResult(download);
+            };
+
+            this.downloadsActionBlock.Post(async () =>
+            {
+                try
+                {
+                    await startDownload();
+                }
+                catch (System.Exception e)
+                {
+                    downloadTaskCompletionSource.TrySetException(e);
+                }
             });
 
             return await downloadTaskCompletionSource.Task;
