@@ -49,7 +49,12 @@ namespace PrileFen.App.Android.Common.Views
 		public string Text
 		{
 			get => textView.Text;
-			set => textView.Text = value;
+			set
+			{
+				textView.Text = value;
+				textView.ViewTreeObserver.RemoveOnGlobalLayoutListener(this);
+				textView.ViewTreeObserver.AddOnGlobalLayoutListener(this);
+			}
 		}
 
 		public string MoreButtonText
