@@ -122,6 +122,10 @@ namespace PrileFen.App.Android.Common.Views
             // is still cleared.
             if (player == null || !player.IsPlaying)
             {
+                if (player != null)
+                {
+                    player.PlayWhenReady = false;
+                }
                 return;
             }
             player.PlayWhenReady = false;
@@ -155,6 +159,13 @@ namespace PrileFen.App.Android.Common.Views
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && player != null)
+            {
+                player.Release();
+                player.Dispose();
+                player = null;
+            }
+
             if (playerViewWithControls != null)
             {
                 playerViewWithControls.Dispose();
