@@ -206,6 +206,25 @@ namespace PrileFen.Tests
         }
 
         [Fact]
+        public void AnEmptyFirstPartLeavesThePageToTheParts()
+        {
+            // Home starts with continue watching, which Ben has nothing in, and then an open-ended row.
+            var parts = this.backend.State.Seed.Pages.First(p => (string)p["id"] == "home")["parts"]!.AsArray();
+            foreach (var index in new[] { 3, 1, 0 })
+            {
+                parts.RemoveAt(index);
+            }
+            var vod = App(user: "ben@north.library.example");
+            var page = Run(() => vod.Pages.GetPageAsync("home"));
+            using var settled = new ManualResetEventSlim();
+            page.Parts.RangeLoaded += (_, _) => settled.Set();
+            page.Parts.Load(0);
+
+            Assert.True(settled.Wait(10000));
+            Assert.IsType<ContentPagePart>(Load(page.Parts));
+        }
+
+        [Fact]
         public void ContentOfAPartCanBeShownAndFiltered()
         {
             var vod = App();

@@ -1268,7 +1268,7 @@ namespace PrileFen.App.Common.Services.Vod.Pages
                                 // For example, with loaders [none, W, none, S, none] and W just
                                 // loaded at index 1, this takes parts 1, 2 and 3 and stops before
                                 // 4, because part 3 (S) is still pending.
-                                var tempPageParts = allPageParts.Skip(index).TakeWhile((_, i) => allLoadingActionBlocks[Math.Max(0, index + i - 1)] == null).ToList();
+                                var tempPageParts = allPageParts.Skip(index).TakeWhile((_, i) => index + i == 0 || allLoadingActionBlocks[index + i - 1] == null).ToList();
                                 // The last collected part may still have a pending loader. It is
                                 // replaced by null so the lazy list shows it as not yet loaded,
                                 // and touching it posts its loader through the callback given at
@@ -1280,9 +1280,8 @@ namespace PrileFen.App.Common.Services.Vod.Pages
 
                                 // The new count is the length of the whole visible prefix,
                                 // measured from the start with the same rule as above. In the
-                                // example above it becomes 4. For the first entry the check reads
-                                // slot 0 itself.
-                                results.SetCount(allPageParts.TakeWhile((_, i) => allLoadingActionBlocks[Math.Max(0, i - 1)] == null).Count());
+                                // example above it becomes 4. The first entry is always taken.
+                                results.SetCount(allPageParts.TakeWhile((_, i) => i == 0 || allLoadingActionBlocks[i - 1] == null).Count());
                                 // Items are written only from index on. Entries before index were
                                 // already exposed and are left as they are.
                                 results.SetRange(index, tempPageParts);
