@@ -1177,6 +1177,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
             {
                 navigationService.FreeAllViewResources();
                 // Re-subscribed here because OnDestroyView removes this handler.
+                viewModel.Person.ParticipationParts.RangeLoaded -= ParticipationPartsRangeLoaded;
                 viewModel.Person.ParticipationParts.RangeLoaded += ParticipationPartsRangeLoaded;
                 serviceUnavailableLinearLayout!.Visibility = ViewStates.Gone;
                 loadingView!.SetIsLoading(false);

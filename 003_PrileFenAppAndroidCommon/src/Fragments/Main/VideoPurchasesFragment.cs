@@ -674,6 +674,7 @@ public class VideoPurchasesFragment : Fragment
 
             // OnDestroyView removes this subscription, so each time the view is recreated it is
             // added exactly once.
+            viewModel.VideoPurchases.RangeLoaded -= VideoPurchasesRangeLoaded;
             viewModel.VideoPurchases.RangeLoaded += VideoPurchasesRangeLoaded;
             serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
             emptyTextView.Visibility = viewModel.VideoPurchases.Any() ? ViewStates.Gone : ViewStates.Visible;

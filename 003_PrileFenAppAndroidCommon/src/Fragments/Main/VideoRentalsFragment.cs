@@ -689,6 +689,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 {
                     navigationService.FreeAllViewResources();
 
+                    viewModel.VideoRentals.RangeLoaded -= VideoRentalsRangeLoaded;
                     viewModel.VideoRentals.RangeLoaded += VideoRentalsRangeLoaded;
 
                     serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;

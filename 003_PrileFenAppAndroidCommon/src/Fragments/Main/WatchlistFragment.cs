@@ -604,6 +604,7 @@ public class WatchlistFragment : Fragment
         {
             this.navigationService.FreeAllViewResources();
             // This pairs with the detach in OnDestroyView for a list kept in the view model.
+            this.viewModel.Watchlist.RangeLoaded -= this.WatchlistRangeLoaded;
             this.viewModel.Watchlist.RangeLoaded += this.WatchlistRangeLoaded;
             this.serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
             this.emptyTextView.Visibility = this.viewModel.Watchlist.Any() ? ViewStates.Gone : ViewStates.Visible;
