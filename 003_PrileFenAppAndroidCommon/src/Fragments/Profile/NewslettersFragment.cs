@@ -429,7 +429,7 @@ public class NewslettersFragment : Fragment
 
             View?.Post(() =>
             {
-                if (!IsResumed)
+                if (View is null)
                 {
                     return;
                 }
@@ -465,7 +465,7 @@ public class NewslettersFragment : Fragment
         {
             View?.Post(() =>
             {
-                if (!IsResumed)
+                if (View is null)
                 {
                     return;
                 }
@@ -494,7 +494,7 @@ public class NewslettersFragment : Fragment
 
             View?.Post(() =>
             {
-                if (!IsResumed)
+                if (View is null)
                 {
                     return;
                 }
@@ -530,7 +530,7 @@ public class NewslettersFragment : Fragment
         {
             View?.Post(() =>
             {
-                if (!IsResumed)
+                if (View is null)
                 {
                     return;
                 }
@@ -665,6 +665,7 @@ public class NewslettersFragment : Fragment
         if (viewModel.IsInitialized)
         {
             navigationService.FreeAllViewResources();
+            adapter.NotifyChanged(viewModel.Newsletters.Count() > 0 ? viewModel.Newsletters.Count() * 2 - 1 : 0);
             loadingView.SetIsLoading(false, false);
         }
         else

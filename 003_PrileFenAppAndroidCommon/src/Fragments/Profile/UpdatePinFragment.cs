@@ -170,7 +170,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 View?.Post(() =>
                 {
                     // Ignore late events after user navigated away
-                    if (!IsResumed)
+                    if (View is null)
                     {
                         return;
                     }
@@ -210,7 +210,7 @@ namespace PrileFen.App.Android.Common.Fragments.Profile
                 View?.Post(() =>
                 {
                     // Ignore late events after user navigated away
-                    if (!IsResumed)
+                    if (View is null)
                     {
                         return;
                     }
