@@ -290,6 +290,7 @@ namespace PrileFen.App.Android.Common.Fragments.Authentication
 			if (viewModel.IsInitialized)
 			{
 				navigationService.FreeAllViewResources();
+				adapter.NotifyChanged(viewModel.Tenants.Count());
 				loadingView.SetIsLoading(false, false);
 			}
 			else

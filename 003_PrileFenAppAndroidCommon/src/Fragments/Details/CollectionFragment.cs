@@ -1461,6 +1461,11 @@ namespace PrileFen.App.Android.Common.Fragments.Details
         // When returning to an already loaded screen, the data is shown from the view model
         // without reloading, and the loading and error panels are hidden.
         navigationService.FreeAllViewResources();
+        int itemCount = viewModel.Collection.ContentItems.Count() + 1;
+        if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
+          itemCount += 1;
+        }
+        adapter.NotifyChanged(itemCount);
         serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
         loadingView.SetIsLoading(false, false);
         recyclerScrollListener.Handler();

@@ -115,6 +115,7 @@ public partial class MovieFragment : Fragment, IFragmentResultListener, IActivit
 		{
 			this.navigationService.FreeAllViewResources();
 			LoadItems();
+			this.adapter.NotifyChanged(this.items.Count());
 			// Re-reads the download for this film because it may have changed while the screen was
 			// not shown.
 			this.viewModel.Download = this.downloadsService.Downloads.FirstOrDefault(d => d.ContentItemId == this.viewModel.Movie.Id);

@@ -1179,6 +1179,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                 // Re-subscribed here because OnDestroyView removes this handler.
                 viewModel.Person.ParticipationParts.RangeLoaded -= ParticipationPartsRangeLoaded;
                 viewModel.Person.ParticipationParts.RangeLoaded += ParticipationPartsRangeLoaded;
+                adapter!.NotifyChanged(viewModel.Person.ParticipationParts.Count + 1);
                 serviceUnavailableLinearLayout!.Visibility = ViewStates.Gone;
                 loadingView!.SetIsLoading(false);
                 recyclerScrollListener!.Handler.Invoke();

@@ -282,6 +282,7 @@ public partial class PageFragment : Fragment
                 // time is set.
                 viewModel.PageParts.RangeLoaded -= PagePartsRangeLoaded;
                 viewModel.PageParts.RangeLoaded += PagePartsRangeLoaded;
+                adapter!.NotifyChanged(viewModel.PageParts.Count);
                 serviceUnavailableLinearLayout!.Visibility = ViewStates.Gone;
                 swipeRefreshLayout!.Refreshing = false;
                 loadingView!.SetIsLoading(false, false);

@@ -1340,6 +1340,7 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
       this.LoadFilters();
       this.serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
       this.emptyTextView.Visibility = this.viewModel.SearchResultParts.Any<SearchResultPart>() ? ViewStates.Gone : ViewStates.Visible;
+      this.adapter.NotifyChanged(this.viewModel.SearchResultParts.Count() + (this.filters != null ? 1 : 0));
       this.loadingView.SetIsLoading(false, false);
       this.toolbar.Menu.FindItem(Resource.Id.item_filter).SetVisible(this.viewModel.Filter != null);
     }

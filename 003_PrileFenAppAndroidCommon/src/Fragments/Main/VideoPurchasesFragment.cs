@@ -676,6 +676,7 @@ public class VideoPurchasesFragment : Fragment
             // added exactly once.
             viewModel.VideoPurchases.RangeLoaded -= VideoPurchasesRangeLoaded;
             viewModel.VideoPurchases.RangeLoaded += VideoPurchasesRangeLoaded;
+            adapter.NotifyChanged(viewModel.VideoPurchases.Count);
             serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
             emptyTextView.Visibility = viewModel.VideoPurchases.Any() ? ViewStates.Gone : ViewStates.Visible;
             swipeRefreshLayout.Refreshing = false;

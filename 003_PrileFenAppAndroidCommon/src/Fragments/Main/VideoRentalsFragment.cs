@@ -691,6 +691,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                     viewModel.VideoRentals.RangeLoaded -= VideoRentalsRangeLoaded;
                     viewModel.VideoRentals.RangeLoaded += VideoRentalsRangeLoaded;
+                    adapter.NotifyChanged(viewModel.VideoRentals.Count);
 
                     serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
                     emptyTextView.Visibility = viewModel.VideoRentals.Any() ? ViewStates.Gone : ViewStates.Visible;

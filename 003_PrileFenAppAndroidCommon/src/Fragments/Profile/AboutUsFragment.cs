@@ -227,6 +227,7 @@ public class AboutUsFragment : Fragment
 		else
 		{
 			navigationService.FreeAllViewResources();
+			adapter.NotifyChanged(viewModel.AboutUs.Count() > 0 ? viewModel.AboutUs.Count() * 2 - 1 : 0);
 			loadingView.SetIsLoading(false, false);
 		}
 	}

@@ -291,6 +291,7 @@ public class FrequentlyAskedQuestionsFragment : Fragment
             // The items are rebuilt from the loaded data because the list is not kept across a
             // recreated view.
             LoadItems();
+            adapter!.NotifyChanged(items.Count());
 
             loadingView!.SetIsLoading(false, false);
         }
