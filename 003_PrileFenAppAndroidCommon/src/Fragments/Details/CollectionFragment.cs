@@ -94,7 +94,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
         // The Post moves the state change to the UI thread. The item flags are updated before the
         // IsResumed check, so a fragment that is paused still shows the correct state once it is
         // bound again.
-        View?.Post(() => {
+        new Handler(Looper.MainLooper).Post(() => {
           contentItem.IsOnWatchlist = true;
           contentItem.IsChangingState = false;
           if (!IsResumed) {
@@ -114,7 +114,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
       } catch {
         // On failure the watchlist flag is left as it was and only the spinner is cleared. The
         // error is not reported to the user here.
-        View?.Post(() => {
+        new Handler(Looper.MainLooper).Post(() => {
           contentItem.IsChangingState = false;
           if (!IsResumed) {
             return;
@@ -152,7 +152,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           await vodService.Watchlist.RemoveCollectionFromWatchlistAsync(collection.Id);
         }
 
-        View?.Post(() => {
+        new Handler(Looper.MainLooper).Post(() => {
           contentItem.IsOnWatchlist = false;
           contentItem.IsChangingState = false;
           if (!IsResumed) {
@@ -168,7 +168,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           }
         });
       } catch {
-        View?.Post(() => {
+        new Handler(Looper.MainLooper).Post(() => {
           contentItem.IsChangingState = false;
           if (!IsResumed) {
             return;

@@ -170,7 +170,7 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
       // On failure IsOnWatchlist stays unchanged and only the in-progress flag is cleared, which
       // turns the spinner off. The flag is cleared inside the post, even when the fragment is not
       // resumed, so the item is not left blocked for the long-click menu.
-      this.View?.Post((Action) (() =>
+      new Handler(Looper.MainLooper).Post((Action) (() =>
       {
         contentItem.IsChangingState = false;
         if (!this.IsResumed)
@@ -212,7 +212,7 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
     }
     catch
     {
-      this.View?.Post((Action) (() =>
+      new Handler(Looper.MainLooper).Post((Action) (() =>
       {
         contentItem.IsChangingState = false;
         if (!this.IsResumed)

@@ -63,7 +63,7 @@ public class VideoPurchasesFragment : Fragment
             // The update is posted to the UI thread because this runs on a thread-pool task. The
             // model flags are updated even when the fragment is not resumed, so a later bind shows
             // the correct state.
-            View?.Post(() =>
+            new Handler(Looper.MainLooper!).Post(() =>
             {
                 video.IsOnWatchlist = true;
                 video.IsChangingState = false;
@@ -82,7 +82,7 @@ public class VideoPurchasesFragment : Fragment
         {
             // On failure only the busy flag is cleared, and IsOnWatchlist is left as it was. The
             // exception is swallowed here with no message shown.
-            View?.Post(() =>
+            new Handler(Looper.MainLooper!).Post(() =>
             {
                 video.IsChangingState = false;
 
@@ -106,7 +106,7 @@ public class VideoPurchasesFragment : Fragment
             if (video is Episode episode)
                 await vodService.Watchlist.RemoveSeriesFromWatchlistAsync(episode.Season.Series.Id);
 
-            View?.Post(() =>
+            new Handler(Looper.MainLooper!).Post(() =>
             {
                 video.IsOnWatchlist = false;
                 video.IsChangingState = false;
@@ -121,7 +121,7 @@ public class VideoPurchasesFragment : Fragment
         }
         catch
         {
-            View?.Post(() =>
+            new Handler(Looper.MainLooper!).Post(() =>
             {
                 video.IsChangingState = false;
 

@@ -74,7 +74,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                 // The model is updated even when the fragment is not resumed, so a later rebind
                 // shows the right state. Only the adapter notification is skipped.
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     video.IsOnWatchlist = true;
                     video.IsChangingState = false;
@@ -87,7 +87,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
             }
             catch
             {
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     video.IsChangingState = false;
 
@@ -113,7 +113,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 if (video is Episode)
                     await vodService.Watchlist.RemoveSeriesFromWatchlistAsync(((Episode)video).Season.Series.Id);
 
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     video.IsOnWatchlist = false;
                     video.IsChangingState = false;
@@ -126,7 +126,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
             }
             catch
             {
-                View?.Post(() =>
+                new Handler(Looper.MainLooper!).Post(() =>
                 {
                     video.IsChangingState = false;
 
