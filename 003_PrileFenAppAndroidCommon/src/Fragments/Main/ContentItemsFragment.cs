@@ -99,8 +99,8 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 // flags are reset even if the view is already gone, because the item outlives it.
                 new Handler(Looper.MainLooper!).Post(() =>
                 {
-                    ((IContentItem)contentItem).IsOnWatchlist = true;
-                    ((IContentItem)contentItem).IsChangingState = false;
+                    contentItem.IsOnWatchlist = true;
+                    contentItem.IsChangingState = false;
 
                     if (!IsResumed)
                     {
@@ -122,7 +122,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                 // This mirrors the success path, but only IsChangingState is reset.
                 new Handler(Looper.MainLooper!).Post(() =>
                 {
-                    ((IContentItem)contentItem).IsChangingState = false;
+                    contentItem.IsChangingState = false;
 
                     if (!IsResumed)
                     {
@@ -174,8 +174,8 @@ namespace PrileFen.App.Android.Common.Fragments.Main
 
                 new Handler(Looper.MainLooper!).Post(() =>
                 {
-                    ((IContentItem)contentItem).IsOnWatchlist = false;
-                    ((IContentItem)contentItem).IsChangingState = false;
+                    contentItem.IsOnWatchlist = false;
+                    contentItem.IsChangingState = false;
 
                     if (!IsResumed)
                     {
@@ -193,7 +193,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
             {
                 new Handler(Looper.MainLooper!).Post(() =>
                 {
-                    ((IContentItem)contentItem).IsChangingState = false;
+                    contentItem.IsChangingState = false;
 
                     if (!IsResumed)
                     {
@@ -736,7 +736,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                     {
                         dialog.Dismiss();
 
-                        ((IContentItem)contentItem).IsChangingState = true;
+                        contentItem.IsChangingState = true;
                         adapter!.NotifyChanged(
                             viewModel.ContentItems.Count,
                             new PrileFen.App.Common.Services.Range(
@@ -762,7 +762,7 @@ namespace PrileFen.App.Android.Common.Fragments.Main
                     {
                         dialog.Dismiss();
 
-                        ((IContentItem)contentItem).IsChangingState = true;
+                        contentItem.IsChangingState = true;
                         adapter!.NotifyChanged(
                             viewModel.ContentItems.Count,
                             new PrileFen.App.Common.Services.Range(
