@@ -191,7 +191,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         }
                         // The range uses the video's index in the season's bonus list, shifted by
                         // the trailer slot when present, so only that one entry is rebound.
-                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0)));
+                        var cellPosition = viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0);
+                        adapter.NotifyChanged(offset, new Range(cellPosition, cellPosition));
                         // The two branches differ only in whether a start position is passed on.
                         if (initialPlaybackPosition.HasValue)
                         {
@@ -227,7 +228,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         {
                             offset += 1;
                         }
-                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0)));
+                        var cellPosition = viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0);
+                        adapter.NotifyChanged(offset, new Range(cellPosition, cellPosition));
                         // The empty click handler only closes the dialog. The button colour is set
                         // after Show because the button exists only once the dialog is shown.
                         new MaterialAlertDialogBuilder(Activity)
@@ -252,7 +254,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                         {
                             offset += 1;
                         }
-                        adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0)));
+                        var cellPosition = viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0);
+                        adapter.NotifyChanged(offset, new Range(cellPosition, cellPosition));
                         new MaterialAlertDialogBuilder(Activity)
                             .SetTitle(localizationService.Get("Views:Dialog:PlaybackFailed:Title"))
                             .SetMessage(localizationService.Get("Views:Dialog:PlaybackFailed:Message"))
@@ -278,7 +281,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
                     {
                         offset += 1;
                     }
-                    adapter.NotifyChanged(offset, new Range(viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0), viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0)));
+                    var cellPosition = viewModel.SelectedSeason.BonusVideos.ToList().IndexOf(bonusVideo) + (hasTrailer ? 1 : 0);
+                    adapter.NotifyChanged(offset, new Range(cellPosition, cellPosition));
                     // The entry is redrawn before the alert, so the loading state is cleared even
                     // if the user leaves the alert open.
                     navigationService.ShowAlert(this, viewModel.Tenant.HighlightColor, e);
