@@ -71,10 +71,6 @@ public class TextFragment : DialogFragment
         {
             dialog.Window.SetWindowAnimations(Resource.Style.FullscreenDialogAnimation);
         }
-        else
-        {
-            // The theme's default animation stays in place.
-        }
 
         return dialog;
     }

@@ -263,11 +263,7 @@ public class ShareWatchlistFragment : DialogFragment
         {
             // The animation is a style resource id on the window attributes, so the same dialog
             // gets the full-screen animation only in full-screen mode.
-            dialog.Window!.Attributes!.WindowAnimations = Resource.Style.FullscreenDialogAnimation;
-        }
-        else if (dialog.Window!.Attributes!.WindowAnimations == Resource.Style.FullscreenDialogAnimation)
-        {
-            dialog.Window!.Attributes!.WindowAnimations = 0;
+            dialog.Window!.SetWindowAnimations(Resource.Style.FullscreenDialogAnimation);
         }
 
         return dialog;
