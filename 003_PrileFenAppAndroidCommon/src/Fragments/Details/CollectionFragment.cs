@@ -1067,6 +1067,15 @@ namespace PrileFen.App.Android.Common.Fragments.Details
       });
     }
 
+    /// <summary>
+    /// The outer rows: the header, one per content item and, when the tenant offers them, the
+    /// suggestions.
+    /// </summary>
+    private int GetItemCount()
+    {
+      return viewModel.Collection.ContentItems.Count() + (viewModel.Tenant.Features.Contains(Feature.Suggestions) ? 2 : 1);
+    }
+
     #endregion
 
     #region Asynchronous methods
@@ -1091,11 +1100,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           toolbar.Menu.FindItem(Resource.Id.item_share).SetEnabled(true);
           toolbar.Title = viewModel.Collection.Title;
           darkToolbar.Title = viewModel.Collection.Title;
-          int itemCount = viewModel.Collection.ContentItems.Count() + 1;
-          if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
-            itemCount += 1;
-          }
-          adapter.NotifyChanged(itemCount);
+          adapter.NotifyChanged(GetItemCount());
           serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
           loadingView.SetIsLoading(false, true);
           recyclerScrollListener.Handler();
@@ -1155,12 +1160,8 @@ namespace PrileFen.App.Android.Common.Fragments.Details
           if (!IsResumed) {
             return;
           }
-          int itemCount = viewModel.Collection.ContentItems.Count() + 1;
-          if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
-            itemCount += 1;
-          }
           adapter.NotifyChanged(
-            itemCount,
+            GetItemCount(),
             new PrileFen.App.Common.Services.Range(0, 0)
           );
           navigationService.ShowAlert(this, viewModel.Tenant.HighlightColor, e);
@@ -1308,10 +1309,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
       // reload.
       int initialItemCount = 0;
       if (viewModel.IsInitialized) {
-        initialItemCount = viewModel.Collection.ContentItems.Count() + 1;
-        if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
-          initialItemCount += 1;
-        }
+        initialItemCount = GetItemCount();
       }
       adapter = new RecyclerViewAdapter(initialItemCount) {
         ViewResourceProvider = (int position) => {
@@ -1461,11 +1459,7 @@ namespace PrileFen.App.Android.Common.Fragments.Details
         // When returning to an already loaded screen, the data is shown from the view model
         // without reloading, and the loading and error panels are hidden.
         navigationService.FreeAllViewResources();
-        int itemCount = viewModel.Collection.ContentItems.Count() + 1;
-        if (viewModel.Tenant.Features.Contains(Feature.Suggestions)) {
-          itemCount += 1;
-        }
-        adapter.NotifyChanged(itemCount);
+        adapter.NotifyChanged(GetItemCount());
         serviceUnavailableLinearLayout.Visibility = ViewStates.Gone;
         loadingView.SetIsLoading(false, false);
         recyclerScrollListener.Handler();
