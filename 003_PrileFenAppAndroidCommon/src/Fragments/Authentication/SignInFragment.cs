@@ -819,11 +819,11 @@ namespace PrileFen.App.Android.Common.Fragments.Authentication
 
                                 if (viewModel!.TenantGroup is not null)
                                 {
-                                    navigationService!.ShowAlert(this, viewModel!.TenantGroup.HighlightColor!, e, async () => await Task.Run(() => View?.Post(() => webView?.LoadUrl(viewModel!.BrowserBasedSignIn!.Uri!))));
+                                    navigationService!.ShowAlert(this, viewModel!.TenantGroup.HighlightColor!, e, () => View?.Post(() => webView?.LoadUrl(viewModel!.BrowserBasedSignIn!.Uri!)));
                                 }
                                 else
                                 {
-                                    navigationService!.ShowAlert(this, viewModel!.Tenant!.HighlightColor!, e, async () => await Task.Run(() => View?.Post(() => webView?.LoadUrl(viewModel!.BrowserBasedSignIn!.Uri!))));
+                                    navigationService!.ShowAlert(this, viewModel!.Tenant!.HighlightColor!, e, () => View?.Post(() => webView?.LoadUrl(viewModel!.BrowserBasedSignIn!.Uri!)));
                                 }
                             }
                         );
