@@ -95,11 +95,7 @@ namespace PrileFen.Tests
         public void Brand002ChoosesATenantBySearchAndSignsInThere()
         {
             using var backend = Backend.Start();
-            var host = new Host();
-            host.Start("002");
-            host.WaitForView("button_close");
-            host.Tap("button_close");
-            host.WaitForView("button_proceed");
+            var host = OpenBrand002Welcome();
             host.Tap("button_proceed");
             var list = (AndroidX.RecyclerView.Widget.RecyclerView)host.WaitForView("recycler_view");
             host.WaitForText("South County Library");
@@ -123,6 +119,22 @@ namespace PrileFen.Tests
             host.WaitForView("text_input_edit_text_user_name");
             host.SignIn("tom", "tom-pass");
             AssertOnMain(host);
+        }
+
+        [Fact]
+        public void TenantSearchTypedWhileTheListStillLoadsShowsOnlyItsOwnResults()
+        {
+            using var backend = Backend.Start();
+            var host = OpenBrand002Welcome();
+            backend.Slow("/sign-in");
+            host.Tap("button_proceed");
+            host.WaitForView("loading_view");
+            host.Menu("item_search");
+            host.Type("item_search", "county");
+
+            host.WaitForText("County library");
+            host.Settle();
+            Assert.Equal(1, ((AndroidX.RecyclerView.Widget.RecyclerView)host.Find("recycler_view")).GetAdapter().ItemCount);
         }
 
         [Fact]
@@ -177,6 +189,17 @@ namespace PrileFen.Tests
         private static NavController Root(Host host) => Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root);
 
         /// <summary>The user name and password form of the library account.</summary>
+        /// <summary>Brand 002 from its start to the welcome screen (the first-run intro closed on the way).</summary>
+        private static Host OpenBrand002Welcome()
+        {
+            var host = new Host();
+            host.Start("002");
+            host.WaitForView("button_close");
+            host.Tap("button_close");
+            host.WaitForView("button_proceed");
+            return host;
+        }
+
         private static Host OpenSignInForm()
         {
             var host = new Host().OpenSignInMethods();

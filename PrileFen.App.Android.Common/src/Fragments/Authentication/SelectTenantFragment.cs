@@ -138,20 +138,29 @@ namespace PrileFen.App.Android.Common.Fragments.Authentication
 		/// </summary>
 		private async Task LoadTenantsAsync()
 		{
+			string search = viewModel.Search;
 			try
 			{
+				IEnumerable<Tenant> tenants;
 				if (viewModel.TenantGroup == null)
 				{
 					viewModel.TenantGroup = await vodService.GetTenantGroupAsync();
 				}
-				if (!string.IsNullOrWhiteSpace(viewModel.Search))
+				if (!string.IsNullOrWhiteSpace(search))
 				{
-					viewModel.Tenants = await vodService.GetTenantsAsync(viewModel.Search);
+					tenants = await vodService.GetTenantsAsync(search);
 				}
 				else
 				{
-					viewModel.Tenants = await vodService.GetTenantsAsync(null);
+					tenants = await vodService.GetTenantsAsync(null);
 				}
+				// A load whose search has changed meanwhile is dropped; the load for the new search
+				// announces its own list.
+				if (viewModel.Search != search)
+				{
+					return;
+				}
+				viewModel.Tenants = tenants;
 				// The adapter is told about the new list only on the first load after a reset. A
 				// load when IsInitialized is already true updates Tenants without notifying the
 				// adapter.
