@@ -51,6 +51,22 @@ namespace PrileFen.Tests
         }
 
         [Fact]
+        public void ASearchSubmittedWhileAnotherRunsShowsOnlyItsOwnResult()
+        {
+            using var backend = Backend.Start();
+            var host = OpenSearch();
+            backend.Slow("/search");
+
+            Search(host, "light night award mira");
+            host.Settle();
+            Search(host, "xylophone");
+
+            host.WaitForText("text_view_empty  TextView  \"No results\"");
+            host.Settle();
+            Assert.Contains("RecyclerView  0 items", host.Screen());
+        }
+
+        [Fact]
         public void EmptyQueryBrowsesAndAShortcutOpensTheFilteredList()
         {
             using var backend = Backend.Start();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Database;
@@ -72,6 +73,10 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
   private int verticalRowPadding;
   private SearchViewModel viewModel;
   private IEnumerable<Filter> filters;
+  /// <summary>
+  /// Counts the searches and filter runs started, so a result overtaken by a later one is dropped.
+  /// </summary>
+  private int loadCount;
 
   private enum Filter
   {
@@ -963,6 +968,7 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
 
   private async Task SearchAsync()
   {
+    var load = Interlocked.Increment(ref this.loadCount);
     if (!string.IsNullOrWhiteSpace(this.viewModel.Search))
     {
       try
@@ -970,6 +976,10 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
         if (this.viewModel.Tenant == null)
           this.viewModel.Tenant = await this.vodService.GetTenantAsync();
         SearchResult searchResult = await this.vodService.Search.SearchAsync(this.viewModel.Search);
+        // A result that a later search or filter run has overtaken is dropped; the later one
+        // announces its own parts.
+        if (load != this.loadCount)
+          return;
         // A text search keeps only the parts and not the SearchResult, so LoadFilters yields no
         // shortcut row for it.
         this.viewModel.SearchResult = (SearchResult) null;
@@ -1041,7 +1051,10 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
           this.viewModel.Tenant = await this.vodService.GetTenantAsync();
         // An empty query loads the default browse result. Its SearchResult is kept so that filter
         // shortcuts can be derived from it.
-        this.viewModel.SearchResult = await this.vodService.Search.SearchAsync();
+        var searchResult = await this.vodService.Search.SearchAsync();
+        if (load != this.loadCount)
+          return;
+        this.viewModel.SearchResult = searchResult;
         this.viewModel.SearchResultParts = this.viewModel.SearchResult.Parts;
         this.viewModel.SavedInnerLayoutManagerStates.Clear();
         this.viewModel.Filter = (ContentFilter) null;
@@ -1093,10 +1106,14 @@ public class SearchFragment : Fragment, IMenuItemOnActionExpandListener, IFragme
   /// </summary>
   private async Task FilterAsync()
   {
+    var load = Interlocked.Increment(ref this.loadCount);
     try
     {
       this.viewModel.SearchResult = (SearchResult) null;
-      this.viewModel.SearchResultParts = await this.vodService.Search.FilterAsync(this.viewModel.Filter);
+      var searchResultParts = await this.vodService.Search.FilterAsync(this.viewModel.Filter);
+      if (load != this.loadCount)
+        return;
+      this.viewModel.SearchResultParts = searchResultParts;
       this.viewModel.SavedInnerLayoutManagerStates.Clear();
       this.filters = (IEnumerable<Filter>) null;
       if (!this.viewModel.IsInitialized)
