@@ -190,6 +190,22 @@ namespace PrileFen.Tests
         }
 
         [Fact]
+        public void ASeasonTrailerRefusedUntilSigningInAgainCanBeTappedAgain()
+        {
+            using var backend = Backend.Start();
+            var host = SignedIn("eva");
+            host.Open(Resource.Id.action_any_to_episode, "EpisodeIdOrUriId", "e-harbour-1-1");
+            host.WaitForText("Meet the cast");
+
+            host.Item("recycler_view", "3/0");
+            host.Settle();
+            Assert.DoesNotContain("(loading)", host.Screen());
+            host.Item("recycler_view", "3/0");
+            host.Settle();
+            Assert.Equal(2, backend.Requested.Count(p => p.EndsWith("/seasons/se-harbour-1/trailer-uri", StringComparison.Ordinal)));
+        }
+
+        [Fact]
         public void TrailerAndBonusVideoPlay()
         {
             using var backend = Backend.Start();

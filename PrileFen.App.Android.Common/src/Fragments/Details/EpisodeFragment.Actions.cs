@@ -325,6 +325,20 @@ namespace PrileFen.App.Android.Common.Fragments.Details
 
                             View?.Post(ShowPinInvalid);
                         }
+                        else
+                        {
+                            // Any other reason gets no message, but the flag is cleared and the
+                            // trailer entry redrawn, so the trailer can be started again.
+                            isStartingTrailer = false;
+
+                            View?.Post(() =>
+                            {
+                                if (!IsResumed)
+                                    return;
+                                innerAdapters[items.ToList().IndexOf(Item.BonusVideos)]
+                                    .NotifyChanged(viewModel.SelectedSeason.BonusVideos.Count() + 1, new Range(0, 0));
+                            });
+                        }
 
                         break;
                     case SucceededVideoUriResult succeededVideoUriResult:
