@@ -188,7 +188,6 @@ namespace PrileFen.Tests
 
         private static NavController Root(Host host) => Navigation.FindNavController(host.Device.TopActivity, Resource.Id.nav_host_fragment_root);
 
-        /// <summary>The user name and password form of the library account.</summary>
         /// <summary>Brand 002 from its start to the welcome screen (the first-run intro closed on the way).</summary>
         private static Host OpenBrand002Welcome()
         {
@@ -200,6 +199,7 @@ namespace PrileFen.Tests
             return host;
         }
 
+        /// <summary>The user name and password form of the library account.</summary>
         private static Host OpenSignInForm()
         {
             var host = new Host().OpenSignInMethods();
